@@ -1,0 +1,442 @@
+using log4net;
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Management;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+
+namespace Ixvivik.SerialPort.SerialPortHelper
+{
+    public class SerialPortHelper
+    {
+        public struct DeviceInfo
+        {
+            public int cbSize;
+
+            public Guid ClassGuid;
+
+            public int DevInst;
+
+            public ulong Reserved;
+        }
+
+        private struct CommConfig
+        {
+            private int dwSize;
+
+            private short wVersion;
+
+            private short wReserved;
+
+            private SerialPortWrapper.Dcb dcb;
+
+            private int dwProviderSubType;
+
+            private int dwProviderOffset;
+
+            private int dwProviderSize;
+
+            private byte wcProviderData;
+        }
+
+        private const int ERROR_SHARING_VIOLATION = 32;
+
+        private const int ERROR_GEN_FAILURE = 31;
+
+        private const short INVALID_HANDLE_VALUE = -1;
+
+        private const uint GENERIC_READ = 2147483648u;
+
+        private const uint GENERIC_WRITE = 1073741824u;
+
+        private const uint OPEN_EXISTING = 3u;
+
+        public const int RegDisposition_OpenExisting = 1;
+
+        public const int CM_REGISTRY_HARDWARE = 0;
+
+        public const int CR_SUCCESS = 0;
+
+        public const int CR_NO_SUCH_VALUE = 37;
+
+        public const int CR_INVALID_DATA = 31;
+
+        public const int DIGCF_PRESENT = 2;
+
+        public const int DIOCR_INSTALLER = 1;
+
+        public const int MAXIMUM_ALLOWED = 33554432;
+
+        private const int ERROR_ACCESS_DENIED = 5;
+
+        private static readonly ILog log = LogManager.GetLogger(typeof(SerialPortHelper));
+
+        [DllImport("kernel32.dll", EntryPoint = "QueryDosDevice")]
+        private static extern uint QueryDosDevice(string p0, IntPtr p1, uint p2);
+
+        [DllImport("kernel32.dll", EntryPoint = "CreateFile")]
+        private static extern IntPtr CreateFile(string p0, uint p1, int p2, IntPtr p3, uint p4, int p5, IntPtr p6);
+
+        [DllImport("kernel32.dll", ExactSpelling = true, CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto, EntryPoint = "CloseHandle", SetLastError = true)]
+        private static extern bool CloseHandle(IntPtr p0);
+
+        [DllImport("kernel32", EntryPoint = "GetLastError", SetLastError = true)]
+        private static extern int GetLastError();
+
+        [DllImport("kernel32.dll", EntryPoint = "GetDefaultCommConfig", SetLastError = true)]
+        private static extern int GetDefaultCommConfig(string p0, ref CommConfig p1, ref int p2);
+
+        [DllImport("setupapi.dll", EntryPoint = "SetupDiClassGuidsFromName")]
+        private static extern bool SetupDiClassGuidsFromName(string p0, ref Guid p1, uint p2, ref uint p3);
+
+        [DllImport("setupapi.dll", CharSet = CharSet.Ansi)]
+        public static extern IntPtr SetupDiGetClassDevsA(ref Guid ClassGuid, uint Enumerator, IntPtr hwndParent, uint Flags);
+
+        [DllImport("setupapi.dll")]
+        public static extern bool SetupDiEnumDeviceInfo(IntPtr DeviceInfoSet, uint MemberIndex, ref DeviceInfo DeviceInfoData);
+
+        [DllImport("setupapi.dll", CharSet = CharSet.Ansi)]
+        public static extern bool SetupDiDestroyDeviceInfoList(IntPtr DeviceInfoSet);
+
+        [DllImport("setupapi.dll", CharSet = CharSet.Ansi)]
+        public static extern IntPtr SetupDiGetClassDevsA(ref Guid ClassGuid, uint samDesired, uint Flags, ref string hwndParent, IntPtr Reserved);
+
+        [DllImport("setupapi.dll", CharSet = CharSet.Ansi)]
+        public static extern IntPtr SetupDiOpenClassRegKeyExA(ref Guid ClassGuid, uint samDesired, int Flags, IntPtr MachineName, uint Reserved);
+
+        [DllImport("advapi32.dll", CharSet = CharSet.Ansi)]
+        public static extern uint RegQueryValueA(IntPtr KeyClass, uint SubKey, string ClassDescription, ref uint sizeB);
+
+        /// <summary>
+        /// Gets all the valid COM ports on the current system
+        /// </summary>
+        /// <returns>An array of the names of the serial ports found</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string[] GetCOMPorts()
+        {
+            return GetCOMPorts(true, true, true, true);
+
+        }
+
+        /// <summary>
+        /// Gets all the valid COM ports on the current system
+        /// </summary>
+        /// <param name="useCreateFile">Use the CreateFile method to get a list</param>
+        /// <param name="useQueryDosDevice">Use the QueryDosDevice method to get a list</param>
+        /// <param name="useCommConfig">Use the GetDefaultCommConfig method to get a list</param>
+        /// <param name="useWMI">Use WMI to get a list</param>
+        /// <returns>The names of the serial ports</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string[] GetCOMPorts(bool useCreateFile, bool useQueryDosDevice, bool useCommConfig, bool useWMI)
+        {
+            try
+            {
+                string[] str1 = null;
+                string[] str2 = null;
+                string[] str3 = null;
+                string[] str4 = null;
+
+                if (useCreateFile)
+                    str1 = SerialPortHelper.GetCOMPortsUsingCreateFile();
+                if (useQueryDosDevice)
+                    str2 = SerialPortHelper.GetCOMPortsUsingQueryDOSDevice();
+                if (useCommConfig)
+                    str3 = SerialPortHelper.GetCOMPortsUsingGetDefaultCommConfig();
+                if (useWMI)
+                    str4 = SerialPortHelper.GetCOMPortsUsingWMI(StringResources.ai4L7ZD4n(0), null, null, false);
+
+                // Merges in a fixed order, CreateFile results first, so entries from earlier
+                // methods keep their position and later duplicates are dropped. Any method that
+                // failed or was disabled contributes null and is skipped.
+                string[] strArray = SerialPortHelper.MergeArrayNoDups(str1, str2);
+                strArray = SerialPortHelper.MergeArrayNoDups(strArray, str3);
+                strArray = SerialPortHelper.MergeArrayNoDups(strArray, str4);
+
+                return strArray;
+            }
+            catch (Exception ex)
+            {
+                SerialPortHelper.log.Error(StringResources.ai4L7ZD4n(22), ex);
+                // Returns null rather than an empty array on failure, so callers must check for
+                // null.
+                return (string[])null;
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        protected static string[] MergeArrayNoDups(string[] str1, string[] str2)
+        {
+            // Null means that source found nothing usable; only when both are null is the result
+            // null. When one side is null the other array is returned unchanged, duplicates
+            // included.
+            if (str1 == null && str2 == null)
+                return null;
+            if (str1 != null && str2 == null)
+                return str1;
+            if (str2 != null && str1 == null)
+                return str2;
+            // Duplicates are found with an ordinal, case-sensitive string comparison, so names
+            // differing only in case are both kept.
+            ArrayList arrayList = new ArrayList((ICollection)str1);
+            foreach (string str3 in str2)
+            {
+                if (!arrayList.Contains((object)str3))
+                    arrayList.Add((object)str3);
+            }
+            return (string[])arrayList.ToArray(typeof(string));
+        }
+
+        /// <summary>
+        /// Uses the CreateFile kernel32 method to find all valid COM ports including virtual ones (i.e. USB to Serial) on the current system.  
+        /// The ports are returned in the order of their port numbers.
+        /// Note: CreateFile will find ports in the 1-255 range.
+        /// </summary>
+        /// <returns>An array of port names</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string[] GetCOMPortsUsingCreateFile()
+        {
+            ArrayList arrayList = new ArrayList();
+            try
+            {
+                // Probes port numbers 1 to 255 in ascending order, so the result follows port
+                // number order.
+                for (int index = 1; index < 256; ++index)
+                {
+                    // The access mask 3221225472 is GENERIC_READ | GENERIC_WRITE, share mode 0
+                    // asks for exclusive access, and 3 is OPEN_EXISTING, so only ports that
+                    // already exist can be opened.
+                    IntPtr num = SerialPortHelper.CreateFile(StringResources.ai4L7ZD4n(136) + (object)index, 3221225472U, 0, IntPtr.Zero, 3U, 0, IntPtr.Zero);
+                    if (num.ToInt32() == -1)
+                    {
+                        // A failed open still counts as a port when the error shows the device
+                        // exists: 5 access denied, 31 general failure or 32 sharing violation
+                        // (port held by another process). Any other error means no such port.
+                        switch (SerialPortHelper.GetLastError())
+                        {
+                            case 5:
+                            case 31:
+                            case 32:
+                                arrayList.Add((object)(StringResources.ai4L7ZD4n(154) + (object)index));
+                                break;
+                            default:
+                                break;
+                        }
+                    }
+                    else
+                        arrayList.Add((object)(StringResources.ai4L7ZD4n(164) + (object)index));
+                    // CloseHandle runs on every pass, including when the open failed and the
+                    // handle is INVALID_HANDLE_VALUE; that call fails and its result is ignored.
+                    SerialPortHelper.CloseHandle(num);
+                }
+                return (string[])arrayList.ToArray(typeof(string));
+            }
+            catch (Exception ex)
+            {
+                SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(174), ex);
+                return (string[])null;
+            }
+        }
+
+        /// <summary>
+        /// Uses the QueryDosDevice kernel32 method to find all valid COM ports including virtual ones (i.e. USB to Serial) on the current system.  
+        /// </summary>
+        /// <returns>An array of port names</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string[] GetCOMPortsUsingQueryDOSDevice()
+        {
+            ArrayList arrayList = new ArrayList();
+            try
+            {
+                // QueryDosDevice with a null device name is not used on these older platforms, so
+                // this method returns null there and the merge skips it.
+                if (Environment.OSVersion.Platform == PlatformID.WinCE
+                    || Environment.OSVersion.Platform == PlatformID.Win32S
+                    || Environment.OSVersion.Platform == PlatformID.Win32Windows)
+                    return null;
+
+                int num1 = 0;
+                int size = 100;
+
+                // Loops until QueryDosDevice returns a nonzero length. A buffer that is too small
+                // (error 2 or 122) makes the size grow tenfold, 100, 1000, 10000 bytes, and so on,
+                // and the call is retried with a fresh buffer.
+                while (num1 == 0)
+                {
+                    IntPtr num2 = Marshal.AllocHGlobal(size);
+                    if (num2 != IntPtr.Zero)
+                    {
+                        try
+                        {
+                            num1 = (int)SerialPortHelper.QueryDosDevice((string)null, num2, (uint)size);
+                            if (num1 != 0)
+                            {
+                                // The returned buffer is a list of null-separated device names, so
+                                // splitting on the '\0' character yields one name per entry;
+                                // trailing empty entries fail the IndexOf test below.
+                                string[] strArray = Marshal.PtrToStringAnsi(num2, num1).Split(new char[1]);
+                                foreach (string str in strArray)
+                                {
+                                    int startIndex = str.IndexOf(StringResources.ai4L7ZD4n(288));
+                                    if (startIndex > -1)
+                                    {
+                                        // Keeps the text after the matched marker, skipping its 3
+                                        // characters, so this assumes the marker is exactly 3
+                                        // characters long.
+                                        string s = str.Substring(startIndex + 3, str.Length - startIndex - 3);
+                                        arrayList.Add((object)(StringResources.ai4L7ZD4n(298) + (object)s));
+                                    }
+                                }
+                                continue;
+                            }
+                            if (Marshal.GetLastWin32Error() == 2 || Marshal.GetLastWin32Error() == 122)
+                            {
+                                size *= 10;
+                                continue;
+                            }
+                            // Any other error is thrown here and caught by the inner catch, which
+                            // logs it and continues; num1 is still 0, so the loop retries with the
+                            // same size.
+                            Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+                            continue;
+                        }
+                        catch (Exception ex)
+                        {
+                            SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(308), ex);
+                            continue;
+                        }
+                        finally
+                        {
+                            // The buffer is freed on every pass, whether the call succeeded, grew
+                            // or threw, so each retry allocates anew.
+                            Marshal.FreeHGlobal(num2);
+                        }
+                    }
+                    else
+                        throw new OutOfMemoryException();
+                }
+                return (string[])arrayList.ToArray(typeof(string));
+            }
+            catch (Exception ex)
+            {
+                SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(430), ex);
+                return (string[])null;
+            }
+        }
+
+        /// <summary>
+        /// Uses the GetDefaultCommConfig kernel32 method to find all valid COM ports including virtual ones (i.e. USB to Serial) on the current system.  
+        /// The ports are returned in the order of their port numbers.
+        /// </summary>
+        /// <returns>An array of port names</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string[] GetCOMPortsUsingGetDefaultCommConfig()
+        {
+            ArrayList arrayList = new ArrayList();
+            try
+            {
+                SerialPortHelper.CommConfig commConfig;
+                commConfig = new SerialPortHelper.CommConfig();
+
+                // 52 is the size passed in as the CommConfig buffer length; the same variable is
+                // passed by ref, so a value written back by one call becomes the size for the next
+                // port.
+                int num1 = 52;
+
+                for (int index = 1; index < 256; ++index)
+                {
+                    int num2 = SerialPortHelper.GetDefaultCommConfig(StringResources.ai4L7ZD4n(552) + (object)index, ref commConfig, ref num1);
+                    // A positive return means the port has a default configuration, so it is
+                    // counted; ports 1 to 255 are probed in order.
+                    if (num2 > 0)
+                        arrayList.Add((object)(StringResources.ai4L7ZD4n(562) + (object)index));
+                }
+                return (string[])arrayList.ToArray(typeof(string));
+            }
+            catch (Exception ex)
+            {
+                SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(572), ex);
+                return (string[])null;
+            }
+        }
+
+        /// <summary>
+        /// Gets all the valid COM ports using WMI on the current system.
+        /// </summary>
+        /// <returns>A string array of the ports found, or null on error</returns>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string[] GetCOMPortsUsingWMI(string machineName, string username, string password, bool description)
+        {
+            ArrayList arrayList = new ArrayList();
+            string[] strArray;
+
+            try
+            {
+                ConnectionOptions connectionOptions = new ConnectionOptions();
+                // Credentials are set only when both username and password are given; otherwise
+                // the connection uses the caller's identity.
+                if (username != null && password != null)
+                {
+                    connectionOptions.Username = username;
+                    connectionOptions.Password = password;
+                }
+                ManagementScope managementScope = new ManagementScope(StringResources.ai4L7ZD4n(706) + machineName + StringResources.ai4L7ZD4n(714), connectionOptions);
+                ObjectQuery objectQuery = new ObjectQuery(StringResources.ai4L7ZD4n(740));
+                ManagementObjectSearcher mos = new ManagementObjectSearcher(managementScope, objectQuery);
+               
+                ManagementObjectCollection mocol = mos.Get();
+            
+                
+                
+                foreach (ManagementObject mo1 in mocol)
+                {
+                    // With description set, the descriptive property is collected when present;
+                    // otherwise the name property is used, and objects lacking it are skipped.
+                    if(description && ((string)mo1[StringResources.ai4L7ZD4n(804)] !=null))
+                        arrayList.Add((object)(string)mo1[StringResources.ai4L7ZD4n(816)]);
+                    else if ((string)mo1[StringResources.ai4L7ZD4n(828)] != null)
+                        arrayList.Add((object)(string)mo1[StringResources.ai4L7ZD4n(848)]);
+            
+                }
+                strArray = (string[])arrayList.ToArray(typeof(string));
+            }
+            catch (Exception ex)
+            {
+                SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(868), ex);
+                strArray = (string[])null;
+            }
+
+            return strArray;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static byte[] SendReceiveRequest(string COM, byte[] pData, COMPortParams paramz)
+        {
+            SerialPortWrapper spw = new SerialPortWrapper();
+            // A port that fails to initialise yields null without sending anything.
+            if (!spw.Init(COM, paramz))
+                return null;
+            spw.Send(pData);
+            byte[] bdata =  spw.ReceiveBytes();
+            // Close is skipped if Send or ReceiveBytes throws, leaving the port open.
+            spw.Close();
+            return bdata;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string SendReceiveRequest(string COM, string pData, COMPortParams paramz)
+        {
+            SerialPortWrapper spw = new SerialPortWrapper();
+            // A port that fails to initialise yields null without sending anything.
+            if (!spw.Init(COM, paramz))
+                return null;
+            spw.Send(pData);
+            string sdata = spw.ReceiveString();
+            // Close is skipped if Send or ReceiveString throws, leaving the port open.
+            spw.Close();
+            return sdata;
+        }
+
+       
+    }
+}
