@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Installs what builds, tests and runs need on a fresh Debian machine. Run once as root; safe to
+# run again.
+set -e
+packages="mono-complete xvfb xauth"
+missing=""
+for p in $packages; do
+  dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"
+done
+if [ -n "$missing" ]; then
+  apt-get update -q
+  DEBIAN_FRONTEND=noninteractive apt-get install -y -q $missing
+fi

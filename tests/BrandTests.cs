@@ -1,0 +1,37 @@
+using System.IO;
+using AppTrackerBrand;
+using Xunit;
+
+namespace Tests
+{
+    public class BrandTests
+    {
+        private static string NewBrandDirectory()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "brand" + Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        [Fact]
+        public void FileOnDiskComesBeforeTheEmbeddedResource()
+        {
+            string dir = NewBrandDirectory();
+            BrandHelper.Initialize("AppTracker", dir);
+            string name = BrandHelper.BRAND_CONFIG_PATH + "ApplicationNameConfig.xml";
+            File.WriteAllText(dir + name, "<FromDisk/>");
+            Assert.Equal("<FromDisk/>", BrandHelper.GetBrandFileContent(name));
+        }
+
+        [Fact]
+        public void GetBrandFilenamePicksTheCustomVariantWhenItExists()
+        {
+            string dir = NewBrandDirectory();
+            BrandHelper.Initialize("AppTracker", dir);
+            File.WriteAllText(dir + "Sales.rdl", "");
+            Assert.Equal(dir + "Sales.rdl", BrandHelper.GetBrandFilename("Sales.rdl"));
+            File.WriteAllText(dir + "Sales.Custom.rdl", "");
+            Assert.Equal(dir + "Sales.Custom.rdl", BrandHelper.GetBrandFilename("Sales.rdl"));
+        }
+    }
+}

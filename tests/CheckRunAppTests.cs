@@ -1,0 +1,37 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using CheckRunApp;
+using Xunit;
+
+namespace Tests
+{
+    public class CheckRunAppTests
+    {
+        [Fact]
+        public void RunAppStartsAProgramOnceAndFindsItByName()
+        {
+            // A copy of sleep under a name of its own, so no other process shares it.
+            string name = "crt" + Process.GetCurrentProcess().Id;
+            string dir = Path.Combine(Path.GetTempPath(), name);
+            Directory.CreateDirectory(dir);
+            string program = Path.Combine(dir, name);
+            File.Copy("/bin/sleep", program, true);
+            try
+            {
+                CheckRunHelper.RunApp(program, dir, name, "30");
+                Thread.Sleep(500);
+                CheckRunHelper.RunApp(program, dir, name, "30");
+                Thread.Sleep(500);
+                Assert.Single(Process.GetProcessesByName(name));
+            }
+            finally
+            {
+                foreach (Process p in Process.GetProcessesByName(name))
+                    p.Kill();
+            }
+        }
+    }
+}
