@@ -17,8 +17,10 @@ namespace Examples
             {
                 case "skins":
                     return SkinsExample.Run(rest);
+                case "features":
+                    return FeaturesExample.Run(rest);
                 default:
-                    Console.WriteLine("Usage: Examples.exe <skins> [arguments]");
+                    Console.WriteLine("Usage: Examples.exe <skins|features> [arguments]");
                     return 1;
             }
         }
