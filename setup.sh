@@ -13,4 +13,5 @@ if [ -n "$missing" ]; then
 fi
 
 # Native stand-ins (stubs/native): the pty modem-line shim.
+# Also libwininet.so, the wininet.dll stand-in that 001 copies beside its assembly.
 bash "$(dirname "$0")/stubs/native/build.sh"

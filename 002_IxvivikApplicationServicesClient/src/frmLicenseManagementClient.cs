@@ -285,10 +285,10 @@ namespace Ixvivik.ApplicationServicesClientUI
                 StopProgressThread();
                 if (verifylicenseServerResponse.State == BaseServerResponse.ServerStates.Success)
                 {
-                    // ApplicationOnly registers the customer first to obtain a customer code.
-                    // CustomerOnly reuses the customer code the server returned.
+                    // NewCustomer registers the customer first to obtain a customer code.
+                    // CustomerExists reuses the customer code the server returned.
                     if (verifylicenseServerResponse.MethodState ==
-                        VerifyLicenseMethodStates.ApplicationOnly)
+                        VerifyLicenseMethodStates.NewCustomer)
                     {
                         StartProgressThread();
                         RegisterCustomerNewLicense();
@@ -300,7 +300,7 @@ namespace Ixvivik.ApplicationServicesClientUI
                         CheckLicenseClient(getLicenseServerResponse);
                     }
                     else if (verifylicenseServerResponse.MethodState ==
-                        VerifyLicenseMethodStates.CustomerOnly)
+                        VerifyLicenseMethodStates.CustomerExists)
                     {
                         StartProgressThread();
                         _AppInfo.CustomerCode = verifylicenseServerResponse.CustomerCode;

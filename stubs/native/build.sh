@@ -3,3 +3,4 @@
 set -e
 cd "$(dirname "$0")"
 gcc -shared -fPIC -O2 -o ptyshim.so ptyshim.c -ldl
+gcc -shared -fPIC -O2 -o libwininet.so wininet.c
