@@ -21,8 +21,10 @@ namespace Examples
                     return FeaturesExample.Run(rest);
                 case "report":
                     return ReportExample.Run(rest);
+                case "licence":
+                    return LicenceExample.Run(rest);
                 default:
-                    Console.WriteLine("Usage: Examples.exe <skins|features> [arguments]");
+                    Console.WriteLine("Usage: Examples.exe <skins|features|report|licence> [arguments]");
                     return 1;
             }
         }
