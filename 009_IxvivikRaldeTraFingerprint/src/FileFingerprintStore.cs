@@ -118,12 +118,13 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // The id must not contain the separator, or reading the name back would split it into
             // the wrong fields.
-            return String.Format(@"{0}\{1}{2}{3}{2}{4}"
+            return String.Format(@"{0}{5}{1}{2}{3}{2}{4}"
                 , Config.FingerprintStoreDirectory
                 , Fingerprint.Id
                 , Config.FingerprintStoreFileFieldSeparator
                 , (int)Fingerprint.FingerType
                 , Fingerprint.Qaulity
+                , Path.DirectorySeparatorChar
                 );
         }
         protected string GetFingerprintFilenameById(string Id)

@@ -21,6 +21,15 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
             RaldeTraLib.VerifyLicenseDetails();
         }
 
+        /// <summary>
+        /// Config is read from ConfigXml, a FutronicFingerprintServiceConfig.
+        /// </summary>
+        public FutronicFingerprintService(string ConfigXml)
+            : base("Futronic", RaldeTraLib.GetVersion())
+        {
+            Config = (FutronicFingerprintServiceConfig)XmlHelper.ReadXml(ConfigXml, typeof(FutronicFingerprintServiceConfig));
+        }
+
         public override bool Initialize()
         {
             FingprintStore = new FileFingerprintStore(Config.FileFingerprintStoreConfig);
