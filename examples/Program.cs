@@ -19,6 +19,8 @@ namespace Examples
                     return SkinsExample.Run(rest);
                 case "features":
                     return FeaturesExample.Run(rest);
+                case "fingerprint":
+                    return FingerprintExample.Run(rest);
                 default:
                     Console.WriteLine("Usage: Examples.exe <skins|features> [arguments]");
                     return 1;
