@@ -1,0 +1,160 @@
+using System;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+using Futronic.SDKHelper;
+using Ixvivik.RaldeTra;
+using Ixvivik.RaldeTra.Fingerprint;
+using Ixvivik.RaldeTra.Fingerprint.Futronic;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The fingerprint service (009) on the reader stand-in, whose finger is a static property:
+    /// these tests stay in this one class so that they run one after the other.
+    /// </summary>
+    public class FingerprintTests
+    {
+        private static readonly string Store = Path.Combine(Path.GetTempPath(), "apptracker-fingerprint-tests");
+        private static readonly string ConfigXml = "<FutronicFingerprintServiceConfig><FileFingerprintStoreConfig><FingerprintStoreDirectory>"
+            + Store + "</FingerprintStoreDirectory></FileFingerprintStoreConfig></FutronicFingerprintServiceConfig>";
+        private static readonly Random Fingers = new Random();
+
+        static FingerprintTests()
+        {
+            if (Directory.Exists(Store))
+                Directory.Delete(Store, true);
+        }
+
+        public FingerprintTests()
+        {
+            LicenseTestHelper.BeginBehindLicence(typeof(RaldeTraLib));
+        }
+
+        private static IFingerprintService NewService()
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            IFingerprintService service = new FutronicFingerprintService(ConfigXml);
+            Assert.True(service.Initialize());
+            return service;
+        }
+
+        private static byte[] NewFinger()
+        {
+            byte[] finger = new byte[64];
+            Fingers.NextBytes(finger);
+            return finger;
+        }
+
+        /// <summary>
+        /// Puts the finger on the reader, starts an operation and waits for what its completion
+        /// event hands to done.
+        /// </summary>
+        private static T Complete<T>(byte[] finger, Action<TaskCompletionSource<T>> start)
+        {
+            TaskCompletionSource<T> done = new TaskCompletionSource<T>();
+            FutronicSdkBase.Finger = finger;
+            start(done);
+            Assert.True(done.Task.Wait(TimeSpan.FromSeconds(20)), "no completion event");
+            return done.Task.Result;
+        }
+
+        private static IFingerprint EnrollAndSave(IFingerprintService service, byte[] finger, string id)
+        {
+            return Complete<IFingerprint>(finger, done =>
+            {
+                service.OnEnrollComplete += (print, error) => done.TrySetResult(print);
+                service.EnrollAndSaveFingerprint(id, FingerType.RightIndex);
+            });
+        }
+
+        private static IFingerprint Identify(IFingerprintService service, byte[] finger)
+        {
+            return Complete<IFingerprint>(finger, done =>
+            {
+                service.OnIdentifyComplete += (print, error) => done.TrySetResult(print);
+                service.IdentifyFingerprint();
+            });
+        }
+
+        private static bool Verify(IFingerprintService service, byte[] finger, string id)
+        {
+            return Complete<bool>(finger, done =>
+            {
+                service.OnVerifyComplete += (verifyId, print, error) => done.TrySetResult(verifyId == id && print != null && error == null);
+                service.VerifiyFingerprint(id);
+            });
+        }
+
+        [Fact]
+        public void EnrolledFingerIsIdentifiedAndVerified()
+        {
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            IFingerprintService service = FingerprintServiceFactory.GetFingerprintService(ConfigXml);
+            service.Initialize();
+            byte[] finger = NewFinger();
+
+            IFingerprint enrolled = EnrollAndSave(service, finger, "fptest-alice");
+            Assert.Equal(finger, enrolled.TemplateBytes);
+            Assert.Equal("fptest-alice", Identify(service, finger)?.Id);
+            Assert.True(Verify(service, finger, "fptest-alice"));
+        }
+
+        [Fact]
+        public void ADifferentFingerIsNeitherIdentifiedNorVerified()
+        {
+            IFingerprintService service = NewService();
+            EnrollAndSave(service, NewFinger(), "fptest-bob");
+            byte[] other = NewFinger();
+
+            Assert.Null(Identify(service, other));
+            Assert.False(Verify(service, other, "fptest-bob"));
+        }
+
+        [Fact]
+        public void VerifyOfAnUnknownIdFails()
+        {
+            IFingerprintService service = NewService();
+            Assert.Throws<Exception>(() => service.VerifiyFingerprint("fptest-nobody"));
+            Assert.False(service.IsVerifyingFingerprint());
+        }
+
+        [Fact]
+        public void NoFingerIsAFatalDeviceErrorAndTheEnrolmentFails()
+        {
+            IFingerprintService service = NewService();
+            Exception fatal = null;
+            ManualResetEventSlim fatalRaised = new ManualResetEventSlim();
+            service.OnFatalException += e => { fatal = e; fatalRaised.Set(); };
+
+            Environment.SetEnvironmentVariable("FUTRONIC_FINGER_FILE", null);
+            Exception error = Complete<Exception>(null, done =>
+            {
+                service.OnEnrollComplete += (print, e) => done.TrySetResult(print == null ? e : null);
+                service.EnrollAndSaveFingerprint("fptest-carol");
+            });
+            Assert.NotNull(error);
+            Assert.True(fatalRaised.Wait(TimeSpan.FromSeconds(20)));
+            Assert.Equal(error.Message, fatal.Message);
+            Assert.False(service.IsEnrollingFingerprint());
+            Assert.False(service.FingprintStore.FingerprintExists("fptest-carol"));
+        }
+
+        [Fact]
+        public void FileStoreSavesFindsGetsAndDeletesATemplate()
+        {
+            FileFingerprintStore store = new FileFingerprintStore(new FileFingerprintStoreConfig { FingerprintStoreDirectory = Store });
+            FingerprintData print = new FingerprintData { Id = "fptest-dave", FingerType = FingerType.LeftThumb, Qaulity = 7, TemplateBytes = NewFinger() };
+
+            Assert.True(store.SaveFingerprint(print));
+            Assert.True(store.FingerprintExists("fptest-dave"));
+            IFingerprint read = store.GetFingerprint("fptest-dave");
+            Assert.Equal(new object[] { "fptest-dave", FingerType.LeftThumb, 7 }, new object[] { read.Id, read.FingerType, read.Qaulity });
+            Assert.Equal(print.TemplateBytes, read.TemplateBytes);
+            Assert.True(store.DeleteFingerprint("fptest-dave"));
+            Assert.False(store.FingerprintExists("fptest-dave"));
+            Assert.Null(store.GetFingerprint("fptest-dave"));
+        }
+    }
+}
