@@ -23,8 +23,10 @@ namespace Examples
                     return ReportExample.Run(rest);
                 case "licence":
                     return LicenceExample.Run(rest);
+                case "fingerprint":
+                    return FingerprintExample.Run(rest);
                 default:
-                    Console.WriteLine("Usage: Examples.exe <skins|features|report|licence> [arguments]");
+                    Console.WriteLine("Usage: Examples.exe <skins|features|report|licence|fingerprint> [arguments]");
                     return 1;
             }
         }

@@ -8,6 +8,16 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>
+    /// RunApp reads the name of every process; under Mono a process that ends meanwhile makes
+    /// that read throw, so this runs alone, not beside tests that start and stop processes.
+    /// </summary>
+    [CollectionDefinition("Processes", DisableParallelization = true)]
+    public class ProcessesCollection
+    {
+    }
+
+    [Collection("Processes")]
     public class CheckRunAppTests
     {
         [Fact]
