@@ -245,9 +245,9 @@ namespace AppTrackerCallerIDService
         if (eventData.Trim().ToLower().IndexOf("nmbr") >= 0)
         {
           string number;
-          // Matches an optional bracketed 3 digits, 3 more, then 5, with optional dashes or
-          // spaces. For example, "0123-4567899" matches as "0123-4567899".
-          var regExp = @"\(?\d{3}\)?-? *\d{3}-? *-?\d{5}";
+          // Matches an optional bracketed 3 to 5 digits, 3 or 4 more, then 3 to 5, with optional
+          // dashes or spaces. For example, "0123-4567899" matches as "0123-4567899".
+          var regExp = @"\(?\d{3,5}\)?-? *\d{3,4}-? *-?\d{3,5}";
           try
           {
             var rx = new System.Text.RegularExpressions.Regex(regExp);

@@ -80,6 +80,9 @@ namespace AppTrackerCallerIDService.Listeners
         if(!_serialPort.IsOpen) _serialPort.Open();
 
         _serialPort.DataReceived += sp_DataReceived;
+        // Mono never raises DataReceived, so there the open port is polled instead.
+        if (Type.GetType("Mono.Runtime") != null)
+          new Thread(PollPort) { IsBackground = true }.Start(_serialPort);
         _comPort = COMPort;
 
         // now send the activation string to the com port
@@ -112,6 +115,25 @@ namespace AppTrackerCallerIDService.Listeners
       Thread.Sleep(500);
       string val = _serialPort.ReadExisting();
       si_DataReceived(val);
+    }
+
+    private void PollPort(object port)
+    {
+      var serialPort = (SerialPort)port;
+      try
+      {
+        while (serialPort.IsOpen)
+        {
+          if (serialPort.BytesToRead > 0)
+            sp_DataReceived(serialPort, null);
+          Thread.Sleep(100);
+        }
+      }
+      catch (Exception ex)
+      {
+        // The port was closed while it was being read.
+        Logger.Debug("PollPort() stopped: " + ex.Message);
+      }
     }
 
     private void si_DataReceived(string data)

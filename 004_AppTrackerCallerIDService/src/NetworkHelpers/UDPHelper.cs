@@ -79,9 +79,9 @@ namespace AppTrackerCallerIDService.NetworkHelpers
     {
       try
       {
-          // Broadcasts to every host on the local segment. It uses InboundPort as the destination;
-          // OutboundPort is never used when sending.
-          _udpSend.Connect("255.255.255.255", _inboundPort);
+          // Sends to the UDPTargetAddress setting (by default a broadcast to every host on the local
+          // segment). It uses InboundPort as the destination; OutboundPort is never used when sending.
+          _udpSend.Connect(Properties.Settings.Default.UDPTargetAddress, _inboundPort);
           Byte[] sendBytes = Encoding.ASCII.GetBytes(message);
           _udpSend.Send(sendBytes, sendBytes.Length);
           Logger.Debug("UDP message sent: " + message);
