@@ -22,6 +22,7 @@ namespace Devices
             {
                 switch (args[0])
                 {
+                    case "modem": return Modem.Run(port, options);
                     default:
                         Console.WriteLine("Unknown device: " + args[0]);
                         return 1;
