@@ -124,6 +124,29 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void PortIsReopenedOnceTheLineHasBeenQuietForTenSeconds()
+        {
+            CallerIDService service = StartService(line.AppPort, "AT+VCID=1\r");
+            try
+            {
+                FieldInfo portField = typeof(SerialListener).GetField("_serialPort", BindingFlags.NonPublic | BindingFlags.Instance);
+                object listener = typeof(CallerIDService).GetField("_sl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
+                object port = portField.GetValue(listener);
+                line.Call("07700-900123");
+                line.Receive();
+                Stopwatch quiet = Stopwatch.StartNew();
+                while (portField.GetValue(listener) == port && quiet.Elapsed.TotalSeconds < 30)
+                    Thread.Sleep(200);
+                Assert.NotSame(port, portField.GetValue(listener));
+                Assert.True(quiet.Elapsed.TotalSeconds >= 8, "reopened before the line went quiet");
+            }
+            finally
+            {
+                Close(service);
+            }
+        }
+
         [Theory]
         [InlineData("0123-4567899")]
         [InlineData("01234-567890")]

@@ -27,7 +27,8 @@ namespace AppTrackerCallerIDService
     /// is reopened only after the line has gone quiet.
     /// </summary>
     private DateTime _lastRing = DateTime.Now;
-    private System.Windows.Forms.Timer _ringTimer = new System.Windows.Forms.Timer();
+    // Started from the serial port's thread, which has no message loop, so it ticks on the pool.
+    private System.Timers.Timer _ringTimer = new System.Timers.Timer();
     public static string LogDirectory = "Logs";
 
     protected const string TEST_MENU = "Test";
@@ -80,7 +81,7 @@ namespace AppTrackerCallerIDService
       // The timer ticks every 10000 ms, which matches the 10 second threshold checked in the tick
       // handler.
       _ringTimer.Interval = 10000;
-      _ringTimer.Tick += _ringTimer_Tick;
+      _ringTimer.Elapsed += _ringTimer_Tick;
       _sl.PropertyChanged += _sl_PropertyChanged;
 
       _trayMenu = new ContextMenu();
