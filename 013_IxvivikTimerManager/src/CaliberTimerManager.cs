@@ -1,5 +1,4 @@
 using log4net;
-using Ixvivik.G2Bag;
 using Ixvivik.SerialPort;
 using System;
 using System.Collections;

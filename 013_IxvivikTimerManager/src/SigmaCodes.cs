@@ -26,6 +26,14 @@ namespace Ixvivik.TimerManager
 		public const char REG_CHAR = 'V';
 		public const char UNREG_CHAR = 'I';
 		public const char WRGREG_CHAR = 'E';
+		// The registration replies by the names SendRegPassword looks for.
+		public const char V = REG_CHAR;
+		public const char I = UNREG_CHAR;
+		public const char E = WRGREG_CHAR;
+		// Space, colon and comma of the registration request "D :reg,password".
+		public const char H32_SP = ' ';
+		public const char H32_CO = ':';
+		public const char H32_CM = ',';
 
 		/// <summary>
 		/// Each CTRL_x holds the ASCII control character of the same name. For example, CTRL_B is

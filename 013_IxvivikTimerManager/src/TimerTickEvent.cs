@@ -19,6 +19,26 @@ namespace Ixvivik.TimerManager
         public int StartDelay;
         public int StartCoolDown;
 
+        /// <summary>
+        /// Time is the phase now counting down: the delay, then the run, then the cool-down.
+        /// </summary>
+        public TimerTickEvent(string timerId, Timer.TimerStatus status, int runTimeSecs, int delayTimeSecs, int coolDownSecs, int startTime, int startDelay, int startCoolDown)
+        {
+            TimerId = timerId;
+            Status = status;
+            RunTimeSecs = runTimeSecs;
+            DelayTimeSecs = delayTimeSecs;
+            CoolDownSecs = coolDownSecs;
+            TimeSecs = delayTimeSecs > 0 ? delayTimeSecs : runTimeSecs > 0 ? runTimeSecs : coolDownSecs;
+            RunTime = ConvertTimeToString(runTimeSecs);
+            DelayTime = ConvertTimeToString(delayTimeSecs);
+            CoolDownTime = ConvertTimeToString(coolDownSecs);
+            Time = ConvertTimeToString(TimeSecs);
+            StartTime = startTime;
+            StartDelay = startDelay;
+            StartCoolDown = startCoolDown;
+        }
+
         /**
          * Converts an amount of seconds to a time string.
          * Even seconds displays a point, odd seconds a colon
@@ -79,4 +99,8 @@ namespace Ixvivik.TimerManager
             CoolDownSecs = coolDownTime;
         }
     }
+
+    public delegate void TimerStatusChangeEventHandler(TimerStatusChangeEvent evt);
+
+    public delegate void TimerTickEventHandler(TimerTickEvent evt);
 }

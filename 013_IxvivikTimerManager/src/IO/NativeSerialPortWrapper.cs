@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.IO.Ports;
+using Ixvivik.SerialPort;
+
+namespace Ixvivik.TimerManager.IO
+{
+    /// <summary>
+    /// The port straight through System.IO.Ports (TimerManager.UseNativePort). A reply is what
+    /// arrives within the total read timeout, ended by a pause of the interval timeout.
+    /// </summary>
+    public class NativeSerialPortWrapper : ISerialPortWrapper
+    {
+        private System.IO.Ports.SerialPort _port = null;
+        private int _interval;
+
+        public bool Init(string COMPort, COMPortParams paramz)
+        {
+            Dispose();
+            _port = new System.IO.Ports.SerialPort(COMPort, (int)paramz.BaudRate,
+                paramz.Parity == COMPortParams.PARITY ? Parity.Even : Parity.None, paramz.DataBits, (StopBits)paramz.StopBits);
+            _port.ReadTimeout = paramz.TimeOuts.ReadTotalTimeoutConstant;
+            _port.WriteTimeout = paramz.TimeOuts.WriteTotalTimeoutConstant;
+            _port.Open();
+            _interval = paramz.TimeOuts.ReadIntervalTimeout;
+            return true;
+        }
+
+        public bool Send(byte[] bytes)
+        {
+            if (_port == null || !_port.IsOpen)
+                return false;
+            _port.Write(bytes, 0, bytes.Length);
+            return true;
+        }
+
+        public byte[] ReceiveBytes()
+        {
+            if (_port == null || !_port.IsOpen)
+                return null;
+            List<byte> reply = new List<byte>();
+            try
+            {
+                // The first byte may take the whole read timeout; later ones must follow within
+                // the interval.
+                reply.Add((byte)_port.ReadByte());
+                DateTime end = DateTime.Now.AddMilliseconds(_port.ReadTimeout);
+                while (DateTime.Now < end)
+                {
+                    System.Threading.Thread.Sleep(_interval);
+                    if (_port.BytesToRead == 0)
+                        break;
+                    byte[] more = new byte[_port.BytesToRead];
+                    reply.AddRange(new ArraySegment<byte>(more, 0, _port.Read(more, 0, more.Length)));
+                }
+            }
+            catch (TimeoutException)
+            {
+                return null;
+            }
+            return reply.ToArray();
+        }
+
+        public void Dispose()
+        {
+            if (_port != null)
+            {
+                _port.Close();
+                _port = null;
+            }
+        }
+    }
+}
