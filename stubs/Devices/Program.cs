@@ -22,6 +22,8 @@ namespace Devices
             {
                 switch (args[0])
                 {
+                    case "tmax":
+                        return TMax.Run(port, options);
                     default:
                         Console.WriteLine("Unknown device: " + args[0]);
                         return 1;
