@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Ixvivik.TimerManager;
+using Xunit;
+using Timer = Ixvivik.TimerManager.Timer;
+
+namespace Tests
+{
+    /// <summary>
+    /// Runs alone: its stand-in processes come and go, which other parts' process scans must not meet.
+    /// </summary>
+    [CollectionDefinition("Timer managers", DisableParallelization = true)]
+    public class TimerManagersCollection
+    {
+    }
+
+    /// <summary>
+    /// The timer managers against the TMax console stand-in on a pty. The managers share static
+    /// state (active timers), so every test of them is in this one collection.
+    /// </summary>
+    [Collection("Timer managers")]
+    public class TimerManagerTests
+    {
+        private readonly ConcurrentQueue<TimerStatusChangeEvent> _statuses = new ConcurrentQueue<TimerStatusChangeEvent>();
+        private readonly ConcurrentQueue<TimerTickEvent> _ticks = new ConcurrentQueue<TimerTickEvent>();
+
+        public TimerManagerTests()
+        {
+            LicenseTestHelper.BeginBehindLicence(typeof(TimerManagerLib));
+            Type helper = typeof(TimerManager).Assembly.GetType("Ixvivik.TimerManager.TimerManagerHelper");
+            foreach (string table in new[] { "ActiveTimerList", "ActiveTimerTimes" })
+                helper.GetField(table, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
+
+        public static string PropertiesFile(string port, params string[] lines)
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllLines(file, new[] { "Type=TMaxTimerManager", "TimerManager.PortOverride=" + port, "Timer.ThreadSleepTime=200",
+                "Timer.MinimumMinutes=2", "Timer.MaximumMinutes=30" }.Concat(lines));
+            return file;
+        }
+
+        private TimerManager Start(SerialDevice device, params string[] lines)
+        {
+            TimerManager manager = TimerManager.CreateInstance(new PropertiesConfig(PropertiesFile(device.AppPort, lines)));
+            Assert.True(manager.Start());
+            manager.OnTimerStatusChangeEvent += _statuses.Enqueue;
+            manager.OnTimerTickEvent += _ticks.Enqueue;
+            return manager;
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 300 && !condition(); i++)
+                Thread.Sleep(100);
+            Assert.True(condition());
+        }
+
+        private bool Seen(string timerId, params Timer.TimerStatus[] statuses)
+        {
+            int next = 0;
+            foreach (TimerStatusChangeEvent e in _statuses)
+                if (next < statuses.Length && e.TimerId == timerId && e.Status == statuses[next])
+                    next++;
+            return next == statuses.Length;
+        }
+
+        private void StartABedAndStopIt(TimerManager manager, Timer.TimerStatus afterStop)
+        {
+            Assert.True(manager.StartTimer("0", 2, 0));
+            WaitFor(() => Seen("0", Timer.TimerStatus.Running));
+            Assert.Equal(Timer.TimerStatus.Running, manager.GetStatus("0"));
+            Assert.InRange(manager.GetSeconds("0", true), 100, 120);
+            WaitFor(() => _ticks.Any(t => t.TimerId == "0" && t.Status == Timer.TimerStatus.Running && t.RunTimeSecs < 120));
+            TimerTickEvent tick = _ticks.Last();
+            Assert.Equal(TimerTickEvent.ConvertTimeToString(tick.RunTimeSecs), tick.Time);
+            Assert.True(manager.StopTimer("0"));
+            WaitFor(() => Seen("0", Timer.TimerStatus.Running, afterStop));
+        }
+
+        [Fact]
+        public void DetectsATMaxConsoleListsItsBedsAndStartsAndStopsOne()
+        {
+            using (SerialDevice device = new SerialDevice("tmax", "beds=2", "clean=5"))
+            {
+                TimerManager manager = Start(device, "Timer.DirtyBed=1", "Timer.AllowStopOnRunning=true");
+                try
+                {
+                    Assert.IsType<TMaxTimerManager>(manager);
+                    Assert.Equal(new[] { "Timer1", "Timer2" }, manager.GetTimers(true).Select(t => t.TimerName));
+                    // Stopped, the bed is dirty until cleaned, then ready and no longer active.
+                    StartABedAndStopIt(manager, Timer.TimerStatus.DirtyBed);
+                    WaitFor(() => Seen("0", Timer.TimerStatus.Running, Timer.TimerStatus.DirtyBed, Timer.TimerStatus.Ready));
+                    WaitFor(() => !manager.IsTimerSet("0"));
+                }
+                finally
+                {
+                    manager.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void TheAsyncManagerForwardsCallsAndEvents()
+        {
+            using (SerialDevice device = new SerialDevice("tmax", "beds=1"))
+            {
+                TimerManager manager = Start(device, "TimerManager.UseAsyncPort=true", "Timer.SkipSetConfig=true", "Timer.AllowStopOnRunning=true");
+                try
+                {
+                    Assert.IsType<AsyncTimerManager>(manager);
+                    Assert.Single(manager.GetTimers(true));
+                    StartABedAndStopIt(manager, Timer.TimerStatus.Stopped);
+                }
+                finally
+                {
+                    manager.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void StartsAndStopsFollowTheMinutesBusyBedsAndAllowKeys()
+        {
+            using (SerialDevice device = new SerialDevice("tmax", "beds=2"))
+            {
+                TimerManager manager = Start(device, "Timer.SkipSetConfig=true", "Timer.AllowStopOnDelay=true");
+                try
+                {
+                    manager.GetTimers(true);
+                    Assert.False(manager.StartTimer("0", 1, 0));
+                    Assert.False(manager.StartTimer("0", 31, 0));
+                    Assert.True(manager.StartTimer("0", 5, 0));
+                    Assert.False(manager.StartTimer("0", 5, 0));
+                    Assert.True(manager.StartTimer("0", 5, 0, true));
+                    Assert.True(manager.StartTimer("1", 5, 1));
+                    WaitFor(() => Seen("0", Timer.TimerStatus.Running) && Seen("1", Timer.TimerStatus.Delay));
+                    Assert.False(manager.CanStopTimer("0"));
+                    Assert.False(manager.StopTimer("0"));
+                    Assert.True(manager.CanStopTimer("0", true));
+                    Assert.True(manager.CanStopTimer("1"));
+                }
+                finally
+                {
+                    manager.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void AMissingRequiredKeyStopsCreateInstance()
+        {
+            string file = PropertiesFile("/dev/null");
+            File.WriteAllLines(file, File.ReadAllLines(file).Where(l => !l.StartsWith("Timer.MaximumMinutes")));
+            Exception e = Assert.ThrowsAny<Exception>(() => TimerManager.CreateInstance(new PropertiesConfig(file)));
+            Assert.Equal("error loading config", e.Message);
+        }
+
+        [Fact]
+        public void WithoutALicenceNoManagerIsMade()
+        {
+            AppDomain domain = AppDomain.CreateDomain("timers-without-licence", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                NoLicence probe = (NoLicence)domain.CreateInstanceAndUnwrap(typeof(NoLicence).Assembly.FullName, typeof(NoLicence).FullName);
+                Assert.Equal("TypeInitializationException: License is not set.", probe.CreateInstance(PropertiesFile("/dev/null")));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        public class NoLicence : MarshalByRefObject
+        {
+            public string CreateInstance(string file)
+            {
+                try
+                {
+                    TimerManager.CreateInstance(new PropertiesConfig(file));
+                    return null;
+                }
+                catch (Exception e)
+                {
+                    return e.GetType().Name + ": " + e.InnerException?.Message;
+                }
+            }
+        }
+    }
+}
