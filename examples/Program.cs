@@ -17,6 +17,8 @@ namespace Examples
             {
                 case "skins":
                     return SkinsExample.Run(rest);
+                case "timers":
+                    return TimersExample.Run(rest);
                 default:
                     Console.WriteLine("Usage: Examples.exe <skins> [arguments]");
                     return 1;
