@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Ixvivik.SerialPort;
+using Ixvivik.SerialPort.SerialPortHelper;
 using Ixvivik.TimerManager;
 using Xunit;
 using Timer = Ixvivik.TimerManager.Timer;
@@ -105,11 +107,12 @@ namespace Tests
         }
 
         [Fact]
-        public void TheAsyncManagerForwardsCallsAndEvents()
+        public void TheAsyncManagerForwardsCallsAndEventsOverTheNativePort()
         {
             using (SerialDevice device = new SerialDevice("tmax", "beds=1"))
             {
-                TimerManager manager = Start(device, "TimerManager.UseAsyncPort=true", "Timer.SkipSetConfig=true", "Timer.AllowStopOnRunning=true");
+                TimerManager manager = Start(device, "TimerManager.UseAsyncPort=true", "TimerManager.UseNativePort=true", "Timer.SkipSetConfig=true",
+                    "Timer.AllowStopOnRunning=true");
                 try
                 {
                     Assert.IsType<AsyncTimerManager>(manager);
@@ -148,6 +151,18 @@ namespace Tests
                 {
                     manager.Stop();
                 }
+            }
+        }
+
+        [Fact]
+        public void TheSerialHelperSendsARequestAndReadsTheWholeReply()
+        {
+            using (SerialDevice device = new SerialDevice("tmax", "beds=3"))
+            {
+                byte[] reply = SerialPortHelper.SendReceiveRequest(device.AppPort, new byte[] { 0x2A, 0, 0, 0x84, 0xB1, 0, 0x77, 0xBC }, new COMPortParams());
+                Assert.Equal(new byte[] { 0x2A, 0, 0, 0x84, 0xB1, 0, 0, 0, 0 }, reply);
+                // Bytes that begin no frame go unanswered.
+                Assert.Null(SerialPortHelper.SendReceiveRequest(device.AppPort, new byte[] { 1 }, new COMPortParams()));
             }
         }
 

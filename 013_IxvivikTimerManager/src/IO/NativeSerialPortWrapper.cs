@@ -47,11 +47,11 @@ namespace Ixvivik.TimerManager.IO
                 DateTime end = DateTime.Now.AddMilliseconds(_port.ReadTimeout);
                 while (DateTime.Now < end)
                 {
+                    while (_port.BytesToRead > 0)
+                        reply.Add((byte)_port.ReadByte());
                     System.Threading.Thread.Sleep(_interval);
                     if (_port.BytesToRead == 0)
                         break;
-                    byte[] more = new byte[_port.BytesToRead];
-                    reply.AddRange(new ArraySegment<byte>(more, 0, _port.Read(more, 0, more.Length)));
                 }
             }
             catch (TimeoutException)
