@@ -33,6 +33,12 @@ namespace Tests
         public TimerManagerTests()
         {
             LicenseTestHelper.BeginBehindLicence(typeof(TimerManagerLib));
+            ForgetActiveTimers();
+        }
+
+        /// <summary>Empties the managers' process-wide tables of active timers.</summary>
+        public static void ForgetActiveTimers()
+        {
             Type helper = typeof(TimerManager).Assembly.GetType("Ixvivik.TimerManager.TimerManagerHelper");
             foreach (string table in new[] { "ActiveTimerList", "ActiveTimerTimes" })
                 helper.GetField(table, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -48,7 +54,9 @@ namespace Tests
 
         private TimerManager Start(SerialDevice device, params string[] lines)
         {
-            TimerManager manager = TimerManager.CreateInstance(new PropertiesConfig(PropertiesFile(device.AppPort, lines)));
+            string file = PropertiesFile(device.AppPort, lines);
+            TimerManager manager = TimerManager.CreateInstance(new PropertiesConfig(file));
+            File.Delete(file);
             Assert.True(manager.Start());
             manager.OnTimerStatusChangeEvent += _statuses.Enqueue;
             manager.OnTimerTickEvent += _ticks.Enqueue;
