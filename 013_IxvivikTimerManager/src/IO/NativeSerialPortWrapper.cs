@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO.Ports;
 using Ixvivik.SerialPort;
 
 namespace Ixvivik.TimerManager.IO
@@ -17,8 +16,8 @@ namespace Ixvivik.TimerManager.IO
         public bool Init(string COMPort, COMPortParams paramz)
         {
             Dispose();
-            _port = new System.IO.Ports.SerialPort(COMPort, (int)paramz.BaudRate,
-                paramz.Parity == COMPortParams.PARITY ? Parity.Even : Parity.None, paramz.DataBits, (StopBits)paramz.StopBits);
+            SerialPortWrapper.Dcb dcb = new SerialPortWrapper.Dcb(paramz);
+            _port = new System.IO.Ports.SerialPort(COMPort, dcb.BaudRate, dcb.Parity, dcb.DataBits, dcb.StopBits);
             _port.ReadTimeout = paramz.TimeOuts.ReadTotalTimeoutConstant;
             _port.WriteTimeout = paramz.TimeOuts.WriteTotalTimeoutConstant;
             _port.Open();
