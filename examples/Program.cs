@@ -25,8 +25,10 @@ namespace Examples
                     return LicenceExample.Run(rest);
                 case "fingerprint":
                     return FingerprintExample.Run(rest);
+                case "timers":
+                    return TimersExample.Run(rest);
                 default:
-                    Console.WriteLine("Usage: Examples.exe <skins|features|report|licence|fingerprint> [arguments]");
+                    Console.WriteLine("Usage: Examples.exe <skins|features|report|licence|fingerprint|timers> [arguments]");
                     return 1;
             }
         }

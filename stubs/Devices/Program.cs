@@ -23,6 +23,8 @@ namespace Devices
                 switch (args[0])
                 {
                     case "modem": return Modem.Run(port, options);
+                    case "tmax":
+                        return TMax.Run(port, options);
                     default:
                         Console.WriteLine("Unknown device: " + args[0]);
                         return 1;
