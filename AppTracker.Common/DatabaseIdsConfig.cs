@@ -1,0 +1,10 @@
+namespace AppTracker.Common
+{
+    /// <summary>The company, site and terminal the database work is done for.</summary>
+    public class DatabaseIdsConfig
+    {
+        public int CompanyID;
+        public int ActiveSiteID;
+        public int TerminalID;
+    }
+}
