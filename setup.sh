@@ -23,3 +23,7 @@ fi
 mysql -e "CREATE USER IF NOT EXISTS 'apptracker'@'localhost' IDENTIFIED BY 'apptracker';
 GRANT ALL PRIVILEGES ON \`apptracker%\`.* TO 'apptracker'@'localhost';
 CREATE DATABASE IF NOT EXISTS apptracker;"
+
+# Mono's registry (~/.mono/registry): the Winlogon key Windows always has, which the utilities'
+# Options page opens.
+csharp -e 'Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\Winlogon").Close();'

@@ -19,6 +19,7 @@ namespace Tests
             string dir = NewBrandDirectory();
             BrandHelper.Initialize("AppTracker", dir);
             string name = BrandHelper.BRAND_CONFIG_PATH + "ApplicationNameConfig.xml";
+            Assert.StartsWith("<ApplicationNameConfig>", BrandHelper.GetBrandFileContent(name));
             File.WriteAllText(dir + name, "<FromDisk/>");
             Assert.Equal("<FromDisk/>", BrandHelper.GetBrandFileContent(name));
         }
