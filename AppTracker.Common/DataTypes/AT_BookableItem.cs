@@ -12,11 +12,11 @@ namespace AppTracker.Common.DataTypes
         public string Description;
         public string UserID;
         public bool Deleted;
-        public AT_Config Config;
+        public AT_ObjectConfig Config;
 
         public AT_BookableItem()
         {
-            Config = new AT_Config(() => BookableID);
+            Config = new AT_ObjectConfig(() => BookableID);
         }
     }
 

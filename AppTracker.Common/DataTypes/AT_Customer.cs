@@ -32,11 +32,11 @@ namespace AppTracker.Common.DataTypes
         public string CustomerSourceReference;
         public bool IsMultiSiteShared;
         public bool Deleted;
-        public AT_Config Config;
+        public AT_ObjectConfig Config;
 
         public AT_Customer()
         {
-            Config = new AT_Config(() => CustomerID);
+            Config = new AT_ObjectConfig(() => CustomerID);
         }
     }
 }

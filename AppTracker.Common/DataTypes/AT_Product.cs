@@ -31,11 +31,11 @@ namespace AppTracker.Common.DataTypes
         public DateTime ExpiryDate;
         public bool IsMultiSiteShared;
         public bool Deleted;
-        public AT_Config Config;
+        public AT_ObjectConfig Config;
 
         public AT_Product()
         {
-            Config = new AT_Config(() => ProductID);
+            Config = new AT_ObjectConfig(() => ProductID);
         }
 
         /// <summary>The product type named in an export ("Retail", "Bookable", "Minutes"); any other name throws.</summary>

@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Xml.Serialization;
 
 namespace AppTracker.Common.DataTypes
 {
@@ -7,12 +9,12 @@ namespace AppTracker.Common.DataTypes
     /// The setting objects of one product, customer or bookable item. SaveConfig stores each as
     /// XML under its owner's ID and its type name, replacing the one stored before.
     /// </summary>
-    public class AT_Config
+    public class AT_ObjectConfig
     {
         private readonly Func<string> _ownerID;
         private readonly List<object> _configs = new List<object>();
 
-        public AT_Config(Func<string> ownerID)
+        public AT_ObjectConfig(Func<string> ownerID)
         {
             _ownerID = ownerID;
         }
@@ -20,6 +22,16 @@ namespace AppTracker.Common.DataTypes
         public void AddConfig(object config)
         {
             _configs.Add(config);
+        }
+
+        public void SaveConfig()
+        {
+            foreach (object config in _configs)
+            {
+                StringWriter writer = new StringWriter();
+                new XmlSerializer(config.GetType()).Serialize(writer, config);
+                AppTrackerDatabaseHelper.Instance.SaveObjectConfig(_ownerID(), config.GetType().Name, writer.ToString());
+            }
         }
     }
 }
