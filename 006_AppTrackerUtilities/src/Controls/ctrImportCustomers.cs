@@ -7,9 +7,6 @@ using System.Windows.Forms;
 
 using AppTracker.Common.DataTypes;
 using AppTracker.Common.Config;
-using AppTracker.Common.PaymentProviders;
-using AppTracker.Common.LocalisationProviders;
-using AppTracker.Common.StockProviders;
 using AppTracker.Common.Helpers;
 
 using AppTrackerUtilities.Helpers;

@@ -8,7 +8,6 @@ using AppTracker.Common;
 using AppTracker.Common.Config;
 using AppTracker.Common.DataTypes;
 using AppTracker.Common.Helpers;
-using TouchScreenGUI.Ixvivik.Components;
 
 namespace AppTrackerUtilities.Controls
 {
