@@ -4,6 +4,8 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>BrandHelper's settings are static and the utilities' start-up sets them too.</summary>
+    [Collection(UtilitiesFixture.Collection)]
     public class BrandTests
     {
         private static string NewBrandDirectory()

@@ -6,6 +6,7 @@ using AppTracker.Common;
 using AppTracker.Common.Config;
 using AppTrackerUtilities;
 using AppTrackerUtilities.Controls;
+using Ixvivik.TouchScreenGUI;
 using Microsoft.Win32;
 using Xunit;
 
@@ -72,6 +73,13 @@ namespace Tests
             // A database that has tables is left as it is.
             AppTrackerConfigHelper.SetupDatabase();
             Assert.Single(UtilitiesFixture.Sql("SELECT UserID FROM AT_User").Rows);
+        }
+
+        [Fact]
+        public void TouchScreenLibraryRefusesThePlaceholderKeyAndStaysLocked()
+        {
+            Assert.Equal("Not a valid Key", Assert.Throws<Exception>(() => TouchScreenLib.VerifyLicense("YOUR_TOUCHSCREEN_LICENSE_KEY")).Message);
+            Assert.Equal("Invalid License", Assert.Throws<Exception>(() => TouchScreenLib.Initialize("Default")).Message);
         }
 
         [Fact]
