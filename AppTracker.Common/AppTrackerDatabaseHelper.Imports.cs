@@ -31,13 +31,14 @@ namespace AppTracker.Common
         public AT_ProductCategory GetFixedProductCategoryByCodeAndType(string categoryCode, bool bookable)
         {
             return ReadObjects<AT_ProductCategory>("SELECT * FROM AT_ProductCategory WHERE CategoryCode = @Code AND Bookable = @Bookable AND CategoryType = @Type " +
-                "ORDER BY ParentCategory IS NOT NULL, EntryDate LIMIT 1",
+                "ORDER BY ParentCategory IS NOT NULL, Description LIMIT 1",
                 new Dictionary<string, object> { { "@Code", categoryCode }, { "@Bookable", bookable }, { "@Type", ProductCategoryType.HardCoded.ToString() } }).FirstOrDefault();
         }
 
+        /// <summary>The categories, the top-level (fixed) ones first.</summary>
         public List<AT_ProductCategory> GetProductCategories()
         {
-            return ReadObjects<AT_ProductCategory>("SELECT * FROM AT_ProductCategory ORDER BY Description", null);
+            return ReadObjects<AT_ProductCategory>("SELECT * FROM AT_ProductCategory ORDER BY ParentCategory IS NOT NULL, Description", null);
         }
 
         public List<AT_Product> GetProductsByProductType(ProductType productType)

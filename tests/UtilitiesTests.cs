@@ -21,7 +21,7 @@ namespace Tests
         }
 
         /// <summary>Shows a control on a form of its own, as the main window's tab does.</summary>
-        private static Form Show(Control control)
+        internal static Form Show(Control control)
         {
             Form form = new Form();
             form.Controls.Add(control);
@@ -30,13 +30,13 @@ namespace Tests
             return form;
         }
 
-        private static T Find<T>(Control parent, string name) where T : Control
+        internal static T Find<T>(Control parent, string name) where T : Control
         {
             return (T)parent.Controls.Find(name, true).Single();
         }
 
         /// <summary>Clicks a button, answering the message boxes it shows.</summary>
-        private static void Click(Button button, DialogResult answer)
+        internal static void Click(Button button, DialogResult answer)
         {
             using (Timer timer = new Timer { Interval = 50 })
             {
@@ -50,7 +50,7 @@ namespace Tests
             }
         }
 
-        private static string[] Items(ComboBox box) => box.Items.Cast<object>().Select(i => i.ToString()).ToArray();
+        internal static string[] Items(ComboBox box) => box.Items.Cast<object>().Select(i => i.ToString()).ToArray();
 
         [Fact]
         public void StartUpFillsTheConfigAndIDsFromTheShippedFilesAndTheDatabase()
