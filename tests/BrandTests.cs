@@ -4,6 +4,8 @@ using Xunit;
 
 namespace Tests
 {
+    /// <summary>BrandHelper's settings are static and the utilities' start-up sets them too.</summary>
+    [Collection(UtilitiesFixture.Collection)]
     public class BrandTests
     {
         private static string NewBrandDirectory()
@@ -19,6 +21,7 @@ namespace Tests
             string dir = NewBrandDirectory();
             BrandHelper.Initialize("AppTracker", dir);
             string name = BrandHelper.BRAND_CONFIG_PATH + "ApplicationNameConfig.xml";
+            Assert.StartsWith("<ApplicationNameConfig>", BrandHelper.GetBrandFileContent(name));
             File.WriteAllText(dir + name, "<FromDisk/>");
             Assert.Equal("<FromDisk/>", BrandHelper.GetBrandFileContent(name));
         }
