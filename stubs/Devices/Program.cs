@@ -22,6 +22,10 @@ namespace Devices
             {
                 switch (args[0])
                 {
+                    case "sigma":
+                        return Sigma.Run(port, options);
+                    case "caliber":
+                        return Caliber.Run(port, options);
                     default:
                         Console.WriteLine("Unknown device: " + args[0]);
                         return 1;
