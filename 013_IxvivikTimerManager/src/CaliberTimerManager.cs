@@ -483,44 +483,44 @@ namespace Ixvivik.TimerManager
                     // The running/paused distinction passed to the converter depends on whether
                     // any minutes remain.
                     timer.CurrentStatus = CaliberTime.ConvertToTimerStatus(time, (time.Minutes > 0));
+                    // The fields hold seconds, as SetTimer and the status thread fill them.
+                    int seconds = (time.Minutes * 60) + time.Seconds;
                     logger.Debug("Time Update: Timer: " + timer.TimerId + ", Mode: " + time.Mode + ", Status: " + time.Status);
 
                     // ready or paused or stopped or running or coolDown
                     if (timer.CurrentStatus == Timer.TimerStatus.Delay)
                     {
                         timer.CurrentCoolDown = timer.StartCoolDown;
-                        // In this method time.Minutes is stored as is in fields that SetTimer
-                        // fills with seconds, so the units differ between the two paths.
-                        timer.CurrentDelay = time.Minutes;
+                        timer.CurrentDelay = seconds;
                         timer.CurrentTime = timer.StartTime;
                     }
                     else if (timer.CurrentStatus == Timer.TimerStatus.Running)
                     {
                         timer.CurrentCoolDown = timer.StartCoolDown;
                         timer.CurrentDelay = 0;
-                        timer.CurrentTime = time.Minutes;
+                        timer.CurrentTime = seconds;
                     }
                     else if (timer.CurrentStatus == Timer.TimerStatus.Paused)
                     {
                         timer.CurrentCoolDown = timer.StartCoolDown;
                         timer.CurrentDelay = 0;
-                        timer.CurrentTime = time.Minutes;
+                        timer.CurrentTime = seconds;
                     }
                     else if (timer.CurrentStatus == Timer.TimerStatus.Stopped)
                     {
-                        timer.CurrentCoolDown = time.Minutes;
+                        timer.CurrentCoolDown = seconds;
                         timer.CurrentDelay = 0;
                         timer.CurrentTime = 0;
                     }
                     else if (timer.CurrentStatus == Timer.TimerStatus.DirtyBed)
                     {
-                        timer.CurrentCoolDown = time.Minutes;
+                        timer.CurrentCoolDown = seconds;
                         timer.CurrentDelay = 0;
                         timer.CurrentTime = 0;
                     }
                     else if (timer.CurrentStatus == Timer.TimerStatus.CoolDown)
                     {
-                        timer.CurrentCoolDown = time.Minutes;
+                        timer.CurrentCoolDown = seconds;
                         timer.CurrentDelay = 0;
                         timer.CurrentTime = 0;
                     }
@@ -669,11 +669,11 @@ namespace Ixvivik.TimerManager
                     }
 
                     // In the forced path, only the active list is checked and the console is
-                    // queried directly. The value returned is minutes, not seconds.
+                    // queried directly; its minutes and seconds are returned as seconds.
                     CaliberTime time = GetTimeNStatus(Convert.ToInt32(timerId) + 1);
                     if (time != null)
                     {
-                        return time.Minutes;
+                        return (time.Minutes * 60) + time.Seconds;
                     }
                     else
                     {
@@ -1090,17 +1090,16 @@ namespace Ixvivik.TimerManager
                         if (TimerManagerHelper.ActiveTimerTimes.ContainsKey(timerId))
                             TimerManagerHelper.RemoveFromActiveTimerTimes(timerId);
 
-                        // The stored string is "run:delay:cooldown" in seconds. Example: 12 min, 0
-                        // delay, 3 min cool-down gives "720:0:180".
-                        TimerManagerHelper.AddToActiveTimerTimes(timerId, ((runTime * 60) + ":" + (_caliberConfig.DefaultDelay * 60) + ":" + (_caliberConfig.CoolDownMinutes * 60)));
+                        // The stored string is "run,delay,cooldown" in seconds. Example: 12 min, 0
+                        // delay, 3 min cool-down gives "720,0,180".
+                        TimerManagerHelper.AddToActiveTimerTimes(timerId, ((runTime * 60) + "," + (_caliberConfig.DefaultDelay * 60) + "," + (_caliberConfig.CoolDownMinutes * 60)));
 
                         _countDownTimer.Enabled = true;
                     }
 
                     lock (UPDATE_TIMERS_LOCK)
                     {
-                        // Start values are set in seconds, from minutes times 60. UpdateTimers
-                        // later overwrites the same fields with raw minutes.
+                        // Start values are set in seconds, from minutes times 60.
                         _timerList[remoteId].CurrentDelay = _caliberConfig.DefaultDelay * 60;
                         _timerList[remoteId].CurrentTime = runTime * 60;
                         _timerList[remoteId].StartTime = runTime * 60;

@@ -412,41 +412,43 @@ namespace Ixvivik.TimerManager
 					// The second argument says whether minutes remain, so the same status flag
 					// maps differently at zero minutes.
 					tmr.CurrentStatus = SigmaTime.ConvertToTimerStatus(time.Status, time.Minutes>0);
+					// The fields hold seconds, as SetTimer and the status thread fill them.
+					int seconds = time.Minutes * 60;
 					if(tmr.CurrentStatus == Timer.TimerStatus.Delay)
 					{
 						tmr.CurrentCoolDown=tmr.StartCoolDown;
-						tmr.CurrentDelay=time.Minutes;
+						tmr.CurrentDelay=seconds;
 						tmr.CurrentTime=tmr.StartTime;
 					}
 					else if(tmr.CurrentStatus == Timer.TimerStatus.Running)
 					{
 						tmr.CurrentCoolDown=tmr.StartCoolDown;
 						tmr.CurrentDelay=0;
-						tmr.CurrentTime=time.Minutes;
+						tmr.CurrentTime=seconds;
 					}
 					else if(tmr.CurrentStatus == Timer.TimerStatus.Paused)
 					{
 						tmr.CurrentCoolDown=tmr.StartCoolDown;
 						tmr.CurrentDelay=0;
-						tmr.CurrentTime=time.Minutes;
+						tmr.CurrentTime=seconds;
 					}
 					else if(tmr.CurrentStatus == Timer.TimerStatus.Stopped)
 					{
-						tmr.CurrentCoolDown=time.Minutes;
+						tmr.CurrentCoolDown=seconds;
 						tmr.CurrentDelay=0;
 						tmr.CurrentTime=0;
 					}
 					//Added to support the CoolDown time in the Sigma
 					else if(tmr.CurrentStatus == Timer.TimerStatus.DirtyBed)
 					{
-						tmr.CurrentCoolDown=time.Minutes;
+						tmr.CurrentCoolDown=seconds;
 						tmr.CurrentDelay=0;
 						tmr.CurrentTime=0;
 					}
 					//Added to support the CoolDown time in the Sigma
 					else if(tmr.CurrentStatus == Timer.TimerStatus.CoolDown)
 					{
-						tmr.CurrentCoolDown=time.Minutes;
+						tmr.CurrentCoolDown=seconds;
 						tmr.CurrentDelay=0;
 						tmr.CurrentTime=0;
 					}
@@ -590,9 +592,8 @@ namespace Ixvivik.TimerManager
 					SigmaTime time = GetTimeNStatus(Convert.ToInt32(timerId) + 1);
 					if(time != null)
 					{
-						// Returns the remaining minutes exactly as the console reports them, not
-						// converted to seconds.
-						return time.Minutes;
+						// The console reports whole minutes, returned as seconds.
+						return time.Minutes * 60;
 					} 
 					else 
 					{
