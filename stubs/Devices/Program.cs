@@ -22,6 +22,8 @@ namespace Devices
             {
                 switch (args[0])
                 {
+                    case "tmax":
+                        return TMax.Run(port, options);
                     case "sigma":
                         return Sigma.Run(port, options);
                     case "caliber":
