@@ -11,10 +11,10 @@ namespace Devices
     {
         private DateTime delayEnd, runEnd, coolEnd, cleanEnd;
 
-        /// <summary>A console's beds, as many as its "remotes" option says (4 if not given).</summary>
-        public static Bed[] Console(string[] options)
+        /// <summary>A console's beds, as many as its "beds" option says (4 if not given).</summary>
+        public static Bed[] ForConsole(string[] options)
         {
-            Bed[] beds = new Bed[int.Parse(DeviceOptions.Get(options, "remotes", "4"))];
+            Bed[] beds = new Bed[int.Parse(DeviceOptions.Get(options, "beds", "4"))];
             for (int i = 0; i < beds.Length; i++)
             {
                 beds[i] = new Bed();

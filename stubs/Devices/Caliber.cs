@@ -7,7 +7,7 @@
 // 2 running, 3 cool-down, bit 4 cleaning; minutes and seconds left in BCD), 0x03 starts a
 // remote for the minutes in the payload's second byte and 0x18 stops it (credit status 0 when
 // accepted, 1 when refused).
-// Options: reg, password, serial, remotes, and per bed the seconds of delay, cool and clean.
+// Options: reg, password, serial, beds, and per bed the seconds of delay, cool and clean.
 using System;
 using System.IO;
 
@@ -29,12 +29,13 @@ namespace Devices
             delay = int.Parse(DeviceOptions.Get(options, "delay", "0"));
             cool = int.Parse(DeviceOptions.Get(options, "cool", "0"));
             clean = int.Parse(DeviceOptions.Get(options, "clean", "0"));
-            beds = Bed.Console(options);
+            beds = Bed.ForConsole(options);
         }
 
         public static int Run(Stream port, string[] options)
         {
             Caliber console = new Caliber(options);
+            Console.WriteLine("Caliber console with " + console.beds.Length + " beds");
             while (true)
             {
                 byte[] header = Read(port, 4);

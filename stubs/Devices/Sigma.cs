@@ -6,7 +6,7 @@
 // status flags digit and two digits of minutes) and prints its stored options (ctrl-G with the
 // options password: the 84-byte block). ctrl-Q leaves computer mode. Errors are the codes 990
 // (no such remote or request) and 998 (not logged in, wrong password).
-// Options: id, password, serial, options (the options password), remotes, station, manual (the
+// Options: id, password, serial, options (the options password), beds, station, manual (the
 // manual control password), starttype, and per bed the seconds of pretime, fanrunon and lock.
 using System;
 using System.Collections.Generic;
@@ -38,12 +38,13 @@ namespace Devices
             preTime = int.Parse(DeviceOptions.Get(options, "pretime", "0"));
             fanRunOn = int.Parse(DeviceOptions.Get(options, "fanrunon", "0"));
             lockTime = int.Parse(DeviceOptions.Get(options, "lock", "0"));
-            beds = Bed.Console(options);
+            beds = Bed.ForConsole(options);
         }
 
         public static int Run(Stream port, string[] options)
         {
             Sigma console = new Sigma(options);
+            Console.WriteLine("Sigma console with " + console.beds.Length + " beds");
             while (true)
             {
                 int first = port.ReadByte();
