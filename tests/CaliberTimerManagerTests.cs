@@ -12,7 +12,8 @@ namespace Tests
     {
         public CaliberTimerManagerTests()
         {
-            new TimerManagerTests();
+            LicenseTestHelper.BeginBehindLicence(typeof(TimerManagerLib));
+            TimerManagerTests.ForgetActiveTimers();
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Ixvivik.TimerManager;
@@ -17,8 +18,8 @@ namespace Tests
     {
         public SigmaTimerManagerTests()
         {
-            // As for the TMax tests: begins behind the licence check and empties the active timers.
-            new TimerManagerTests();
+            LicenseTestHelper.BeginBehindLicence(typeof(TimerManagerLib));
+            TimerManagerTests.ForgetActiveTimers();
         }
 
         internal static TimerManager Create(SerialDevice device, params string[] lines)
@@ -26,7 +27,10 @@ namespace Tests
             // The status thread first asks the console 2 s after a start, so the first ticks come
             // from the countdown alone.
             string[] common = { "Timer.ThreadSleepTime=2000", "Timer.SerialNumber=5678", "Timer.ConsolePassword=1234", "Timer.AllowStopOnRunning=true" };
-            return TimerManager.CreateInstance(new PropertiesConfig(TimerManagerTests.PropertiesFile(device.AppPort, common.Concat(lines).ToArray())));
+            string file = TimerManagerTests.PropertiesFile(device.AppPort, common.Concat(lines).ToArray());
+            TimerManager manager = TimerManager.CreateInstance(new PropertiesConfig(file));
+            File.Delete(file);
+            return manager;
         }
 
         /// <summary>
