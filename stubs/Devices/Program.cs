@@ -25,6 +25,10 @@ namespace Devices
                     case "modem": return Modem.Run(port, options);
                     case "tmax":
                         return TMax.Run(port, options);
+                    case "sigma":
+                        return Sigma.Run(port, options);
+                    case "caliber":
+                        return Caliber.Run(port, options);
                     default:
                         Console.WriteLine("Unknown device: " + args[0]);
                         return 1;
