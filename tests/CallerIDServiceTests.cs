@@ -68,6 +68,9 @@ namespace Tests
             foreach (Process process in new[] { modem, socat })
                 if (!process.HasExited)
                     process.Kill();
+            // A killed socat leaves its links behind.
+            File.Delete(AppPort);
+            File.Delete(AppPort + "-modem");
             Receiver.Close();
         }
     }
@@ -99,7 +102,9 @@ namespace Tests
 
         static void Close(CallerIDService service)
         {
-            foreach (string name in new[] { "_sl", "_udpHelper", "_trayIcon" })
+            // The quiet-period timer too: left running, it reopens this port's name, which a later
+            // pty may take over.
+            foreach (string name in new[] { "_ringTimer", "_sl", "_udpHelper", "_trayIcon" })
                 ((IDisposable)typeof(CallerIDService).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service))?.Dispose();
             service.Dispose();
         }

@@ -37,7 +37,7 @@ namespace Tests
         }
 
         /// <summary>Empties the managers' process-wide tables of active timers.</summary>
-        public static void ForgetActiveTimers()
+        internal static void ForgetActiveTimers()
         {
             Type helper = typeof(TimerManager).Assembly.GetType("Ixvivik.TimerManager.TimerManagerHelper");
             foreach (string table in new[] { "ActiveTimerList", "ActiveTimerTimes" })

@@ -1,4 +1,5 @@
-// Stand-in part: one sunbed of a Sigma or Caliber timer console (see Sigma.cs, Caliber.cs). A
+// Stand-in part: one sunbed of a Sigma or Caliber timer console (see Sigma.cs, Caliber.cs), and
+// the "key=value" options every console stand-in reads. A
 // session runs through delay, run, cool-down and cleaning in real time, each phase's length in
 // seconds; a bed is ready again once all have passed.
 using System;

@@ -49,11 +49,7 @@ namespace Devices
                     continue;
                 }
                 byte[] reply = console.Answer(header, payload);
-                // Mono's FileStream keeps what it read in the buffer it writes from: empty it first
-                // so the request is not sent back before the reply.
-                port.Flush();
                 port.Write(reply, 0, reply.Length);
-                port.Flush();
             }
         }
 

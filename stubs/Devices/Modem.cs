@@ -13,14 +13,13 @@ namespace Devices
     static class Modem
     {
         static readonly object writeLock = new object();
-        static FileStream output;
+        static Stream output;
         static bool echo = true;
         static bool callerId;
 
-        public static int Run(FileStream port, string[] options)
+        public static int Run(PtyStream port, string[] options)
         {
-            // Replies go through a stream of their own, so that they never meet a pending read.
-            output = new FileStream(port.Name, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+            output = port;
             new Thread(() => ReadCommands(port)) { IsBackground = true }.Start();
             Console.WriteLine("Modem ready on " + port.Name);
             TextReader calls = Console.In;
@@ -52,7 +51,7 @@ namespace Devices
             Console.WriteLine("Call from " + number + (callerId ? "" : " (caller ID is off: not sent)"));
         }
 
-        static void ReadCommands(FileStream port)
+        static void ReadCommands(Stream port)
         {
             StringBuilder line = new StringBuilder();
             try

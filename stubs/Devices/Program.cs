@@ -18,7 +18,7 @@ namespace Devices
             }
             string[] options = new string[args.Length - 2];
             Array.Copy(args, 2, options, 0, options.Length);
-            using (FileStream port = new FileStream(args[1], FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1))
+            using (PtyStream port = new PtyStream(args[1]))
             {
                 switch (args[0])
                 {
@@ -34,6 +34,88 @@ namespace Devices
                         return 1;
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// The device's end of the pty, read and written through two FileStreams: a Mono FileStream
+    /// that does both writes out what it has read ahead, and drops it when flushed.
+    /// </summary>
+    class PtyStream : Stream
+    {
+        private readonly FileStream input, output;
+
+        public PtyStream(string path)
+        {
+            input = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1);
+            output = new FileStream(path, FileMode.Open, FileAccess.Write, FileShare.ReadWrite, 1);
+        }
+
+        public string Name
+        {
+            get { return input.Name; }
+        }
+
+        public override bool CanRead
+        {
+            get { return true; }
+        }
+
+        public override bool CanSeek
+        {
+            get { return false; }
+        }
+
+        public override bool CanWrite
+        {
+            get { return true; }
+        }
+
+        public override long Length
+        {
+            get { throw new NotSupportedException(); }
+        }
+
+        public override long Position
+        {
+            get { throw new NotSupportedException(); }
+            set { throw new NotSupportedException(); }
+        }
+
+        public override int Read(byte[] buffer, int offset, int count)
+        {
+            return input.Read(buffer, offset, count);
+        }
+
+        public override void Write(byte[] buffer, int offset, int count)
+        {
+            output.Write(buffer, offset, count);
+            output.Flush();
+        }
+
+        public override void Flush()
+        {
+            output.Flush();
+        }
+
+        public override long Seek(long offset, SeekOrigin origin)
+        {
+            throw new NotSupportedException();
+        }
+
+        public override void SetLength(long value)
+        {
+            throw new NotSupportedException();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                input.Dispose();
+                output.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

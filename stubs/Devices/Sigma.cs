@@ -63,11 +63,7 @@ namespace Devices
                     request.Add((byte)first);
                 }
                 byte[] reply = Bytes.GetBytes(console.Answer(Bytes.GetString(request.ToArray())));
-                // Mono's FileStream keeps what it read in the buffer it writes from: empty it first
-                // so the request is not sent back before the reply.
-                port.Flush();
                 port.Write(reply, 0, reply.Length);
-                port.Flush();
             }
         }
 

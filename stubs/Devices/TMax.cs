@@ -91,8 +91,8 @@ namespace Devices
 
         public static int Run(Stream port, string[] options)
         {
-            int clean = Option(options, "clean", 10);
-            Bed[] beds = Enumerable.Range(0, Option(options, "beds", 4)).Select(i => new Bed { CleanSeconds = clean }).ToArray();
+            int clean = int.Parse(DeviceOptions.Get(options, "clean", "10"));
+            Bed[] beds = Enumerable.Range(0, int.Parse(DeviceOptions.Get(options, "beds", "4"))).Select(i => new Bed { CleanSeconds = clean }).ToArray();
             byte[] frame = new byte[8];
             Console.WriteLine("TMax console with " + beds.Length + " beds");
             try
@@ -171,12 +171,6 @@ namespace Devices
                 frame[i] = (byte)b;
             }
             return true;
-        }
-
-        static int Option(string[] options, string name, int fallback)
-        {
-            string option = options.FirstOrDefault(o => o.StartsWith(name + "="));
-            return option == null ? fallback : int.Parse(option.Substring(name.Length + 1));
         }
     }
 }
