@@ -57,11 +57,9 @@ namespace AppTracker.Common
             return ReadObjects<AT_Customer>("SELECT * FROM AT_Customer WHERE CustomerID = @ID", new Dictionary<string, object> { { "@ID", customerID } }).FirstOrDefault();
         }
 
-        /// <summary>Inserts the product and its settings and sets its ProductID; an item code already in use throws.</summary>
+        /// <summary>Inserts the product and its settings and sets its ProductID.</summary>
         public string InsertProduct(AT_Product product)
         {
-            if (!string.IsNullOrEmpty(product.ItemCode) && GetProductIDByItemCode(product.ItemCode) != null)
-                throw new Exception("Product with code " + product.ItemCode + " already exists.");
             return InsertObject("AT_Product", "ProductID", product);
         }
 

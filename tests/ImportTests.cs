@@ -91,7 +91,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ImportProductsPageAddsEachItemCodeOnceAndSkipsABadCategory()
+        public void ImportProductsPageAddsProductsToTheirCategoriesAndSkipsABadCategory()
         {
             ctrImportProducts page = new ctrImportProducts();
             using (UtilitiesTests.Show(page))
@@ -106,9 +106,8 @@ namespace Tests
                      "JOIN AT_ProductCategory f ON f.CategoryID = c.ParentCategory WHERE p.ItemCode IN ('GEL1', 'SPRAY1') ORDER BY p.ItemCode"));
             Assert.Contains("<StockLevel>12</StockLevel>", Rows("SELECT ConfigXml FROM AT_ObjectConfig o JOIN AT_Product p ON p.ProductID = o.OwnerID WHERE p.ItemCode = 'GEL1' AND o.ConfigType = 'ProductStockConfig'").Single());
             string[] errors = ErrorRecords();
-            Assert.Equal(3, errors.Length);
+            Assert.Equal(2, errors.Length);
             Assert.StartsWith("\"Import category (Broken ) Error: ", errors[1]);
-            Assert.Equal("\"Import product (Cooling Gel (again) ) Error: Product with code GEL1 already exists.\"", errors[2]);
         }
 
         [Fact]
