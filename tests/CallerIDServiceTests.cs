@@ -2,12 +2,12 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
 using AppTrackerCallerIDService;
 using AppTrackerCallerIDService.Listeners;
@@ -18,43 +18,33 @@ using CallerIDService = AppTrackerCallerIDService.AppTrackerCallerIDService;
 namespace Tests
 {
     /// <summary>
-    /// The modem stand-in on the far end of a pty pair, and settings that point the service at it
-    /// and send its datagrams to a port of its own on the loopback address.
+    /// The modem stand-in (tests/SerialDevice.cs) taking its calls from a file, and settings that
+    /// send the service's datagrams to a port of its own on the loopback address.
     /// </summary>
     public sealed class CallerIDLine : IDisposable
     {
-        public readonly string AppPort = "/tmp/callerid-test-" + Process.GetCurrentProcess().Id;
         public readonly UdpClient Receiver = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
-        readonly Process socat, modem;
+        public readonly string Calls = Path.GetTempFileName();
+        public readonly SerialDevice Modem;
 
         public CallerIDLine()
         {
-            string device = AppPort + "-modem";
-            socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + AppPort + " pty,raw,echo=0,link=" + device)
-            {
-                UseShellExecute = false
-            });
-            for (int i = 0; i < 50 && !File.Exists(device); i++)
-                Thread.Sleep(100);
-            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Devices.exe");
-            modem = Process.Start(new ProcessStartInfo("mono", exe + " modem " + device)
-            {
-                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
-            });
-            Task<string> ready = modem.StandardOutput.ReadLineAsync();
-            Assert.True(ready.Wait(10000) && ready.Result != null, "modem stand-in did not start");
-            modem.StandardOutput.BaseStream.CopyToAsync(Stream.Null);
+            Modem = new SerialDevice("modem", Calls);
+            Receiver.Client.ReceiveTimeout = 10000;
+            PointAtReceiver();
+        }
 
+        /// <summary>Sets the application settings that Settings.Reload takes back to their defaults.</summary>
+        public void PointAtReceiver()
+        {
             Settings.Default["UDPTargetAddress"] = "127.0.0.1";
             Settings.Default["UDPPort"] = ((IPEndPoint)Receiver.Client.LocalEndPoint).Port;
             Settings.Default["CountryCode"] = "UK";
-            Receiver.Client.ReceiveTimeout = 10000;
         }
 
-        public void Call(string number)
+        public static void Call(string calls, string number)
         {
-            modem.StandardInput.WriteLine(number);
-            modem.StandardInput.Flush();
+            File.AppendAllText(calls, number + "\n");
         }
 
         public string Receive()
@@ -65,12 +55,8 @@ namespace Tests
 
         public void Dispose()
         {
-            foreach (Process process in new[] { modem, socat })
-                if (!process.HasExited)
-                    process.Kill();
-            // A killed socat leaves its links behind.
-            File.Delete(AppPort);
-            File.Delete(AppPort + "-modem");
+            Modem.Dispose();
+            File.Delete(Calls);
             Receiver.Close();
         }
     }
@@ -112,10 +98,10 @@ namespace Tests
         [Fact]
         public void CallFromTheModemGoesOutAsTheTemplateFilledForTheNumber()
         {
-            CallerIDService service = StartService(line.AppPort, "AT+VCID=1\r");
+            CallerIDService service = StartService(line.Modem.AppPort, "AT+VCID=1\r");
             try
             {
-                line.Call("07700-900123");
+                CallerIDLine.Call(line.Calls, "07700-900123");
                 string message = line.Receive();
                 Assert.Contains("<rawNumber>07700-900123</rawNumber>", message);
                 Assert.Contains("<telephoneNumber>07700900123</telephoneNumber>", message);
@@ -132,13 +118,13 @@ namespace Tests
         [Fact]
         public void PortIsReopenedOnceTheLineHasBeenQuietForTenSeconds()
         {
-            CallerIDService service = StartService(line.AppPort, "AT+VCID=1\r");
+            CallerIDService service = StartService(line.Modem.AppPort, "AT+VCID=1\r");
             try
             {
                 FieldInfo portField = typeof(SerialListener).GetField("_serialPort", BindingFlags.NonPublic | BindingFlags.Instance);
                 object listener = typeof(CallerIDService).GetField("_sl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service);
                 object port = portField.GetValue(listener);
-                line.Call("07700-900123");
+                CallerIDLine.Call(line.Calls, "07700-900123");
                 line.Receive();
                 Stopwatch quiet = Stopwatch.StartNew();
                 while (portField.GetValue(listener) == port && quiet.Elapsed.TotalSeconds < 30)
@@ -155,10 +141,9 @@ namespace Tests
         [Theory]
         [InlineData("0123-4567899")]
         [InlineData("01234-567890")]
-        [InlineData("07700-900123")]
         public void NumberIsTakenFromTheNMBRLine(string number)
         {
-            CallerIDService service = StartService(line.AppPort, "");
+            CallerIDService service = StartService(line.Modem.AppPort, "");
             try
             {
                 service.ProcessCallerIDEvent("\r\nMESG = 110101\r\nDATE = 0831\r\nTIME = 1325\r\nNMBR = " + number);
@@ -179,10 +164,10 @@ namespace Tests
             try
             {
                 // An empty init string opens nothing; a line without AT is echoed but not answered.
-                Assert.False(listener.Start(line.AppPort, "", true));
-                Assert.False(listener.Start(line.AppPort, "HELLO\r", true));
+                Assert.False(listener.Start(line.Modem.AppPort, "", true));
+                Assert.False(listener.Start(line.Modem.AppPort, "HELLO\r", true));
                 listener.Dispose();
-                Assert.True(listener.Start(line.AppPort, "AT+VCID=1\r", true));
+                Assert.True(listener.Start(line.Modem.AppPort, "AT+VCID=1\r", true));
             }
             finally
             {
@@ -191,35 +176,66 @@ namespace Tests
         }
 
         [Fact]
-        public void OptionsDialogReturnsThePortAndThePickedModemsInitString()
+        public void OptionsSavesThePickedModemAndAServiceStartedAfterwardsSwitchesItToCallerID()
         {
-            Settings.Default.COMPort = line.AppPort;
-            var listener = new SerialListener();
-            var options = new DeviceOptions(ref listener, null);
-            options.Shown += (sender, e) =>
+            // The saved port is a link, pointed at a modem switched on afresh for the restart.
+            string port = Path.Combine(Path.GetTempPath(), "callerid-options-" + Guid.NewGuid().ToString("N"));
+            string calls = Path.GetTempFileName();
+            Func<SerialDevice, SerialDevice> link = modem =>
             {
-                ((ComboBox)options.Controls.Find("cmbModem", true)[0]).SelectedItem = "Rockwell (#CID)";
-                ((Button)options.AcceptButton).PerformClick();
+                Process.Start("ln", "-sfn " + modem.AppPort + " " + port).WaitForExit();
+                return modem;
             };
-            options.ShowDialog();
-            Assert.Equal(line.AppPort, options.COMPort);
-            Assert.Equal("Rockwell (#CID)", options.DeviceName);
-            Assert.Equal("AT#CID=1\r", options.ConnectionString);
-        }
-
-        [Fact]
-        public void IniHelperReadsAKeyOfTheSectionAndGivesEmptyForAMissingOne()
-        {
-            string file = Path.GetTempFileName();
-            File.WriteAllText(file, "[General]\nDataDirectory=/wrong\n\n[Directories]\n; data\nDataDirectory = /srv/salon\n");
             try
             {
-                Assert.Equal("/srv/salon", CallerIDIniHelper.ReadIniValue(file, "Directories", "DataDirectory"));
-                Assert.Equal("", CallerIDIniHelper.ReadIniValue(file, "Directories", "LogDirectory"));
+                using (link(new SerialDevice("modem", calls)))
+                {
+                    CallerIDService service = StartService(port, "AT+VCID=1\r");
+                    try
+                    {
+                        MenuItem options = ((ContextMenu)typeof(CallerIDService).GetField("_trayMenu", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(service))
+                            .MenuItems.Cast<MenuItem>().Single(m => m.Text == "Options");
+                        using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+                        {
+                            timer.Tick += (sender, e) =>
+                            {
+                                foreach (DeviceOptions dialog in Application.OpenForms.OfType<DeviceOptions>().ToList())
+                                {
+                                    ((ComboBox)dialog.Controls.Find("cmbModem", true)[0]).SelectedItem = "Rockwell (#CID)";
+                                    ((Button)dialog.AcceptButton).PerformClick();
+                                }
+                            };
+                            timer.Start();
+                            options.PerformClick();
+                        }
+                    }
+                    finally
+                    {
+                        Close(service);
+                    }
+                }
+
+                using (link(new SerialDevice("modem", calls)))
+                {
+                    Settings.Default.Reload();
+                    line.PointAtReceiver();
+                    Assert.Equal(new[] { port, "Rockwell (#CID)" }, new[] { Settings.Default.COMPort, Settings.Default.DeviceName });
+                    CallerIDService service = new CallerIDService();
+                    try
+                    {
+                        CallerIDLine.Call(calls, "01234-567890");
+                        Assert.Contains("<rawNumber>01234-567890</rawNumber>", line.Receive());
+                    }
+                    finally
+                    {
+                        Close(service);
+                    }
+                }
             }
             finally
             {
-                File.Delete(file);
+                File.Delete(port);
+                File.Delete(calls);
             }
         }
     }

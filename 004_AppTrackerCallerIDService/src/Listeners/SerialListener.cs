@@ -87,7 +87,7 @@ namespace AppTrackerCallerIDService.Listeners
 
         // now send the activation string to the com port
         _serialPort.Write("&F");
-        _serialPort.Write(ConnectionString);
+        _serialPort.Write(ConnectionString.TrimEnd() + "\r");
 
         Logger.Info("Start() Acknowledgement sent to device on " + COMPort);
 
