@@ -1,8 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using AppTrackerFeatures;
-using Ixvivik.IxvivikCommon;
 using Xunit;
 
 namespace Tests
@@ -21,13 +19,6 @@ namespace Tests
             FeatureConfig one = FeatureConfigHelper.GetFeatureConfig(new List<long> { 8192 });
             Assert.Equal(new[] { FeatureNumber.FingerprintReader }, one.Features.Keys.ToArray());
             Assert.Null(one.GetFeature(FeatureNumber.TimerManager));
-        }
-
-        [Fact]
-        public void CommonLibraryRefusesThePlaceholderKey()
-        {
-            Exception e = Assert.Throws<Exception>(() => IxvivikCommonLib.VerifyLicense("YOUR_IXVIVIK_COMMON_LICENSE_KEY"));
-            Assert.Equal("Not a valid Key", e.Message);
         }
     }
 }

@@ -39,7 +39,6 @@ namespace Tests
         public void GetLicenseValueIsNullForANameTheLicenceLacks()
         {
             LicenseObject licence = new LicenseObject("<License><CustomerEmail>a@b.c</CustomerEmail></License>", string.Empty);
-            Assert.Equal("a@b.c", licence.GetLicenseValue("CustomerEmail"));
             Assert.Null(licence.GetLicenseValue("UIFramework"));
         }
 

@@ -79,15 +79,6 @@ namespace Tests
         }
 
         [Fact]
-        public void BindRunsTheMergedStatementOnMariaDb()
-        {
-            IxvivikReport report = Bound("MySql",
-                Statement("Beds", "SELECT Bed, '{{Unknown}}' AS Remark FROM Beds WHERE Minutes &gt;= {{MinMinutes}} ORDER BY Bed"), new { MinMinutes = 20 });
-            Assert.Equal(new object[] { "Bed 2", "Bed 3" }, Column(report.DataSource.Tables["Beds"], "Bed"));
-            Assert.Equal(new object[] { "{{Unknown}}", "{{Unknown}}" }, Column(report.DataSource.Tables["Beds"], "Remark"));
-        }
-
-        [Fact]
         public void BindReadsTheAltResultWhenTheStatementIsEmpty()
         {
             IxvivikReport report = Bound("MYSQL", Statement("Venue", "", "<Rows><Salon><Name>{{SalonName}}</Name></Salon></Rows>"), new { SalonName = "Sunny" });
@@ -130,10 +121,12 @@ namespace Tests
         public void CreateReportHandsTheBoundDataToTheReport()
         {
             Assert.True(Database.Value);
-            IxvivikReport report = new IxvivikReport(Package(Config("MYSQL", Statement("Beds", "SELECT Bed FROM Beds WHERE Minutes &gt;= {{MinMinutes}}"))));
+            IxvivikReport report = new IxvivikReport(Package(Config("MYSQL", Statement("Beds", "SELECT Bed, '{{Unknown}}' AS Remark FROM Beds WHERE Minutes &gt;= {{MinMinutes}}"))));
             XtraReport xtraReport = report.CreateReport(new List<object> { new { MinMinutes = 30 } });
             Assert.Same(report.DataSource, xtraReport.DataSource);
             Assert.Equal(new object[] { "Bed 3" }, Column(((DataSet)xtraReport.DataSource).Tables["Beds"], "Bed"));
+            // A field that the bound data lacks stays as it is.
+            Assert.Equal(new object[] { "{{Unknown}}" }, Column(((DataSet)xtraReport.DataSource).Tables["Beds"], "Remark"));
         }
     }
 }

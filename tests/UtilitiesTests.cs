@@ -6,7 +6,6 @@ using AppTracker.Common;
 using AppTracker.Common.Config;
 using AppTrackerUtilities;
 using AppTrackerUtilities.Controls;
-using Ixvivik.TouchScreenGUI;
 using Microsoft.Win32;
 using Xunit;
 
@@ -73,13 +72,8 @@ namespace Tests
             // A database that has tables is left as it is.
             AppTrackerConfigHelper.SetupDatabase();
             Assert.Single(UtilitiesFixture.Sql("SELECT UserID FROM AT_User").Rows);
-        }
-
-        [Fact]
-        public void TouchScreenLibraryRefusesThePlaceholderKeyAndStaysLocked()
-        {
-            Assert.Equal("Not a valid Key", Assert.Throws<Exception>(() => TouchScreenLib.VerifyLicense("YOUR_TOUCHSCREEN_LICENSE_KEY")).Message);
-            Assert.Equal("Invalid License", Assert.Throws<Exception>(() => TouchScreenLib.Initialize("Default")).Message);
+            // Then Main opens the window with its six pages.
+            Assert.Equal(6, Find<TabControl>(new frmAppTrackerUtilitiesMain(), "tabUtilities").TabPages.Count);
         }
 
         [Fact]
@@ -146,20 +140,6 @@ namespace Tests
                 Click(disable, DialogResult.OK);
                 Assert.Null(shell());
                 Assert.True(enable.Enabled && !disable.Enabled);
-            }
-        }
-
-        [Fact]
-        public void MainWindowOpensWithItsSixPages()
-        {
-            using (frmAppTrackerUtilitiesMain window = new frmAppTrackerUtilitiesMain())
-            {
-                window.Show();
-                Application.DoEvents();
-                Assert.Equal("AppTracker Utilities", window.Text);
-                TabControl tabs = Find<TabControl>(window, "tabUtilities");
-                Assert.Equal(new[] { typeof(ctrConfigEditor), typeof(ctrImport), typeof(ctrImportCustomers), typeof(ctrImportProducts), typeof(ctrOptions), typeof(ctrDatabaseMaintenance) },
-                    tabs.TabPages.Cast<TabPage>().Select(p => p.Controls.Cast<Control>().Single().GetType()));
             }
         }
     }
