@@ -43,5 +43,30 @@ namespace Tests
                     p.Kill();
             }
         }
+
+        [Fact]
+        public void NetworkConnectionsStartsOnlyTheShellOnTheNetworkConnectionsFolder()
+        {
+            // stubs/explorer prints its arguments; a program named NetworkConnections on PATH would say so too.
+            string dir = Path.Combine(Path.GetTempPath(), "crt-path" + Process.GetCurrentProcess().Id);
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "NetworkConnections"), "#!/bin/sh\necho NetworkConnections started\n");
+            Process.Start("chmod", "+x " + Path.Combine(dir, "NetworkConnections")).WaitForExit();
+            string stubs = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "stubs"));
+            ProcessStartInfo start = new ProcessStartInfo("mono", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CheckRunApp.exe") + " NetworkConnections")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["PATH"] = dir + ":" + stubs + ":" + Environment.GetEnvironmentVariable("PATH");
+            try
+            {
+                using (Process launcher = Process.Start(start))
+                    Assert.Equal("explorer stand-in: ::{7007ACC7-3202-11D1-AAD2-00805FC1270E}", launcher.StandardOutput.ReadToEnd().Trim());
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }

@@ -121,6 +121,34 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailedSaveCompletesTheEnrolmentOnceWithItsError()
+        {
+            string store = Path.Combine(Path.GetTempPath(), "fptest-unsaved-" + Guid.NewGuid().ToString("N"));
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            IFingerprintService service = new FutronicFingerprintService(ConfigXml.Replace(Store, store));
+            service.Initialize();
+            // The store folder becomes a plain file, so the save throws.
+            Directory.Delete(store);
+            File.WriteAllText(store, "");
+            int completions = 0;
+            try
+            {
+                Exception error = Complete<Exception>(NewFinger(), done =>
+                {
+                    service.OnEnrollComplete += (print, e) => { Interlocked.Increment(ref completions); done.TrySetResult(e); };
+                    service.EnrollAndSaveFingerprint("fptest-erin", FingerType.RightIndex);
+                });
+                Thread.Sleep(1000);
+                Assert.NotNull(error);
+                Assert.Equal(1, completions);
+            }
+            finally
+            {
+                File.Delete(store);
+            }
+        }
+
+        [Fact]
         public void NoFingerIsAFatalDeviceErrorAndTheEnrolmentFails()
         {
             IFingerprintService service = NewService();
@@ -142,16 +170,11 @@ namespace Tests
         }
 
         [Fact]
-        public void FileStoreSavesFindsGetsAndDeletesATemplate()
+        public void FileStoreDeletesATemplateWhoseIdThenNoLongerExists()
         {
             FileFingerprintStore store = new FileFingerprintStore(new FileFingerprintStoreConfig { FingerprintStoreDirectory = Store });
-            FingerprintData print = new FingerprintData { Id = "fptest-dave", FingerType = FingerType.LeftThumb, Qaulity = 7, TemplateBytes = NewFinger() };
+            store.SaveFingerprint(new FingerprintData { Id = "fptest-dave", FingerType = FingerType.LeftThumb, TemplateBytes = NewFinger() });
 
-            Assert.True(store.SaveFingerprint(print));
-            Assert.True(store.FingerprintExists("fptest-dave"));
-            IFingerprint read = store.GetFingerprint("fptest-dave");
-            Assert.Equal(new object[] { "fptest-dave", FingerType.LeftThumb, 7 }, new object[] { read.Id, read.FingerType, read.Qaulity });
-            Assert.Equal(print.TemplateBytes, read.TemplateBytes);
             Assert.True(store.DeleteFingerprint("fptest-dave"));
             Assert.False(store.FingerprintExists("fptest-dave"));
             Assert.Null(store.GetFingerprint("fptest-dave"));

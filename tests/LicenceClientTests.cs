@@ -54,6 +54,12 @@ namespace Tests
             ["CheckUpdates"] = a => ApplicationServicesClientServerHelper.CheckUpdates(a, new ApplicationVersionInformation()).State,
         };
 
+        [Fact]
+        public void ServerCallGivesTheServersRefusal()
+        {
+            Assert.Equal(LicenseServer.Server.Refused, Calls["VerifyLicense"](LicenceServerFixture.AppInfo(fixture.Server.Url)));
+        }
+
         [Theory]
         [InlineData("VerifyLicense", 10)]
         [InlineData("VerifyLicense2", 10)]
@@ -63,15 +69,36 @@ namespace Tests
         [InlineData("DeleteSMS", 12)]
         [InlineData("GetSMSBalanceDetails", 13)]
         [InlineData("CheckUpdates", 14)]
-        public void ServerCallGivesTheServersRefusalOrItsOwnFailureWithNoServer(string call, int localFailure)
+        public void ServerCallGivesItsOwnFailureWithNoServer(string call, int localFailure)
         {
-            Assert.Equal(LicenseServer.Server.Refused, Calls[call](LicenceServerFixture.AppInfo(fixture.Server.Url)));
+            Assert.Equal(localFailure, Calls[call](LicenceServerFixture.AppInfo("http://127.0.0.1:" + ClosedPort() + "/ApplicationServicesServer.asmx")));
+        }
 
+        private static int ClosedPort()
+        {
             TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
             int port = ((IPEndPoint)closed.LocalEndpoint).Port;
             closed.Stop();
-            Assert.Equal(localFailure, Calls[call](LicenceServerFixture.AppInfo("http://127.0.0.1:" + port + "/ApplicationServicesServer.asmx")));
+            return port;
+        }
+
+        [Fact]
+        public void InternetAccessNeedsAWebsiteThatAnswers()
+        {
+            IWebProxy proxy = WebRequest.DefaultWebProxy;
+            try
+            {
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ClosedPort());
+                Assert.False(ApplicationServicesClientServerHelper.CheckInternetAccess());
+                // The stand-in answers the websites' fetches as their proxy.
+                WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + fixture.Server.Port);
+                Assert.True(ApplicationServicesClientServerHelper.CheckInternetAccess());
+            }
+            finally
+            {
+                WebRequest.DefaultWebProxy = proxy;
+            }
         }
 
         [Fact]

@@ -115,6 +115,32 @@ namespace Tests
         }
 
         [Fact]
+        public void AStopOutlastsARefreshOfTheStaleListBeforeItIsSent()
+        {
+            using (SerialDevice device = new SerialDevice("tmax", "beds=1"))
+            {
+                // The status thread reads the console every 4 s, so the stop is sent only after the refresh.
+                TimerManager manager = Start(device, "Timer.DirtyBed=1", "Timer.AllowStopOnRunning=true", "Timer.ThreadSleepTime=4000");
+                try
+                {
+                    manager.GetTimers(true);
+                    Assert.True(manager.StartTimer("0", 2, 0));
+                    WaitFor(() => Seen("0", Timer.TimerStatus.Running));
+                    // A cached status is kept for two seconds; a status call after that refreshes the list.
+                    Thread.Sleep(2500);
+                    Assert.True(manager.StopTimer("0"));
+                    manager.GetStatus("0");
+                    Assert.Equal(new[] { 2, 30 }, manager.GetTimers(false).Select(t => new[] { t.MinimumMinutes, t.MaximumMinutes }).Single());
+                    WaitFor(() => Seen("0", Timer.TimerStatus.Running, Timer.TimerStatus.DirtyBed));
+                }
+                finally
+                {
+                    manager.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void TheAsyncManagerForwardsCallsAndEventsOverTheNativePort()
         {
             using (SerialDevice device = new SerialDevice("tmax", "beds=1"))

@@ -56,8 +56,7 @@ public class ApplicationServicesOnlineConnectivityHelper
 
     /// <summary>
     /// When CheckAllValid is true, every site must answer. When it is false, any one site is
-    /// enough. An empty array returns true in both modes, and so does a false mode where no site
-    /// answers.
+    /// enough. An empty array returns CheckAllValid.
     /// </summary>
     public static bool CheckWebsites(string[] websiteArray, bool CheckAllValid)
     {
@@ -75,7 +74,7 @@ public class ApplicationServicesOnlineConnectivityHelper
             }
         }
 
-        return true;
+        return CheckAllValid;
     }
 
     public static bool CheckWebsiteOnline(string website)

@@ -29,6 +29,7 @@ namespace CheckRunApp
 			else if (args.Length == 1 && args[0] == "NetworkConnections")
 			{
 				CheckRunHelper.NetworkConnections();
+				return;
 			}
 
 			// Splits into folder and file name, e.g. "tools\app.exe" gives filename "app.exe" and
@@ -115,10 +116,17 @@ namespace CheckRunApp
 			// If several processes share the name, the last one listed is used.
 			foreach (Process pi in p)
 			{
-				if (pi.ProcessName == avatar)
+				// On Mono a process that has exited since the list was taken has no name to read; it is passed over.
+				try
 				{
-					bFound = true;
-					AppProcess = pi;
+					if (pi.ProcessName == avatar)
+					{
+						bFound = true;
+						AppProcess = pi;
+					}
+				}
+				catch (InvalidOperationException)
+				{
 				}
 			}
 

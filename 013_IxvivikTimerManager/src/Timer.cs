@@ -35,8 +35,7 @@ namespace Ixvivik.TimerManager
         public DateTime LastUpdated;
 
         /// <summary>
-        /// Returns a new Timer with most fields copied. CurrentCoolDown, TimerStopRequested and the
-        /// minute bounds are not copied and keep their defaults.
+        /// Returns a new Timer with every field copied.
         /// </summary>
         public Timer CopyTo()
         {
@@ -45,6 +44,10 @@ namespace Ixvivik.TimerManager
                 CurrentStatus = CurrentStatus,
                 CurrentTime = CurrentTime,
                 CurrentDelay = CurrentDelay,
+                CurrentCoolDown = CurrentCoolDown,
+                TimerStopRequested = TimerStopRequested,
+                MinimumMinutes = MinimumMinutes,
+                MaximumMinutes = MaximumMinutes,
                 LastUpdated = LastUpdated,
                 TimerId = TimerId,
                 TimerName = TimerName,

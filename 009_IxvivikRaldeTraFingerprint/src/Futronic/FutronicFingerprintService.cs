@@ -290,15 +290,14 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
                     {
                         try
                         {
-                            // A failed save raises a completion with the error here, yet execution
-                            // continues below and raises a second completion carrying the unsaved
-                            // fingerprint.
+                            // A failed save is rethrown, so the catch below cancels and reports
+                            // it as the one completion.
                             FingprintStore.SaveFingerprint(CurrentEnrollmentFingerprint);
                         }
                         catch (Exception ex2)
                         {
                             ex = ex2;
-                            RaiseEnrollComplete(null, ex);
+                            throw;
                         }
                     }
                 }
