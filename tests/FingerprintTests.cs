@@ -32,10 +32,10 @@ namespace Tests
             LicenseTestHelper.BeginBehindLicence(typeof(RaldeTraLib));
         }
 
-        private static IFingerprintService NewService()
+        private static IFingerprintService NewService(string configXml = null)
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            IFingerprintService service = new FutronicFingerprintService(ConfigXml);
+            IFingerprintService service = new FutronicFingerprintService(configXml ?? ConfigXml);
             Assert.True(service.Initialize());
             return service;
         }
@@ -124,9 +124,7 @@ namespace Tests
         public void AFailedSaveCompletesTheEnrolmentOnceWithItsError()
         {
             string store = Path.Combine(Path.GetTempPath(), "fptest-unsaved-" + Guid.NewGuid().ToString("N"));
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-            IFingerprintService service = new FutronicFingerprintService(ConfigXml.Replace(Store, store));
-            service.Initialize();
+            IFingerprintService service = NewService(ConfigXml.Replace(Store, store));
             // The store folder becomes a plain file, so the save throws.
             Directory.Delete(store);
             File.WriteAllText(store, "");
