@@ -141,6 +141,8 @@ namespace Tests
         [Theory]
         [InlineData("0123-4567899")]
         [InlineData("01234-567890")]
+        // Too short for the pattern: the number is then the NMBR line's own text.
+        [InlineData("4567899")]
         public void NumberIsTakenFromTheNMBRLine(string number)
         {
             CallerIDService service = StartService(line.Modem.AppPort, "");

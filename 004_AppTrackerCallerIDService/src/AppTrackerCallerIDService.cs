@@ -252,7 +252,11 @@ namespace AppTrackerCallerIDService
           try
           {
             var rx = new System.Text.RegularExpressions.Regex(regExp);
-            number = rx.Match(eventData).Value;
+            var match = rx.Match(eventData);
+            // No match goes on to the older ways below.
+            if (!match.Success)
+              throw new FormatException("No number matches " + regExp);
+            number = match.Value;
           }
           catch (Exception ex)
           {
@@ -286,7 +290,9 @@ namespace AppTrackerCallerIDService
           Settings.Default.LastNumber = number;
           Settings.Default.LastCallTime = DateTime.Now.ToString();
 
-          COMPort = Settings.Default.COMPort;
+          // With no port configured, the port found at start stays in use.
+          if (!string.IsNullOrEmpty(Settings.Default.COMPort))
+            COMPort = Settings.Default.COMPort;
           ConnectionString = Settings.Default.ConnectionString;
 
           ShowBalloonPopup(number);
@@ -349,6 +355,8 @@ namespace AppTrackerCallerIDService
             break;
         }
       }
+
+      r.Close();
 
       sb.Replace("{{DeviceId}}", deviceId);
       sb.Replace("{{RawNumber}}", rawNumber);

@@ -94,7 +94,7 @@ namespace AppTrackerCallerIDService.NetworkHelpers
 
     public void Dispose()
     {
-      _udpSend.Close();
+      _udpSend?.Close();
       _udpReceive.Close();
     }
 
