@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -91,14 +92,20 @@ namespace Tests
         public void EnrolledFingerIsIdentifiedAndVerified()
         {
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            // The vendor's name upper-cases with a dotted capital I under a Turkish culture.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
             IFingerprintService service = FingerprintServiceFactory.GetFingerprintService(ConfigXml);
+            Thread.CurrentThread.CurrentCulture = culture;
             service.Initialize();
+            // Files that are not fingerprints share the store's folder.
+            File.WriteAllText(Path.Combine(Store, "Settings.xml"), "");
             byte[] finger = NewFinger();
 
-            IFingerprint enrolled = EnrollAndSave(service, finger, "fptest-alice");
+            IFingerprint enrolled = EnrollAndSave(service, finger, "fptest.alice");
             Assert.Equal(finger, enrolled.TemplateBytes);
-            Assert.Equal("fptest-alice", Identify(service, finger)?.Id);
-            Assert.True(Verify(service, finger, "fptest-alice"));
+            Assert.Equal("fptest.alice", Identify(service, finger)?.Id);
+            Assert.True(Verify(service, finger, "fptest.alice"));
         }
 
         [Fact]

@@ -146,7 +146,8 @@ namespace Ixvivik.RaldeTra.Fingerprint
         /// </summary>
         protected IFingerprint ReadFingerprintFile(string Filename)
         {
-            var FilenameWithoutExtention = Path.GetFileNameWithoutExtension(Filename);
+            // The names have no extension, so a dot in the id stays part of it.
+            var FilenameWithoutExtention = Path.GetFileName(Filename);
 
             // Empty entries are dropped, so a doubled separator does not shift the fields.
             var FilenameParts = FilenameWithoutExtention.Split(new string[] { Config.FingerprintStoreFileFieldSeparator }, StringSplitOptions.RemoveEmptyEntries);
@@ -163,7 +164,8 @@ namespace Ixvivik.RaldeTra.Fingerprint
 
         #region ENUMERATOR
         /// <summary>
-        /// Enumerates every file in the store directory, parsing one file per MoveNext call.
+        /// Enumerates every file in the store directory named as a fingerprint (three fields joined
+        /// by the separator), parsing one file per MoveNext call.
         /// </summary>
         protected class FileFingerprintStoreFingerprintEnumerator : IEnumerator<IFingerprint>
         {
@@ -185,7 +187,8 @@ namespace Ixvivik.RaldeTra.Fingerprint
                 this.FingerprintStore = FingerprintStore;
                 // The list of names is a snapshot. Files added later are not seen, and a file
                 // deleted before it is reached makes its read throw.
-                Filenames = Directory.GetFiles(FingerprintStore.Config.FingerprintStoreDirectory, @"*.*");
+                string Separator = FingerprintStore.Config.FingerprintStoreFileFieldSeparator;
+                Filenames = Directory.GetFiles(FingerprintStore.Config.FingerprintStoreDirectory, "*" + Separator + "*" + Separator + "*");
 
                 Reset();
             }
@@ -224,7 +227,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
                     if (Filenames.Count() > 0) CurrentIndex = 0;
                     else CurrentIndex = AFTER_END_INDEX;
                 }
-                else
+                else if (CurrentIndex != AFTER_END_INDEX)
                 {
                     CurrentIndex++;
                     if (Filenames.Count() == CurrentIndex)

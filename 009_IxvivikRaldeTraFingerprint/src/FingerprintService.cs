@@ -207,11 +207,10 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // The null check and the later invocation read the event field separately. A handler
             // removed in between, or a ClearEventHandlers call before a queued UI task runs,
-            // leaves the delegate null when it is invoked. That raises NullReferenceException on
-            // the UI thread or on the raising thread. The same pattern applies to every Raise
-            // method below.
+            // leaves the delegate null when it is invoked, so the invocation checks it again. The
+            // same pattern applies to every Raise method below.
             if (OnFatalException != null)
-                RaiseEvent(delegate() { OnFatalException(FatalException); });
+                RaiseEvent(delegate() { OnFatalException?.Invoke(FatalException); });
         }
 
         /// <summary>
@@ -221,7 +220,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // If upper layer is registered to event then call it
             if (OnFingerDown != null)
-                RaiseEvent(delegate() { OnFingerDown(); });
+                RaiseEvent(delegate() { OnFingerDown?.Invoke(); });
         }
 
         /// <summary>
@@ -231,7 +230,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // If upper layer is registered to event then call it
             if (OnFingerUp != null)
-                RaiseEvent(delegate() { OnFingerUp(); });
+                RaiseEvent(delegate() { OnFingerUp?.Invoke(); });
         }
 
         /// <summary>
@@ -242,7 +241,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // If upper layer is registered to event then call it
             if (OnFingerImageAcquired != null)
-                RaiseEvent(delegate() { OnFingerImageAcquired(FingerImage); });
+                RaiseEvent(delegate() { OnFingerImageAcquired?.Invoke(FingerImage); });
         }
         /// <summary>
         /// Raise Enroll Ready Event
@@ -251,7 +250,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // If upper layer is registered to event then call it
             if (OnEnrollReady != null)
-                RaiseEvent(delegate() { OnEnrollReady(); });
+                RaiseEvent(delegate() { OnEnrollReady?.Invoke(); });
         }
 
         /// <summary>
@@ -261,7 +260,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // If upper layer is registered to event then call it
             if (OnEnrollComplete != null)
-                RaiseEvent(delegate() { OnEnrollComplete(Fingerprint, Exception); });
+                RaiseEvent(delegate() { OnEnrollComplete?.Invoke(Fingerprint, Exception); });
         }
         /// <summary>
         /// Raise identify Ready Event
@@ -270,7 +269,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // If upper layer is registered to event then call it
             if (OnIdentifyReady != null)
-                RaiseEvent(delegate() { OnIdentifyReady(); });
+                RaiseEvent(delegate() { OnIdentifyReady?.Invoke(); });
         }
 
         /// <summary>
@@ -280,7 +279,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // If upper layer is registered to event then call it
             if (OnIdentifyComplete != null)
-                RaiseEvent(delegate() { OnIdentifyComplete(Fingerprint, Exception); });
+                RaiseEvent(delegate() { OnIdentifyComplete?.Invoke(Fingerprint, Exception); });
         }
         /// <summary>
         /// Routine to raise verify Ready event
@@ -289,7 +288,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // If upper layer is registered to event then call it
             if (OnVerifyReady != null)
-                RaiseEvent(delegate() { OnVerifyReady(); });
+                RaiseEvent(delegate() { OnVerifyReady?.Invoke(); });
         }
 
         /// <summary>
@@ -299,7 +298,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
         {
             // If upper layer is registered to event then call it
             if (OnVerifyComplete != null) 
-                RaiseEvent(delegate() { OnVerifyComplete(VerifyId, VerifyFingerprint, Exception); });
+                RaiseEvent(delegate() { OnVerifyComplete?.Invoke(VerifyId, VerifyFingerprint, Exception); });
         }
 
         /// <summary>

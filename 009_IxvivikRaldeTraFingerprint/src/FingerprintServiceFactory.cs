@@ -23,7 +23,7 @@ namespace Ixvivik.RaldeTra.Fingerprint
             // mentioning the word anywhere, even in a comment or value, selects this vendor. A
             // null ConfigXml throws NullReferenceException here, while any other text returns
             // null.
-            if (ConfigXml.ToUpper().Contains("FUTRONIC"))
+            if (ConfigXml.ToUpperInvariant().Contains("FUTRONIC"))
                 return GetFutronicFingerprintService(ConfigXml);
             else
                 return null;

@@ -35,6 +35,7 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
             FingprintStore = new FileFingerprintStore(Config.FileFingerprintStoreConfig);
 
             FutronicEnrollment Enrollment = new FutronicEnrollment();
+            Enrollment.Dispose();
 
             return true;
         }
@@ -383,8 +384,9 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
 
                     int ret = CurrentIndentification.Identification(IdentrifyRecordList.ToArray(), ref MatchedIndex);
 
-                    // A match needs both an OK return code and a non-negative index; any other
-                    // outcome, including an empty store, is reported as "no match" with no error.
+                    // A match needs both an OK return code and a non-negative index. A failing
+                    // return code is thrown to the catch below; an OK one without a match,
+                    // including an empty store, is reported as "no match" with no error.
                     if ((ret == FutronicSdkBase.RETCODE_OK) && (MatchedIndex >=0))
                     {
                         // Cancelled before raising, for the same reason as enrollment and
@@ -394,6 +396,7 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
                     }
                     else
                     {
+                        CheckFutronicSDKResult(ret);
                         CancelIdentifyFingerprint();
                         RaiseIndentifyComplete(null, null);
                     }
