@@ -19,8 +19,8 @@ namespace Tests
             using (MySqlConnection connection = new MySqlConnection("Server=127.0.0.1;User ID=apptracker;Password=apptracker"))
             using (MySqlCommand command = new MySqlCommand(
                 "CREATE DATABASE IF NOT EXISTS apptracker_reports; USE apptracker_reports; " +
-                "CREATE OR REPLACE TABLE Beds (Bed VARCHAR(20), Minutes INT, Notes_Text TEXT); " +
-                "INSERT INTO Beds VALUES ('Bed 1', 10, NULL), ('Bed 2', 20, '<Note><Text>Own goggles</Text></Note>'), ('Bed 3', 30, NULL);", connection))
+                "CREATE OR REPLACE TABLE Beds (Bed VARCHAR(20), Minutes INT, Notes_Text TEXT, Towels_Text TEXT); " +
+                "INSERT INTO Beds VALUES ('Bed 1', 10, NULL, NULL), ('Bed 2', 20, '<Note><Text>Own goggles</Text></Note>', '<Towel><Size>Large</Size></Towel>'), ('Bed 3', 30, NULL, NULL);", connection))
             {
                 connection.Open();
                 command.ExecuteNonQuery();
@@ -86,11 +86,12 @@ namespace Tests
         }
 
         [Fact]
-        public void BindExpandsTheXmlOfATextColumn()
+        public void BindExpandsTheXmlOfEachTextColumn()
         {
-            IxvivikReport report = Bound("MYSQL", Statement("Beds", "SELECT Bed, Notes_Text FROM Beds WHERE Bed = '{{Bed}}'"), new { Bed = "Bed 2" });
+            IxvivikReport report = Bound("MYSQL", Statement("Beds", "SELECT Bed, Notes_Text, Towels_Text FROM Beds WHERE Bed = '{{Bed}}'"), new { Bed = "Bed 2" });
             Assert.Equal(new object[] { "Bed 2" }, Column(report.DataSource.Tables["Beds"], "Bed"));
             Assert.Equal(new object[] { "Own goggles" }, Column(report.DataSource.Tables["Note"], "Text"));
+            Assert.Equal(new object[] { "Large" }, Column(report.DataSource.Tables["Towel"], "Size"));
         }
 
         [Fact]
@@ -102,7 +103,10 @@ namespace Tests
             report.ConfigContent = report.ConfigContent.Replace("<Name>Beds</Name>", "<Name>Sessions</Name>");
             report.SaveReport();
 
-            IxvivikReport reopened = new IxvivikReport(copy);
+            IxvivikReport reopened;
+            // Another reader has the file open.
+            using (File.OpenRead(copy))
+                reopened = new IxvivikReport(copy);
             Assert.Equal("Sessions", reopened.Config.Name);
             Assert.Equal(new[] { report.ConfigContent, report.DataDefContent, report.ReportContent },
                 new[] { reopened.ConfigContent, reopened.DataDefContent, reopened.ReportContent });

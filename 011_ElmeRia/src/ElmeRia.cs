@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -68,7 +69,7 @@ namespace ElmeRia
 			}
 			else
 			{
-				using (FileStream fs = new FileStream(ReportFilename, System.IO.FileMode.Open))
+				using (FileStream fs = new FileStream(ReportFilename, System.IO.FileMode.Open, System.IO.FileAccess.Read))
 				{
 					Open(fs);
 				}
@@ -276,7 +277,8 @@ namespace ElmeRia
 			{
 				if (node.HasChildNodes)
 				{
-					foreach (XmlNode childNode in node.ChildNodes)
+					// A copy of the list, since expanding a child replaces it among its siblings.
+					foreach (XmlNode childNode in new List<XmlNode>(node.ChildNodes.Cast<XmlNode>()))
 					{
 						ProcessNode(document, childNode);
 					}
