@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Ixvivik.SerialPort;
 using Ixvivik.SerialPort.SerialPortHelper;
 using Ixvivik.TimerManager;
@@ -198,6 +199,10 @@ namespace Tests
                 // Bytes that begin no frame go unanswered.
                 Assert.Null(SerialPortHelper.SendReceiveRequest(device.AppPort, new byte[] { 1 }, new COMPortParams()));
             }
+            // The DOS device query ends with no list where it fails for good, here with no kernel32.
+            Task<string[]> query = Task.Run(() => SerialPortHelper.GetCOMPortsUsingQueryDOSDevice());
+            Assert.True(query.Wait(10000), "the query never ended");
+            Assert.Null(query.Result);
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> items;
 
@@ -68,6 +68,11 @@ namespace System.Management
         public IEnumerator GetEnumerator()
         {
             return items.GetEnumerator();
+        }
+
+        /// <summary>Holds no unmanaged objects here.</summary>
+        public void Dispose()
+        {
         }
     }
 
@@ -86,7 +91,7 @@ namespace System.Management
         }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly ObjectQuery query;
 
@@ -102,6 +107,11 @@ namespace System.Management
             int from = Array.FindIndex(words, w => w.Equals("FROM", StringComparison.OrdinalIgnoreCase));
             string className = from >= 0 && from + 1 < words.Length ? words[from + 1] : string.Empty;
             return new ManagementObjectCollection(LinuxWmi.Instances(className));
+        }
+
+        /// <summary>Holds no unmanaged objects here.</summary>
+        public void Dispose()
+        {
         }
     }
 

@@ -72,10 +72,10 @@ namespace Ixvivik.SerialPort.SerialPortHelper
 
         private static readonly ILog log = LogManager.GetLogger(typeof(SerialPortHelper));
 
-        [DllImport("kernel32.dll", EntryPoint = "QueryDosDevice")]
+        [DllImport("kernel32.dll", EntryPoint = "QueryDosDevice", SetLastError = true)]
         private static extern uint QueryDosDevice(string p0, IntPtr p1, uint p2);
 
-        [DllImport("kernel32.dll", EntryPoint = "CreateFile")]
+        [DllImport("kernel32.dll", EntryPoint = "CreateFile", SetLastError = true)]
         private static extern IntPtr CreateFile(string p0, uint p1, int p2, IntPtr p3, uint p4, int p5, IntPtr p6);
 
         [DllImport("kernel32.dll", ExactSpelling = true, CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto, EntryPoint = "CloseHandle", SetLastError = true)]
@@ -212,7 +212,7 @@ namespace Ixvivik.SerialPort.SerialPortHelper
                         // A failed open still counts as a port when the error shows the device
                         // exists: 5 access denied, 31 general failure or 32 sharing violation
                         // (port held by another process). Any other error means no such port.
-                        switch (SerialPortHelper.GetLastError())
+                        switch (Marshal.GetLastWin32Error())
                         {
                             case 5:
                             case 31:
@@ -294,16 +294,15 @@ namespace Ixvivik.SerialPort.SerialPortHelper
                                 size *= 10;
                                 continue;
                             }
-                            // Any other error is thrown here and caught by the inner catch, which
-                            // logs it and continues; num1 is still 0, so the loop retries with the
-                            // same size.
-                            Marshal.ThrowExceptionForHR(Marshal.GetLastWin32Error());
+                            // Any other error is thrown here; the inner catch logs it and passes it
+                            // to the outer one, which ends the loop with null.
+                            Marshal.ThrowExceptionForHR(Marshal.GetHRForLastWin32Error());
                             continue;
                         }
                         catch (Exception ex)
                         {
                             SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(308), ex);
-                            continue;
+                            throw;
                         }
                         finally
                         {
@@ -382,9 +381,9 @@ namespace Ixvivik.SerialPort.SerialPortHelper
                 }
                 ManagementScope managementScope = new ManagementScope(StringResources.ai4L7ZD4n(706) + machineName + StringResources.ai4L7ZD4n(714), connectionOptions);
                 ObjectQuery objectQuery = new ObjectQuery(StringResources.ai4L7ZD4n(740));
-                ManagementObjectSearcher mos = new ManagementObjectSearcher(managementScope, objectQuery);
+                using ManagementObjectSearcher mos = new ManagementObjectSearcher(managementScope, objectQuery);
                
-                ManagementObjectCollection mocol = mos.Get();
+                using ManagementObjectCollection mocol = mos.Get();
             
                 
                 
