@@ -114,11 +114,11 @@ public class ApplicationServicesOnlineConnectivityHelper
         try
         {
             HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(URI);
-            HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
+            using HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
             Stream s = webResponse.GetResponseStream();
             Encoding encode = Encoding.GetEncoding("utf-8");
             // Pipes the stream to a higher level stream reader with the required encoding format.
-            StreamReader readStream = new StreamReader(s, encode);
+            using StreamReader readStream = new StreamReader(s, encode);
             // Reads at most 15 characters, the length of the longest dotted IPv4 address. Any
             // failure returns the loopback address.
             Char[] read = new Char[15];
