@@ -18,6 +18,7 @@ namespace Ixvivik.ApplicationServicesClientUI
 			ApplicationResponse aResponse = new ApplicationResponse();
 			// Read after the dialog closes, reflecting the customer's changes.
 			aResponse = lmc.GetApplicationInformation(aResponse);
+			lmc.Dispose();
 			return aResponse;
 		}
 	}
