@@ -66,9 +66,9 @@ namespace CheckRunApp
 				switches = switches + " " + args[a];
 			}
 
-			// The process name to look for is the file name up to its first dot, so "my.app.exe"
-			// is matched as "my".
-			CheckRunHelper.RunApp(filename, path, filename.Split('.')[0], switches);			
+			// The process name to look for is the file name without its extension, so "my.app.exe"
+			// is matched as "my.app".
+			CheckRunHelper.RunApp(filename, path, Path.GetFileNameWithoutExtension(filename), switches);			
 		}
 	}
 
@@ -100,10 +100,10 @@ namespace CheckRunApp
 			Process [] p = Process.GetProcesses();			
 			Process AppProcess = null;
 
-			// An empty avatar falls back to the file name before its first dot.
+			// An empty avatar falls back to the file name without its extension.
 			if (avatar == string.Empty)
 			{
-				avatar = filename.Split('.')[0];
+				avatar = Path.GetFileNameWithoutExtension(filename);
 			}
 
 			// An empty path means the launcher's own folder is used as the working directory.
@@ -140,9 +140,10 @@ namespace CheckRunApp
 					AppProcess.StartInfo.Arguments = switches;					
 					AppProcess.Start();				 
 				}
-				catch (Exception)
+				catch (Exception ex)
 				{
-
+					Console.WriteLine("Could not start " + filename + ": " + ex.Message);
+					return;
 				}
 			}
 
