@@ -43,10 +43,13 @@ namespace Tests
             UtilitiesTests.Find<Button>(page, "cmdLoad").Enabled = true;
         }
 
+        /// <summary>Import is clicked once more while the import runs (it lets clicks through between rows).</summary>
         private static void LoadAndImport(Control page)
         {
             UtilitiesTests.Click(UtilitiesTests.Find<Button>(page, "cmdLoad"), DialogResult.OK);
-            UtilitiesTests.Click(UtilitiesTests.Find<Button>(page, "cmdImport"), DialogResult.OK);
+            Button import = UtilitiesTests.Find<Button>(page, "cmdImport");
+            page.BeginInvoke(new Action(import.PerformClick));
+            UtilitiesTests.Click(import, DialogResult.OK);
         }
 
         /// <summary>The rows of a query, each as its cells joined by "|".</summary>
@@ -69,6 +72,8 @@ namespace Tests
                 ChooseFile(page, "txtImportDirectory", "Import");
                 typeof(ctrImport).GetMethod("CheckCSVFilesAvailable", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(page, null);
                 LoadAndImport(page);
+                // Import again needs a Load first.
+                UtilitiesTests.Click(UtilitiesTests.Find<Button>(page, "cmdImport"), DialogResult.OK);
             }
 
             Assert.Equal(new[] { "LOT1|Lotions|Products", "MIN60|Sunbed Courses|Bookable Products", "SES10|Sunbed Courses|Bookable Products" },

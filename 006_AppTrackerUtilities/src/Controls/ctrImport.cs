@@ -412,6 +412,10 @@ namespace AppTrackerUtilities.Controls
 
         private void cmdImport_Click(object sender, EventArgs e)
         {
+            // Import stays disabled until the next Load, so a second click, while the loops below
+            // let events through or after they end, cannot insert the rows again.
+            cmdImport.Enabled = false;
+
             // Create/delete imports file
             if (!Directory.Exists("C:\\Temp\\"))
                 Directory.CreateDirectory("C:\\Temp\\");

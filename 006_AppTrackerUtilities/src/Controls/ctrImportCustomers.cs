@@ -356,6 +356,7 @@ namespace AppTrackerUtilities.Controls
 
         private void cmdImport_Click(object sender, System.EventArgs e)
         {
+            cmdImport.Enabled = false;
             try
             {
                 int errorCount = 0;
@@ -382,8 +383,8 @@ namespace AppTrackerUtilities.Controls
                         CSVFileHelper.AppendRecord(@"\Temp\AppTrackerImportErrors.txt", new string[]{"Errors"}, new string[]{res}, false);
                     }
                     // Keeps the progress bar and labels repainting during the loop on the UI
-                    // thread. It also lets other events, such as a second Import click, run part
-                    // way through the loop.
+                    // thread. It also lets other events run part way through the loop; Import is
+                    // disabled until the loop ends, so a second Import click cannot.
                     Application.DoEvents();
                 }
 
@@ -397,6 +398,7 @@ namespace AppTrackerUtilities.Controls
                 lblLoadText.Text = "Error: " + ee.Message;
                 lblLoadText.ForeColor = Color.Red;
             }
+            cmdImport.Enabled = true;
         }
 
         private DataTable LoadCustomers(string Filename)

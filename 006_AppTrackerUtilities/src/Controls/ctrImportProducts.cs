@@ -383,9 +383,11 @@ namespace AppTrackerUtilities.Controls
         private void cmdImport_Click(object sender, EventArgs e)
         {
             // Categories must go first: ImportProduct resolves category refs only through the map
-            // that ImportCategory fills.
+            // that ImportCategory fills. Import is disabled while they run.
+            cmdImport.Enabled = false;
             ImportCategories();
             ImportProducts();                   
+            cmdImport.Enabled = true;
         }
 
         private void ImportProducts()
@@ -420,8 +422,8 @@ namespace AppTrackerUtilities.Controls
                     }
 
                     // Imports run on the UI thread. DoEvents lets the progress bar and labels
-                    // repaint between rows, but it also lets the buttons be clicked while an
-                    // import is running.
+                    // repaint between rows, but it also lets the other buttons be clicked while
+                    // an import is running.
                     Application.DoEvents();
                 }
                 if (errors > 0)
