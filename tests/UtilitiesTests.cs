@@ -36,7 +36,9 @@ namespace Tests
         }
 
         /// <summary>Clicks a button, answering the message boxes it shows.</summary>
-        internal static void Click(Button button, DialogResult answer)
+        internal static void Click(Button button, DialogResult answer) => Answer(button.PerformClick, answer);
+
+        internal static void Answer(Action action, DialogResult answer)
         {
             using (Timer timer = new Timer { Interval = 50 })
             {
@@ -46,7 +48,7 @@ namespace Tests
                         form.DialogResult = answer;
                 };
                 timer.Start();
-                button.PerformClick();
+                action();
             }
         }
 
@@ -116,6 +118,14 @@ namespace Tests
                 Assert.Equal(2, AppTrackerDatabaseHelper.Instance.IDConfig.TerminalID);
                 terminals.SelectedItem = "1";
                 Assert.Equal(5, Find<ComboBox>(editor, "cboConfiguration").Items.Count);
+                Assert.Equal(1, AppTrackerDatabaseHelper.Instance.IDConfig.TerminalID);
+
+                // When terminal 2's rows can't be read, Save still goes to terminal 1, whose rows stay shown.
+                DatabaseConnectionConfig connection = AppTrackerConfig.Config.DatabaseConnectionConfig;
+                string shipped = connection.ConnectionString;
+                connection.ConnectionString = shipped.Replace(UtilitiesFixture.TestDatabase, "apptracker_unreachable");
+                Answer(() => terminals.SelectedItem = "2", DialogResult.OK);
+                connection.ConnectionString = shipped;
                 Assert.Equal(1, AppTrackerDatabaseHelper.Instance.IDConfig.TerminalID);
             }
         }

@@ -174,22 +174,26 @@ namespace AppTrackerUtilities.Controls
 
 		private void cmbTerminalSelect_SelectedIndexChanged(object sender, EventArgs e)
 		{
-			// Any failure here (no selection, non-numeric terminal or site ID) is swallowed and
-			// the current configuration stays loaded.
+			// Any failure here (no selection, non-numeric terminal or site ID, a failed read) is
+			// shown, and the current configuration stays loaded.
 			try
 			{
 				// The helper's IDConfig is shared state: the save later reads TerminalID from it,
-				// so it must be set before the configuration for this terminal is loaded.
-				AppTracker.Common.AppTrackerDatabaseHelper.Instance.IDConfig = 
+				// so it is set only once the configuration for this terminal is loaded.
+				var idConfig =
 					new AppTracker.Common.DatabaseIdsConfig
 						{
 							CompanyID = 1, 
 							ActiveSiteID = Convert.ToInt32(AppTracker.Common.Config.AppTrackerConfig.Config.GeneralConfig.CompanyConfig.SiteID),
 							TerminalID = Convert.ToInt32(cmbTerminalSelect.SelectedValue.ToString()),
 						};
-				LoadConfiguration(AppTracker.Common.AppTrackerDatabaseHelper.Instance.IDConfig.TerminalID.ToString());
+				LoadConfiguration(idConfig.TerminalID.ToString());
+				AppTracker.Common.AppTrackerDatabaseHelper.Instance.IDConfig = idConfig;
 			}
-			catch (Exception) {}
+			catch (Exception ex)
+			{
+				MessageBox.Show("Error loading configuration: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+			}
 		}
 
 		/// <summary>
