@@ -1134,10 +1134,12 @@ namespace AppTrackerUtilities.Controls
                 var newRefID = categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim();
                 _categoryRefIDstoIDs.Add(newRefID, categoryID);
 
-                // The parent ref ID is also mapped to the parent that was chosen. Later rows and
+                // The parent ref ID is also mapped to the parent that was chosen, unless a row of
+                // the file has that ref ID (that row maps it once imported). Later rows and
                 // products that name it then resolve without a database lookup. An empty parent
                 // column maps the key "" this way on the first row that has one.
-                if (!_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
+                if (!_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim())
+                    && !_categoriesTable.Rows.Cast<DataRow>().Any(row => row[CATEGORY_CATEGORYREFID].ToString().Trim() == categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
                     _categoryRefIDstoIDs.Add(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim(), newCategory.ParentCategory);
             }
             catch (Exception e)
