@@ -96,7 +96,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ImportProductsPageAddsProductsToTheirCategoriesAndSkipsABadCategory()
+        public void ImportProductsPageAddsProductsToTheirCategoriesAndSkipsABadCategoryAndProduct()
         {
             ctrImportProducts page = new ctrImportProducts();
             using (UtilitiesTests.Show(page))
@@ -108,11 +108,12 @@ namespace Tests
 
             Assert.Equal(new[] { "Cooling Gel|Gels|Products|Custom", "Full Body Spray|Spray Tans|Bookable Products|Custom" },
                 Rows("SELECT p.Description, c.Description, f.Description, c.CategoryType FROM AT_Product p JOIN AT_ProductCategory c ON c.CategoryID = p.CategoryID " +
-                     "JOIN AT_ProductCategory f ON f.CategoryID = c.ParentCategory WHERE p.ItemCode IN ('GEL1', 'SPRAY1') ORDER BY p.ItemCode"));
+                     "JOIN AT_ProductCategory f ON f.CategoryID = c.ParentCategory WHERE p.ItemCode IN ('GEL1', 'GEL2', 'SPRAY1') ORDER BY p.ItemCode"));
             Assert.Contains("<StockLevel>12</StockLevel>", Rows("SELECT ConfigXml FROM AT_ObjectConfig o JOIN AT_Product p ON p.ProductID = o.OwnerID WHERE p.ItemCode = 'GEL1' AND o.ConfigType = 'ProductStockConfig'").Single());
             string[] errors = ErrorRecords();
-            Assert.Equal(2, errors.Length);
+            Assert.Equal(3, errors.Length);
             Assert.StartsWith("\"Import category (Broken ) Error: ", errors[1]);
+            Assert.StartsWith("\"Import product (Warming Gel ) Error: ", errors[2]);
         }
 
         [Fact]

@@ -640,11 +640,8 @@ namespace AppTrackerUtilities.Controls
 
                 product.Deleted = false;
 
-                // The stock settings are parsed after the insert. If one of the stock columns
-                // fails to parse, the product stays in the database without stock config, and the
-                // row is still counted as an error.
-                AppTrackerDatabaseHelper.Instance.InsertProduct(product);
-
+                // The stock settings are parsed before the insert. If one of the stock columns
+                // fails to parse, the product is not inserted, and the row is counted as an error.
                 // Only the value 1 turns on stock monitoring; any other integer turns it off, and
                 // text that is not an integer throws.
                 ProductStockConfig stockConfig = new ProductStockConfig { MonitorStock = int.Parse(productRow[PRODUCT_MONITOR_STOCK].ToString().Trim()) == 1 ? true : false,
@@ -654,6 +651,7 @@ namespace AppTrackerUtilities.Controls
                 };
 
                 product.Config.AddConfig(stockConfig);
+                AppTrackerDatabaseHelper.Instance.InsertProduct(product);
                 product.Config.SaveConfig();
             }
             catch (Exception ex)
