@@ -138,6 +138,7 @@ namespace AppTrackerUtilities.Controls
             // argument.
             string command = "mshta \"" + file + "\"";            
             key.SetValue(SECURESHELL_VALUE, command);
+            key.Close();
 
             EnabledDisableSecureShellButtons();
 
@@ -150,6 +151,7 @@ namespace AppTrackerUtilities.Controls
             // The value is removed rather than restored. Passing false means no exception is
             // thrown when the value is already absent.
             key.DeleteValue(SECURESHELL_VALUE, false);
+            key.Close();
             
             EnabledDisableSecureShellButtons();
 
@@ -161,6 +163,7 @@ namespace AppTrackerUtilities.Controls
             RegistryKey key = SECURESHELL_KEY.OpenSubKey(SECURESHELL_SUBKEY, false);
 
             string value = (string)key.GetValue(SECURESHELL_VALUE);
+            key.Close();
             // The shell counts as enabled when the value contains "SecureShell". Any other shell
             // value, or none at all, leaves Enable available.
             if (value != null && value.IndexOf("SecureShell") != -1)
