@@ -528,7 +528,7 @@ namespace AppTrackerUtilities.Controls
         {
             // The map is never cleared, so importing the same categories file again in this
             // session reports every row as already present. Refs added as parent entries count
-            // too, so a later row whose ref matches an earlier row's parent column is skipped.
+            // too; a ref that is a row of the file is never added as one (see below).
             if (_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_CATEGORYREFID].ToString()))
             {
                 string categroyID = "";
@@ -578,8 +578,9 @@ namespace AppTrackerUtilities.Controls
                 // The parent column is recorded against the resolved parent category ID, so
                 // products may reference a parent ref directly. Only the first row with a given
                 // parent ref sets it; later rows with the same parent ref leave the entry as it
-                // is.
-                if (!_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
+                // is. A parent ref that is a row of the file is left for that row to map.
+                if (!_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim())
+                    && !_categoriesTable.Rows.Cast<DataRow>().Any(row => row[CATEGORY_CATEGORYREFID].ToString().Trim() == categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
                 {
                     _categoryRefIDstoIDs.Add(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim(), category.ParentCategory);
                 }                              
