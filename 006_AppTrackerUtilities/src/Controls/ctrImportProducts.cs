@@ -372,11 +372,15 @@ namespace AppTrackerUtilities.Controls
             // Both files are always loaded, even if the first fails, so the label shows a result
             // line for each.
             lblLoadText.Text = LoadCategories() + Environment.NewLine + LoadProducts();
-            // Import is enabled only once both tables have loaded. It is never disabled again
-            // here, so after a later failed load, an earlier table can still be imported.
+            // Import is enabled only once both tables have loaded, and disabled again after a
+            // failed load, so an earlier table is not imported.
             if (CategoriesReadyToImport && ProductsReadyToImport)
             {
                 cmdImport.Enabled = true;
+            }
+            else
+            {
+                cmdImport.Enabled = false;
             }
         }
 
@@ -509,7 +513,9 @@ namespace AppTrackerUtilities.Controls
             try
             {
                 _productsTable = LoadCSVData(txtImportProductsFile.Text);
-                lblLoadText.ForeColor = System.Drawing.Color.Black;
+                // The label stays red when the categories, loaded first, failed.
+                if (CategoriesReadyToImport)
+                    lblLoadText.ForeColor = System.Drawing.Color.Black;
                 ProductsReadyToImport = true; 
                 return "Loaded " + _productsTable.Rows.Count + " Products ";
             }
@@ -529,10 +535,10 @@ namespace AppTrackerUtilities.Controls
             // The map is never cleared, so importing the same categories file again in this
             // session reports every row as already present. Refs added as parent entries count
             // too; a ref that is a row of the file is never added as one (see below).
-            if (_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_CATEGORYREFID].ToString()))
+            if (_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim()))
             {
                 string categroyID = "";
-                _categoryRefIDstoIDs.TryGetValue(categoryRow[CATEGORY_CATEGORYREFID].ToString(), out categroyID);
+                _categoryRefIDstoIDs.TryGetValue(categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim(), out categroyID);
 
                 return "Category " + categoryRow[CATEGORY_DESCRIPTION].ToString().Trim() + " already exists in the database with guid " + categroyID + ". Skipping add.";
             }
@@ -569,10 +575,8 @@ namespace AppTrackerUtilities.Controls
                 string categoryID = AppTrackerDatabaseHelper.Instance.InsertProductCategory(category);
 
                 string refID = categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim();
-                // Dictionary.Add throws on a duplicate key. The category has already been inserted
-                // by then, so the row is reported as an error even though it is in the database.
-                // The key here is trimmed, but the lookup at the top of the method uses the
-                // untrimmed ref.
+                // Dictionary.Add throws on a duplicate key. The key here is trimmed, as is the
+                // lookup at the top of the method, so a repeated ref is skipped there instead.
                 _categoryRefIDstoIDs.Add(refID, categoryID);
 
                 // The parent column is recorded against the resolved parent category ID, so
