@@ -1039,10 +1039,11 @@ namespace AppTrackerUtilities.Controls
                     else if (productRow[PRODUCT_PRODUCTTYPE].ToString().Trim() == "Bookable")
                         categoryID = AppTrackerDatabaseHelper.Instance.GetProductCategories().First(x => x.CategoryCode == "BOOKPROD").CategoryID;
 
-                    // Only a category that was found is cached. Otherwise the product is saved
-                    // with a null category, and the next row with the same ref ID repeats the
-                    // lookup.
-                    if (!string.IsNullOrEmpty(categoryID))
+                    // Only a category that was found is cached, and not for a blank ref ID, so
+                    // each product without one gets its own fallback. Otherwise the product is
+                    // saved with a null category, and the next row with the same ref ID repeats
+                    // the lookup.
+                    if (!string.IsNullOrEmpty(categoryID) && catRefID != string.Empty)
                         _categoryRefIDstoIDs.Add(catRefID, categoryID);
 
                     newProduct.CategoryID = categoryID;
@@ -1095,9 +1096,8 @@ namespace AppTrackerUtilities.Controls
             // This function currently only allows adding. There is no Update functionality.
 
             string dbID;
-            // The lookup uses the untrimmed ref ID, but the map is filled with trimmed IDs below.
-            // A ref ID with surrounding spaces is therefore not detected as a repeat here.
-            if (_categoryRefIDstoIDs.TryGetValue(categoryRow[CATEGORY_CATEGORYREFID].ToString(), out dbID))
+            // The lookup uses the trimmed ref ID, as the map is filled with trimmed IDs below.
+            if (_categoryRefIDstoIDs.TryGetValue(categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim(), out dbID))
                 return "Category " + categoryRow[CATEGORY_DESCRIPTION].ToString().Trim() + " already exists in the database with guid " + dbID + ". Skipping add.";
 
             var newCategory = new AT_ProductCategory();
@@ -1137,8 +1137,9 @@ namespace AppTrackerUtilities.Controls
                 // The parent ref ID is also mapped to the parent that was chosen, unless a row of
                 // the file has that ref ID (that row maps it once imported). Later rows and
                 // products that name it then resolve without a database lookup. An empty parent
-                // column maps the key "" this way on the first row that has one.
-                if (!_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim())
+                // column is not mapped.
+                if (categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim() != string.Empty
+                    && !_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim())
                     && !_categoriesTable.Rows.Cast<DataRow>().Any(row => row[CATEGORY_CATEGORYREFID].ToString().Trim() == categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
                     _categoryRefIDstoIDs.Add(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim(), newCategory.ParentCategory);
             }
