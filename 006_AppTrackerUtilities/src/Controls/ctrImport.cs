@@ -417,15 +417,14 @@ namespace AppTrackerUtilities.Controls
             cmdImport.Enabled = false;
 
             // Create/delete imports file
-            if (!Directory.Exists("C:\\Temp\\"))
-                Directory.CreateDirectory("C:\\Temp\\");
+            if (!Directory.Exists("\\Temp\\"))
+                Directory.CreateDirectory("\\Temp\\");
 
             // The error file is cleared at the start of every import run. Anything written to it
-            // during Load is gone before the import writes its first row. The Load and import
-            // writers use "\Temp\..." relative to the current drive, while this line uses drive C
-            // explicitly. The two only refer to the same file when the current drive is C.
-            if (File.Exists("c:\\Temp\\AppTrackerImportErrors.txt"))
-                File.Delete("c:\\Temp\\AppTrackerImportErrors.txt");
+            // during Load is gone before the import writes its first row. Like the Load and
+            // import writers, these lines use "\Temp\..." relative to the current drive.
+            if (File.Exists("\\Temp\\AppTrackerImportErrors.txt"))
+                File.Delete("\\Temp\\AppTrackerImportErrors.txt");
 
             // The order of these imports matters, because each one fills a ref-ID-to-database-ID
             // map that later imports read. Categories feed products, and customers, products and
