@@ -454,11 +454,6 @@ namespace AppTrackerUtilities.Controls
                 // The following is used to specify that the customer has signed an agreement about minutes that have already been purchased
                 customer.AgreementSigned   = customerRow[AGREEMENT_SIGNED].ToString().Trim() == "1" ? true : false;
 
-                // The customer is inserted before the minute columns are parsed. A bad minutes
-                // value or a missing product therefore leaves the customer in the database, and
-                // the row is still reported as an error.
-                customer.CustomerID = AppTrackerDatabaseHelper.Instance.InsertCustomer(customer);
-
                 int initMinuteAmount1 = 0;
                 int initMinuteAmount2 = 0;
                 int initMinuteAmount3 = 0;
@@ -472,6 +467,11 @@ namespace AppTrackerUtilities.Controls
 
                 if (customerRow[INITIAL_MINUTES_3].ToString().Trim() != string.Empty)
                     initMinuteAmount3 = int.Parse(customerRow[INITIAL_MINUTES_3].ToString().Trim());
+
+                // The customer is inserted after the minute columns are parsed, so a bad minutes
+                // value leaves no customer. A missing product or a failed purchase below still
+                // leaves the customer in the database, and the row is reported as an error.
+                customer.CustomerID = AppTrackerDatabaseHelper.Instance.InsertCustomer(customer);
 
                 // Zero or negative amounts are skipped without any error.
                 if (initMinuteAmount1 > 0)
