@@ -23,7 +23,9 @@ namespace Tests
             string name = BrandHelper.BRAND_CONFIG_PATH + "ApplicationNameConfig.xml";
             Assert.StartsWith("<ApplicationNameConfig>", BrandHelper.GetBrandFileContent(name));
             File.WriteAllText(dir + name, "<FromDisk/>");
-            Assert.Equal("<FromDisk/>", BrandHelper.GetBrandFileContent(name));
+            // Read while a stream of it is still open.
+            using (BrandHelper.GetBrandFileStream(name))
+                Assert.Equal("<FromDisk/>", BrandHelper.GetBrandFileContent(name));
         }
 
         [Fact]

@@ -44,7 +44,7 @@ namespace AppTrackerBrand
 			if (System.IO.File.Exists(FileSystemPath))
 			{
 				Logger.Debug("BrandHelper.GetBrandFileStream( " + BrandFilename + "Read from Disk");
-				return new System.IO.FileStream(FileSystemPath, System.IO.FileMode.Open);
+				return new System.IO.FileStream(FileSystemPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 			}
 			else
 			{
