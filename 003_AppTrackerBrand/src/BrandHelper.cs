@@ -54,7 +54,7 @@ namespace AppTrackerBrand
 					// joined with dots, e.g. "Images\Logo.png" becomes
 					// "AppTrackerBrand.<BrandName>.Images.Logo.png".
 					string ResourcePath = BrandHelper.BrandResourcePath + BrandFilename.Replace("\\", ".");
-					return typeof(BrandHelper).Assembly.GetManifestResourceStream(ResourcePath);
+					return typeof(BrandHelper).Assembly.GetManifestResourceStream(ResourcePath) ?? throw new FileNotFoundException(ResourcePath);
 				}
 				catch
 				{
