@@ -70,7 +70,11 @@ namespace AppTrackerBrand
 
 		public static Icon GetBrandFileIcon(string BrandIconFilename)
 		{
-			return new Icon(BrandHelper.GetBrandFileStream(BrandIconFilename));
+			// The icon is read whole when it is made, so its stream is closed here.
+			using (Stream IconStream = BrandHelper.GetBrandFileStream(BrandIconFilename))
+			{
+				return new Icon(IconStream);
+			}
 		}
 
 		public static string GetBrandFileContent(string BrandTextFileName)
