@@ -44,7 +44,7 @@ namespace AppTrackerBrand
 			if (System.IO.File.Exists(FileSystemPath))
 			{
 				Logger.Debug("BrandHelper.GetBrandFileStream( " + BrandFilename + "Read from Disk");
-				return new System.IO.FileStream(FileSystemPath, System.IO.FileMode.Open);
+				return new System.IO.FileStream(FileSystemPath, System.IO.FileMode.Open, System.IO.FileAccess.Read);
 			}
 			else
 			{
@@ -54,7 +54,7 @@ namespace AppTrackerBrand
 					// joined with dots, e.g. "Images\Logo.png" becomes
 					// "AppTrackerBrand.<BrandName>.Images.Logo.png".
 					string ResourcePath = BrandHelper.BrandResourcePath + BrandFilename.Replace("\\", ".");
-					return typeof(BrandHelper).Assembly.GetManifestResourceStream(ResourcePath);
+					return typeof(BrandHelper).Assembly.GetManifestResourceStream(ResourcePath) ?? throw new FileNotFoundException(ResourcePath);
 				}
 				catch
 				{
@@ -70,7 +70,11 @@ namespace AppTrackerBrand
 
 		public static Icon GetBrandFileIcon(string BrandIconFilename)
 		{
-			return new Icon(BrandHelper.GetBrandFileStream(BrandIconFilename));
+			// The icon is read whole when it is made, so its stream is closed here.
+			using (Stream IconStream = BrandHelper.GetBrandFileStream(BrandIconFilename))
+			{
+				return new Icon(IconStream);
+			}
 		}
 
 		public static string GetBrandFileContent(string BrandTextFileName)

@@ -412,16 +412,19 @@ namespace AppTrackerUtilities.Controls
 
         private void cmdImport_Click(object sender, EventArgs e)
         {
+            // Import stays disabled until the next Load, so a second click, while the loops below
+            // let events through or after they end, cannot insert the rows again.
+            cmdImport.Enabled = false;
+
             // Create/delete imports file
-            if (!Directory.Exists("C:\\Temp\\"))
-                Directory.CreateDirectory("C:\\Temp\\");
+            if (!Directory.Exists("\\Temp\\"))
+                Directory.CreateDirectory("\\Temp\\");
 
             // The error file is cleared at the start of every import run. Anything written to it
-            // during Load is gone before the import writes its first row. The Load and import
-            // writers use "\Temp\..." relative to the current drive, while this line uses drive C
-            // explicitly. The two only refer to the same file when the current drive is C.
-            if (File.Exists("c:\\Temp\\AppTrackerImportErrors.txt"))
-                File.Delete("c:\\Temp\\AppTrackerImportErrors.txt");
+            // during Load is gone before the import writes its first row. Like the Load and
+            // import writers, these lines use "\Temp\..." relative to the current drive.
+            if (File.Exists("\\Temp\\AppTrackerImportErrors.txt"))
+                File.Delete("\\Temp\\AppTrackerImportErrors.txt");
 
             // The order of these imports matters, because each one fills a ref-ID-to-database-ID
             // map that later imports read. Categories feed products, and customers, products and
@@ -1035,10 +1038,11 @@ namespace AppTrackerUtilities.Controls
                     else if (productRow[PRODUCT_PRODUCTTYPE].ToString().Trim() == "Bookable")
                         categoryID = AppTrackerDatabaseHelper.Instance.GetProductCategories().First(x => x.CategoryCode == "BOOKPROD").CategoryID;
 
-                    // Only a category that was found is cached. Otherwise the product is saved
-                    // with a null category, and the next row with the same ref ID repeats the
-                    // lookup.
-                    if (!string.IsNullOrEmpty(categoryID))
+                    // Only a category that was found is cached, and not for a blank ref ID, so
+                    // each product without one gets its own fallback. Otherwise the product is
+                    // saved with a null category, and the next row with the same ref ID repeats
+                    // the lookup.
+                    if (!string.IsNullOrEmpty(categoryID) && catRefID != string.Empty)
                         _categoryRefIDstoIDs.Add(catRefID, categoryID);
 
                     newProduct.CategoryID = categoryID;
@@ -1091,9 +1095,8 @@ namespace AppTrackerUtilities.Controls
             // This function currently only allows adding. There is no Update functionality.
 
             string dbID;
-            // The lookup uses the untrimmed ref ID, but the map is filled with trimmed IDs below.
-            // A ref ID with surrounding spaces is therefore not detected as a repeat here.
-            if (_categoryRefIDstoIDs.TryGetValue(categoryRow[CATEGORY_CATEGORYREFID].ToString(), out dbID))
+            // The lookup uses the trimmed ref ID, as the map is filled with trimmed IDs below.
+            if (_categoryRefIDstoIDs.TryGetValue(categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim(), out dbID))
                 return "Category " + categoryRow[CATEGORY_DESCRIPTION].ToString().Trim() + " already exists in the database with guid " + dbID + ". Skipping add.";
 
             var newCategory = new AT_ProductCategory();
@@ -1130,10 +1133,13 @@ namespace AppTrackerUtilities.Controls
                 var newRefID = categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim();
                 _categoryRefIDstoIDs.Add(newRefID, categoryID);
 
-                // The parent ref ID is also mapped to the parent that was chosen. Later rows and
+                // The parent ref ID is also mapped to the parent that was chosen, unless a row of
+                // the file has that ref ID (that row maps it once imported). Later rows and
                 // products that name it then resolve without a database lookup. An empty parent
-                // column maps the key "" this way on the first row that has one.
-                if (!_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
+                // column is not mapped.
+                if (categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim() != string.Empty
+                    && !_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim())
+                    && !_categoriesTable.Rows.Cast<DataRow>().Any(row => row[CATEGORY_CATEGORYREFID].ToString().Trim() == categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
                     _categoryRefIDstoIDs.Add(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim(), newCategory.ParentCategory);
             }
             catch (Exception e)

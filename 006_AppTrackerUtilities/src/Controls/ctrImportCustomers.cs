@@ -356,6 +356,7 @@ namespace AppTrackerUtilities.Controls
 
         private void cmdImport_Click(object sender, System.EventArgs e)
         {
+            cmdImport.Enabled = false;
             try
             {
                 int errorCount = 0;
@@ -382,8 +383,8 @@ namespace AppTrackerUtilities.Controls
                         CSVFileHelper.AppendRecord(@"\Temp\AppTrackerImportErrors.txt", new string[]{"Errors"}, new string[]{res}, false);
                     }
                     // Keeps the progress bar and labels repainting during the loop on the UI
-                    // thread. It also lets other events, such as a second Import click, run part
-                    // way through the loop.
+                    // thread. It also lets other events run part way through the loop; Import is
+                    // disabled until the loop ends, so a second Import click cannot.
                     Application.DoEvents();
                 }
 
@@ -397,6 +398,7 @@ namespace AppTrackerUtilities.Controls
                 lblLoadText.Text = "Error: " + ee.Message;
                 lblLoadText.ForeColor = Color.Red;
             }
+            cmdImport.Enabled = true;
         }
 
         private DataTable LoadCustomers(string Filename)
@@ -452,11 +454,6 @@ namespace AppTrackerUtilities.Controls
                 // The following is used to specify that the customer has signed an agreement about minutes that have already been purchased
                 customer.AgreementSigned   = customerRow[AGREEMENT_SIGNED].ToString().Trim() == "1" ? true : false;
 
-                // The customer is inserted before the minute columns are parsed. A bad minutes
-                // value or a missing product therefore leaves the customer in the database, and
-                // the row is still reported as an error.
-                customer.CustomerID = AppTrackerDatabaseHelper.Instance.InsertCustomer(customer);
-
                 int initMinuteAmount1 = 0;
                 int initMinuteAmount2 = 0;
                 int initMinuteAmount3 = 0;
@@ -470,6 +467,11 @@ namespace AppTrackerUtilities.Controls
 
                 if (customerRow[INITIAL_MINUTES_3].ToString().Trim() != string.Empty)
                     initMinuteAmount3 = int.Parse(customerRow[INITIAL_MINUTES_3].ToString().Trim());
+
+                // The customer is inserted after the minute columns are parsed, so a bad minutes
+                // value leaves no customer. A missing product or a failed purchase below still
+                // leaves the customer in the database, and the row is reported as an error.
+                customer.CustomerID = AppTrackerDatabaseHelper.Instance.InsertCustomer(customer);
 
                 // Zero or negative amounts are skipped without any error.
                 if (initMinuteAmount1 > 0)

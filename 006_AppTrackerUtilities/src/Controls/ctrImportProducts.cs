@@ -372,20 +372,26 @@ namespace AppTrackerUtilities.Controls
             // Both files are always loaded, even if the first fails, so the label shows a result
             // line for each.
             lblLoadText.Text = LoadCategories() + Environment.NewLine + LoadProducts();
-            // Import is enabled only once both tables have loaded. It is never disabled again
-            // here, so after a later failed load, an earlier table can still be imported.
+            // Import is enabled only once both tables have loaded, and disabled again after a
+            // failed load, so an earlier table is not imported.
             if (CategoriesReadyToImport && ProductsReadyToImport)
             {
                 cmdImport.Enabled = true;
+            }
+            else
+            {
+                cmdImport.Enabled = false;
             }
         }
 
         private void cmdImport_Click(object sender, EventArgs e)
         {
             // Categories must go first: ImportProduct resolves category refs only through the map
-            // that ImportCategory fills.
+            // that ImportCategory fills. Import is disabled while they run.
+            cmdImport.Enabled = false;
             ImportCategories();
             ImportProducts();                   
+            cmdImport.Enabled = true;
         }
 
         private void ImportProducts()
@@ -420,8 +426,8 @@ namespace AppTrackerUtilities.Controls
                     }
 
                     // Imports run on the UI thread. DoEvents lets the progress bar and labels
-                    // repaint between rows, but it also lets the buttons be clicked while an
-                    // import is running.
+                    // repaint between rows, but it also lets the other buttons be clicked while
+                    // an import is running.
                     Application.DoEvents();
                 }
                 if (errors > 0)
@@ -507,7 +513,9 @@ namespace AppTrackerUtilities.Controls
             try
             {
                 _productsTable = LoadCSVData(txtImportProductsFile.Text);
-                lblLoadText.ForeColor = System.Drawing.Color.Black;
+                // The label stays red when the categories, loaded first, failed.
+                if (CategoriesReadyToImport)
+                    lblLoadText.ForeColor = System.Drawing.Color.Black;
                 ProductsReadyToImport = true; 
                 return "Loaded " + _productsTable.Rows.Count + " Products ";
             }
@@ -526,11 +534,11 @@ namespace AppTrackerUtilities.Controls
         {
             // The map is never cleared, so importing the same categories file again in this
             // session reports every row as already present. Refs added as parent entries count
-            // too, so a later row whose ref matches an earlier row's parent column is skipped.
-            if (_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_CATEGORYREFID].ToString()))
+            // too; a ref that is a row of the file is never added as one (see below).
+            if (_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim()))
             {
                 string categroyID = "";
-                _categoryRefIDstoIDs.TryGetValue(categoryRow[CATEGORY_CATEGORYREFID].ToString(), out categroyID);
+                _categoryRefIDstoIDs.TryGetValue(categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim(), out categroyID);
 
                 return "Category " + categoryRow[CATEGORY_DESCRIPTION].ToString().Trim() + " already exists in the database with guid " + categroyID + ". Skipping add.";
             }
@@ -567,17 +575,16 @@ namespace AppTrackerUtilities.Controls
                 string categoryID = AppTrackerDatabaseHelper.Instance.InsertProductCategory(category);
 
                 string refID = categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim();
-                // Dictionary.Add throws on a duplicate key. The category has already been inserted
-                // by then, so the row is reported as an error even though it is in the database.
-                // The key here is trimmed, but the lookup at the top of the method uses the
-                // untrimmed ref.
+                // Dictionary.Add throws on a duplicate key. The key here is trimmed, as is the
+                // lookup at the top of the method, so a repeated ref is skipped there instead.
                 _categoryRefIDstoIDs.Add(refID, categoryID);
 
                 // The parent column is recorded against the resolved parent category ID, so
                 // products may reference a parent ref directly. Only the first row with a given
                 // parent ref sets it; later rows with the same parent ref leave the entry as it
-                // is.
-                if (!_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
+                // is. A parent ref that is a row of the file is left for that row to map.
+                if (!_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim())
+                    && !_categoriesTable.Rows.Cast<DataRow>().Any(row => row[CATEGORY_CATEGORYREFID].ToString().Trim() == categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
                 {
                     _categoryRefIDstoIDs.Add(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim(), category.ParentCategory);
                 }                              
@@ -638,11 +645,8 @@ namespace AppTrackerUtilities.Controls
 
                 product.Deleted = false;
 
-                // The stock settings are parsed after the insert. If one of the stock columns
-                // fails to parse, the product stays in the database without stock config, and the
-                // row is still counted as an error.
-                AppTrackerDatabaseHelper.Instance.InsertProduct(product);
-
+                // The stock settings are parsed before the insert. If one of the stock columns
+                // fails to parse, the product is not inserted, and the row is counted as an error.
                 // Only the value 1 turns on stock monitoring; any other integer turns it off, and
                 // text that is not an integer throws.
                 ProductStockConfig stockConfig = new ProductStockConfig { MonitorStock = int.Parse(productRow[PRODUCT_MONITOR_STOCK].ToString().Trim()) == 1 ? true : false,
@@ -652,6 +656,7 @@ namespace AppTrackerUtilities.Controls
                 };
 
                 product.Config.AddConfig(stockConfig);
+                AppTrackerDatabaseHelper.Instance.InsertProduct(product);
                 product.Config.SaveConfig();
             }
             catch (Exception ex)
