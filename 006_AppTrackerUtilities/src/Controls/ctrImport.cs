@@ -401,6 +401,11 @@ namespace AppTrackerUtilities.Controls
                     lblLoadText.ForeColor = Color.Black;
                     cmdImport.Enabled = true;
                 }
+                else
+                {
+                    // A later file's load leaves the label black; the first file's error keeps it red.
+                    lblLoadText.ForeColor = Color.Red;
+                }
             }
             catch (Exception ex)
             {

@@ -582,8 +582,10 @@ namespace AppTrackerUtilities.Controls
                 // The parent column is recorded against the resolved parent category ID, so
                 // products may reference a parent ref directly. Only the first row with a given
                 // parent ref sets it; later rows with the same parent ref leave the entry as it
-                // is. A parent ref that is a row of the file is left for that row to map.
-                if (!_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim())
+                // is. A parent ref that is a row of the file is left for that row to map, and a
+                // blank parent column is not mapped.
+                if (categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim() != string.Empty
+                    && !_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim())
                     && !_categoriesTable.Rows.Cast<DataRow>().Any(row => row[CATEGORY_CATEGORYREFID].ToString().Trim() == categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
                 {
                     _categoryRefIDstoIDs.Add(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim(), category.ParentCategory);
