@@ -189,6 +189,20 @@ namespace Tests
         }
 
         [Fact]
+        public void StartFailsWhenTheFoundConsolesPortNoLongerOpens()
+        {
+            TimerManager manager;
+            using (SerialDevice device = new SerialDevice("tmax", "beds=1"))
+            {
+                string file = PropertiesFile(device.AppPort);
+                manager = TimerManager.CreateInstance(new PropertiesConfig(file));
+                File.Delete(file);
+            }
+            // The console is unplugged once found: its port is gone.
+            Assert.False(manager.Start());
+        }
+
+        [Fact]
         public void TheSerialHelperSendsARequestAndReadsTheWholeReply()
         {
             using (SerialDevice device = new SerialDevice("tmax", "beds=3"))

@@ -269,13 +269,11 @@ namespace Ixvivik.TimerManager
         public override bool Start()
         {
             // Both the port and its parameters must have been set, normally by a subclass during
-            // detection. Start then returns true even when Init fails, so check IsInit to confirm
-            // the port opened.
+            // detection. Start then returns whether Init opened the port.
             if ((this._comPort != null) && (this._comPortParams != null))
             {
                 logger.Debug("Init serial port...");
-                this.Init(this._comPort, this._comPortParams);
-                return true;
+                return this.Init(this._comPort, this._comPortParams);
             }
             return false;
         }
