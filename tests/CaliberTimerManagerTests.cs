@@ -28,6 +28,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewManagerReadsABedStartedBeforeItListsItsBeds()
+        {
+            using (SerialDevice device = new SerialDevice("caliber", "beds=1"))
+            {
+                SigmaTimerManagerTests.ANewManagerReadsABedStartedBefore(line => SigmaTimerManagerTests.Create(device, "Type=CaliberTimerManager", "Timer.RegistrationNumber=1000", "Timer.NumberOfRemotes=1", line));
+            }
+        }
+
+        [Fact]
         public void AWrongConsolePasswordIsRefused()
         {
             using (SerialDevice device = new SerialDevice("caliber"))

@@ -71,6 +71,32 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A bed started by one manager is active for the whole process; a manager made after it,
+        /// which has not listed the console's beds, reads the bed's seconds and status from the
+        /// console. create makes a manager with the extra line given.
+        /// </summary>
+        internal static void ANewManagerReadsABedStartedBefore(Func<string, TimerManager> create)
+        {
+            // The first manager's status thread would first read the console a minute on.
+            TimerManager first = create("Timer.ThreadSleepTime=60000");
+            TimerManager next = null;
+            try
+            {
+                Assert.True(first.Start());
+                Assert.True(first.StartTimer("0", 2));
+                next = create("Timer.ThreadSleepTime=60000");
+                Assert.True(next.Start());
+                Assert.InRange(next.GetSeconds("0"), 100, 120);
+                Assert.Equal(Timer.TimerStatus.Running, next.GetStatus("0"));
+            }
+            finally
+            {
+                next?.Stop();
+                first.Stop();
+            }
+        }
+
         private static T Next<T>(BlockingCollection<T> events)
         {
             T next;
@@ -95,6 +121,15 @@ namespace Tests
             using (SerialDevice device = new SerialDevice("sigma"))
             {
                 Assert.Null(Create(device, "Type=SigmaTimerManager", "Timer.ConsoleId=100", "Timer.OptionsPassword=12345", "Timer.ConsolePassword=4321"));
+            }
+        }
+
+        [Fact]
+        public void ANewManagerReadsABedStartedBeforeItListsItsBeds()
+        {
+            using (SerialDevice device = new SerialDevice("sigma", "beds=1"))
+            {
+                ANewManagerReadsABedStartedBefore(line => Create(device, "Type=SigmaTimerManager", "Timer.ConsoleId=100", "Timer.OptionsPassword=12345", line));
             }
         }
 

@@ -203,6 +203,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ANewManagerReadsABedStartedBeforeItListsItsBeds()
+        {
+            using (SerialDevice device = new SerialDevice("tmax", "beds=1"))
+            {
+                SigmaTimerManagerTests.ANewManagerReadsABedStartedBefore(line => SigmaTimerManagerTests.Create(device, line));
+            }
+        }
+
+        [Fact]
         public void TheSerialHelperSendsARequestAndReadsTheWholeReply()
         {
             using (SerialDevice device = new SerialDevice("tmax", "beds=3"))

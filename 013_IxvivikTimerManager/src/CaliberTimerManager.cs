@@ -687,8 +687,9 @@ namespace Ixvivik.TimerManager
             }
             else
             {
+                // Before the timer list is loaded, the seconds are read live from the console.
                 if (_timerList == null)
-                    GetSeconds(timerId, true);
+                    return GetSeconds(timerId, true);
 
                 if (TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId))
                 {
@@ -758,7 +759,7 @@ namespace Ixvivik.TimerManager
             else
             {
                 if (_timerList == null)
-                    GetStatus(timerId, true);
+                    return GetStatus(timerId, true);
 
                 if (TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId))
                 {

@@ -608,9 +608,8 @@ namespace Ixvivik.TimerManager
 			}
 			if(this._timerList == null)
 			{
-				// The result is discarded; the call only prompts a live read, and the cached list
-				// can still be null below.
-				GetSeconds(timerId, true);
+				// Before the timer list is loaded, the seconds are read live from the console.
+				return GetSeconds(timerId, true);
 			}
 			if(TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId)) 
 			{
@@ -667,7 +666,7 @@ namespace Ixvivik.TimerManager
 			// up top if forceRefresh = true otherwise skip and just get from memory
 			if(this._timerList == null )
 			{
-				GetStatus(timerId, true);
+				return GetStatus(timerId, true);
 			}
 			if(TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId)) 
 			{

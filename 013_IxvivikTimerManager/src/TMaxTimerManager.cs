@@ -419,10 +419,9 @@ namespace Ixvivik.TimerManager {
                 return -1;
             }
 
-            // After this forced read _timerList can still be null, since the forced path never
-            // fills it. In that case the Length access below throws.
+            // Before the timer list is loaded, the seconds are read from the device.
             if (_timerList == null) {
-                GetSeconds(timerId, true);
+                return GetSeconds(timerId, true);
             }
 
             if (TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId)) {
@@ -520,7 +519,7 @@ namespace Ixvivik.TimerManager {
             }
 
             if (_timerList == null) {
-                GetStatus(timerId, true);
+                return GetStatus(timerId, true);
             }
 
             if (TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId)) {
