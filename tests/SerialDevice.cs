@@ -38,6 +38,12 @@ namespace Tests
             return Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, RedirectStandardOutput = true });
         }
 
+        /// <summary>Stops the stand-in where it is (SIGSTOP), so the device answers nothing more.</summary>
+        public void Silence()
+        {
+            Process.Start("kill", "-STOP " + _device.Id).WaitForExit();
+        }
+
         public void Dispose()
         {
             foreach (Process process in new[] { _device, _socat })

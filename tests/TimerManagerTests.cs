@@ -189,6 +189,28 @@ namespace Tests
         }
 
         [Fact]
+        public void AStaleBedKeepsItsTimesWhenTheConsoleStopsAnswering()
+        {
+            using (SerialDevice device = new SerialDevice("tmax", "beds=1"))
+            {
+                // The status thread would first read the console a minute after the start.
+                TimerManager manager = Start(device, "Timer.SkipSetConfig=true", "Timer.ThreadSleepTime=60000");
+                try
+                {
+                    Assert.True(manager.StartTimer("0", 2, 0));
+                    // Starting the bed listed the beds; two seconds on, their kept times are stale.
+                    Thread.Sleep(2100);
+                    device.Silence();
+                    Assert.Equal(120, manager.GetSeconds("0"));
+                }
+                finally
+                {
+                    manager.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void StartFailsWhenTheFoundConsolesPortNoLongerOpens()
         {
             TimerManager manager;

@@ -220,9 +220,9 @@ namespace Ixvivik.TimerManager {
                 }
                 // Seconds are merged first and status second, and each replaces _timerList with a
                 // copy. GetSeconds and GetStatus both copy _timerList, so the status merge builds
-                // on the seconds just read.
-                _timerList = Timer.CopyTimerArray(GetSeconds());
-                _timerList = Timer.CopyTimerArray(GetStatus());
+                // on the seconds just read; a read the device does not answer keeps the list.
+                _timerList = Timer.CopyTimerArray(GetSeconds() ?? _timerList);
+                _timerList = Timer.CopyTimerArray(GetStatus() ?? _timerList);
                 return true;
             }
         }
