@@ -37,6 +37,16 @@ namespace Tests
         }
 
         [Fact]
+        public void EachBedIsInErrorOnceTheConsoleStopsAnswering()
+        {
+            using (SerialDevice device = new SerialDevice("caliber", "beds=2"))
+            {
+                SigmaTimerManagerTests.ReportsEachBedInErrorOnceTheConsoleStopsAnswering(device,
+                    SigmaTimerManagerTests.Create(device, "Type=CaliberTimerManager", "Timer.RegistrationNumber=1000", "Timer.NumberOfRemotes=2"));
+            }
+        }
+
+        [Fact]
         public void AWrongConsolePasswordIsRefused()
         {
             using (SerialDevice device = new SerialDevice("caliber"))

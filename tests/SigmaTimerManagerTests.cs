@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -97,6 +98,33 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Starts beds 0 and 1, then the console stops answering: each bed is reported in error.
+        /// </summary>
+        internal static void ReportsEachBedInErrorOnceTheConsoleStopsAnswering(SerialDevice device, TimerManager manager)
+        {
+            BlockingCollection<TimerStatusChangeEvent> statuses = new BlockingCollection<TimerStatusChangeEvent>();
+            manager.OnTimerStatusChangeEvent += statuses.Add;
+            try
+            {
+                Assert.True(manager.Start());
+                Assert.True(manager.StartTimer("0", 2));
+                Assert.True(manager.StartTimer("1", 2));
+                device.Silence();
+                HashSet<string> inError = new HashSet<string>();
+                while (inError.Count < 2)
+                {
+                    TimerStatusChangeEvent e = Next(statuses);
+                    if (e.Status == Timer.TimerStatus.Error)
+                        inError.Add(e.TimerId);
+                }
+            }
+            finally
+            {
+                manager.Stop();
+            }
+        }
+
         private static T Next<T>(BlockingCollection<T> events)
         {
             T next;
@@ -130,6 +158,15 @@ namespace Tests
             using (SerialDevice device = new SerialDevice("sigma", "beds=1"))
             {
                 ANewManagerReadsABedStartedBefore(line => Create(device, "Type=SigmaTimerManager", "Timer.ConsoleId=100", "Timer.OptionsPassword=12345", line));
+            }
+        }
+
+        [Fact]
+        public void EachBedIsInErrorOnceTheConsoleStopsAnswering()
+        {
+            using (SerialDevice device = new SerialDevice("sigma", "beds=2"))
+            {
+                ReportsEachBedInErrorOnceTheConsoleStopsAnswering(device, Create(device, "Type=SigmaTimerManager", "Timer.ConsoleId=100", "Timer.OptionsPassword=12345"));
             }
         }
 

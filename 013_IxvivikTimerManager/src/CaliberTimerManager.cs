@@ -1203,10 +1203,9 @@ namespace Ixvivik.TimerManager
                                             _timerList[tId].CurrentTime, _timerList[tId].CurrentDelay, _timerList[tId].CurrentCoolDown));
                                     }
 
-                                    // break ends the whole pass, not just this timer. Later timers
-                                    // wait for the next loop, and the removals collected so far
-                                    // are still processed.
-                                    break;
+                                    // Only this timer is skipped; the later timers are still
+                                    // polled in this pass.
+                                    continue;
                                 }
 
                                 currentStatus = CaliberTime.ConvertToTimerStatus(currentTime, (currentTime.Minutes > 0));

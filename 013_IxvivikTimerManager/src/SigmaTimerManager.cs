@@ -974,13 +974,13 @@ namespace Ixvivik.TimerManager
 								SigmaTime time = GetTimeNStatus(Convert.ToInt32(this._timerList[lastTimerIndex].TimerId) + 1);
 								// A failed query or negative minutes marks the timer as Error once
 								// and fires one event; later polls see Error already set and skip
-								// it. The break ends the whole pass over the active list, so
-								// timers after this one are not polled until the next cycle.
+								// it. Only this timer is skipped: the timers after it are still
+								// polled in this pass.
 								if(time==null || time.Minutes < 0)
 								{
 									if(this._timerList[lastTimerIndex].CurrentStatus == Timer.TimerStatus.Error || this._sigmaConfig.IgnoreErrors == true)
 									{
-										break;
+										continue;
 									}
 									this._timerList[lastTimerIndex].CurrentStatus = Timer.TimerStatus.Error;
 									this._timerList[lastTimerIndex].CurrentTime = -1;
@@ -993,7 +993,7 @@ namespace Ixvivik.TimerManager
 										this._timerList[lastTimerIndex].CurrentDelay, 
 										this._timerList[lastTimerIndex].CurrentCoolDown
 										));
-									break;
+									continue;
 								}
 								Timer.TimerStatus status = SigmaTime.ConvertToTimerStatus(time.Status, time.Minutes>0);
 								// The console reports whole minutes, so the value passed on is
