@@ -185,6 +185,7 @@ namespace Tests
                     Assert.Equal(30, options.PreTime[1]);
                     Assert.Equal(20, options.FanRunOnTime[3]);
                     Assert.Equal("1234    ", options.Password);
+                    Assert.Equal(options.GetBytes(), SigmaConfig.Parse(options.GetBytes()).GetBytes());
                     Assert.Null(manager.GetStoredOptions("54321"));
                     Assert.Equal(3, manager.GetTimers(true).Length);
                 }

@@ -221,41 +221,41 @@ namespace Ixvivik.TimerManager
 				SigmaConfig config = new SigmaConfig();
 
 				// Parse Station Address
-				config.StationAddress = ConvertFromASCII(data, 1, 5);
+				config.StationAddress = ConvertFromASCII(data, 0, 5);
 
 				// Parse number of Remotes
-				config.NumberOfRemotes = Convert.ToInt32(data[6]);
+				config.NumberOfRemotes = Convert.ToInt32(data[5]);
 
 				// Parse Start Type 16 positions
-				config.StartType[0] = Convert.ToInt32(data[7]);
+				config.StartType[0] = Convert.ToInt32(data[6]);
 				for (int i = 1; i < 16; i++)
 				{
-					config.StartType[i] = Convert.ToInt32(data[7 + i]);
+					config.StartType[i] = Convert.ToInt32(data[6 + i]);
 				}
 				// Parse Pre Time 16 positions
-				config.PreTime[0] = Convert.ToInt32(data[23]);
+				config.PreTime[0] = Convert.ToInt32(data[22]);
 				for (int i = 1; i < 16; i++)
 				{
-					config.PreTime[i] = Convert.ToInt32(data[23 + i]);
+					config.PreTime[i] = Convert.ToInt32(data[22 + i]);
 				}
 				// Parse Fan Run On Time 16 positions
-				config.FanRunOnTime[0] = Convert.ToInt32(data[39]);
+				config.FanRunOnTime[0] = Convert.ToInt32(data[38]);
 				for (int i = 1; i < 16; i++)
 				{
-					config.FanRunOnTime[i] = Convert.ToInt32(data[39 + i]);
+					config.FanRunOnTime[i] = Convert.ToInt32(data[38 + i]);
 				}
 				// Parse Lock Times 16 positions
-				config.LockTimes[0] = Convert.ToInt32(data[55]);
+				config.LockTimes[0] = Convert.ToInt32(data[54]);
 				for (int i = 1; i < 16; i++)
 				{
-					config.LockTimes[i] = Convert.ToInt32(data[55 + i]);
+					config.LockTimes[i] = Convert.ToInt32(data[54 + i]);
 				}
 
 				// Parse Password
-				config.Password = ConvertFromASCII(data, 71, 8);
+				config.Password = ConvertFromASCII(data, 70, 8);
 
 				// Parse Manual Password
-				config.ManualPassword = ConvertFromASCII(data, 79, 5);
+				config.ManualPassword = ConvertFromASCII(data, 78, 5);
 
 				return config;
 			}

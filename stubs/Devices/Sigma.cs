@@ -100,7 +100,7 @@ namespace Devices
             }
             if (command == CtrlG)
             {
-                return body == optionsPassword ? CtrlG + Bytes.GetString(StoredOptions()) : Error(command, 998);
+                return body == optionsPassword ? Bytes.GetString(StoredOptions()) : Error(command, 998);
             }
             int remote;
             if ((command != CtrlB && command != CtrlC) || body.Length < 2 || !int.TryParse(body.Substring(0, 2), out remote)
