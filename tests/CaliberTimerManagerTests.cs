@@ -23,6 +23,8 @@ namespace Tests
             {
                 TimerManager manager = SigmaTimerManagerTests.Create(device, "Type=CaliberTimerManager", "Timer.RegistrationNumber=1000", "Timer.NumberOfRemotes=1");
                 Assert.IsType<CaliberTimerManager>(manager);
+                // Found but not logged in yet: no timers are listed.
+                Assert.Empty(manager.GetTimers(true));
                 SigmaTimerManagerTests.StartsTicksAndStopsABed(manager);
             }
         }

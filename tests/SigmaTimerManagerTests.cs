@@ -153,6 +153,26 @@ namespace Tests
         }
 
         [Fact]
+        public void WithoutTheStoredOptionsNoTimersAreListedOrRecovered()
+        {
+            using (SerialDevice device = new SerialDevice("sigma"))
+            {
+                TimerManager manager = Create(device, "Type=SigmaTimerManager", "Timer.ConsoleId=100", "Timer.OptionsPassword=54321", "Timer.RecoverTimers=true");
+                try
+                {
+                    // Found but not logged in yet, then logged in with a wrong options password.
+                    Assert.Empty(manager.GetTimers(true));
+                    Assert.True(manager.Start());
+                    Assert.Empty(manager.GetTimers(true));
+                }
+                finally
+                {
+                    manager.Stop();
+                }
+            }
+        }
+
+        [Fact]
         public void ANewManagerReadsABedStartedBeforeItListsItsBeds()
         {
             using (SerialDevice device = new SerialDevice("sigma", "beds=1"))

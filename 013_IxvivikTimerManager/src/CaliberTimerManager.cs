@@ -609,6 +609,8 @@ namespace Ixvivik.TimerManager
                 else
                 {
                     logger.Error("GetTimers: Computer mode error.");
+                    if (_timerList == null)
+                        return new Timer[0];
                 }
             }
 

@@ -118,7 +118,8 @@ namespace Ixvivik.TimerManager
 			}
 			log.Debug("SigmaTimerManager::Start() :: Checking timers for remaining time");
 
-			foreach(Timer tmr in this._timerList)
+			// Without the stored options no timers are listed, so none are recovered.
+			foreach(Timer tmr in this._timerList ?? new Timer[0])
 			{
                 // Only timers not already tracked are queried, so restarting Start does not add a
                 // timer twice; any timer with minutes left on the console is treated as running.
@@ -160,7 +161,8 @@ namespace Ixvivik.TimerManager
 		protected bool ExitComputerMode(bool force)
 		{
 			// With force set and the console not in computer mode, nothing is sent. In every other
-			// case control-Q is sent and true is returned whatever the reply.
+			// case control-Q is sent, the login flags are cleared and true is returned whatever the
+			// reply.
 			if(!this.ComputerMode && force)
 			{
 				log.Error("SigmaTimerManager::Stop() :: in ExitComputerMode :: force is true");
@@ -168,6 +170,7 @@ namespace Ixvivik.TimerManager
 			}
 			string w = SigmaCodes.CTRL_Q.ToString() + System.Environment.NewLine;
 			ReadWriteString(w, System.Text.Encoding.ASCII);
+			this._isInitialized = this._isPasswordCorrect = this._isSerialCorrect = false;
 			return true;
 		}
 
@@ -539,6 +542,10 @@ namespace Ixvivik.TimerManager
 				else
 				{
 					log.Error("SigmaTimerManager::GetTimers() :: Cannot retrive configuration");
+					if(this._timerList == null)
+					{
+						return new Timer[0];
+					}
 				}
 			}
 			Timer[] tmp = new Timer[this._timerList.Length];
@@ -559,7 +566,8 @@ namespace Ixvivik.TimerManager
 				tmp = tmp2;
 			}
 			// A list of zero length gives null rather than an empty array, while a failed
-			// configuration read above gives an empty array.
+			// configuration read above, or no login before any list was built, gives an empty
+			// array.
 			if(this._timerList.Length == 0)
 			{
 				return null;
