@@ -210,7 +210,8 @@ namespace Ixvivik.TimerManager
 				+ password
 				+ System.Environment.NewLine;
 
-			string r = ReadWriteString(w, System.Text.Encoding.ASCII);
+			// No reply is read as an empty one, which is an invalid response.
+			string r = ReadWriteString(w, System.Text.Encoding.ASCII) ?? "";
 
 			if(r.IndexOf(SigmaCodes.V.ToString())>-1)
 			{
