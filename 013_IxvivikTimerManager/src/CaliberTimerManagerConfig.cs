@@ -73,13 +73,14 @@ namespace Ixvivik.TimerManager
 
         /// <summary>
         /// Returns false and logs on any read failure, leaving fields read before the failure set;
-        /// the constructor turns false into an exception. The config parameter is not read, only
-        /// _propertiesConfig.
+        /// the constructor turns false into an exception. The config parameter is stored in
+        /// _propertiesConfig and read from there.
         /// </summary>
         public  bool FromPropertiesConfig(PropertiesConfig config)
         {
             try
             {
+                _propertiesConfig = config;
                 // Keys use the enum member names as text, so renaming a member of
                 // CaliberTimerProperties changes the key looked up in the properties file.
                 AllowStopOnCoolDown = _propertiesConfig.GetBoolean(CALIBERTIMER_TYPE + "." + CaliberTimerProperties.AllowStopOnCoolDown); 

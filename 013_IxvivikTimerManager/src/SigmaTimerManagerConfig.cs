@@ -173,8 +173,7 @@ namespace Ixvivik.TimerManager
         /// <param name="sigmaTimerType">SigmaTimerManager TimerName (key into configuration properties)</param>
         public SigmaTimerManagerConfig(PropertiesConfig config, string sigmaTimerType)
         {
-            // The field must be set before FromPropertiesConfig runs, because that method reads
-            // from this field and not from its argument.
+            // FromPropertiesConfig stores its argument in this field and reads from it.
             _propertiesConfig = config;
             SIGMATIMER_TYPE = sigmaTimerType;
             NumberOfRemotes = 0;
@@ -207,6 +206,7 @@ namespace Ixvivik.TimerManager
             // it keep their new values.
             try
             {
+                _propertiesConfig = config;
                 // Setting Controls
                 AllowStopOnCoolDown = _propertiesConfig.GetBoolean(SIGMATIMER_TYPE + "." + SigmaTimerProperties.AllowStopOnCoolDown.ToString());
                 AllowStopOnDelay = _propertiesConfig.GetBoolean(SIGMATIMER_TYPE + "." + SigmaTimerProperties.AllowStopOnDelay.ToString());
