@@ -23,7 +23,28 @@ namespace Tests
             {
                 TimerManager manager = SigmaTimerManagerTests.Create(device, "Type=CaliberTimerManager", "Timer.RegistrationNumber=1000", "Timer.NumberOfRemotes=1");
                 Assert.IsType<CaliberTimerManager>(manager);
+                // Found but not logged in yet: no timers are listed.
+                Assert.Empty(manager.GetTimers(true));
                 SigmaTimerManagerTests.StartsTicksAndStopsABed(manager);
+            }
+        }
+
+        [Fact]
+        public void ANewManagerReadsABedStartedBeforeItListsItsBeds()
+        {
+            using (SerialDevice device = new SerialDevice("caliber", "beds=1"))
+            {
+                SigmaTimerManagerTests.ANewManagerReadsABedStartedBefore(line => SigmaTimerManagerTests.Create(device, "Type=CaliberTimerManager", "Timer.RegistrationNumber=1000", "Timer.NumberOfRemotes=1", line));
+            }
+        }
+
+        [Fact]
+        public void EachBedIsInErrorOnceTheConsoleStopsAnswering()
+        {
+            using (SerialDevice device = new SerialDevice("caliber", "beds=2"))
+            {
+                SigmaTimerManagerTests.ReportsEachBedInErrorOnceTheConsoleStopsAnswering(device,
+                    SigmaTimerManagerTests.Create(device, "Type=CaliberTimerManager", "Timer.RegistrationNumber=1000", "Timer.NumberOfRemotes=2"));
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -71,6 +72,59 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// A bed started by one manager is active for the whole process; a manager made after it,
+        /// which has not listed the console's beds, reads the bed's seconds and status from the
+        /// console. create makes a manager with the extra line given.
+        /// </summary>
+        internal static void ANewManagerReadsABedStartedBefore(Func<string, TimerManager> create)
+        {
+            // The first manager's status thread would first read the console a minute on.
+            TimerManager first = create("Timer.ThreadSleepTime=60000");
+            TimerManager next = null;
+            try
+            {
+                Assert.True(first.Start());
+                Assert.True(first.StartTimer("0", 2));
+                next = create("Timer.ThreadSleepTime=60000");
+                Assert.True(next.Start());
+                Assert.InRange(next.GetSeconds("0"), 100, 120);
+                Assert.Equal(Timer.TimerStatus.Running, next.GetStatus("0"));
+            }
+            finally
+            {
+                next?.Stop();
+                first.Stop();
+            }
+        }
+
+        /// <summary>
+        /// Starts beds 0 and 1, then the console stops answering: each bed is reported in error.
+        /// </summary>
+        internal static void ReportsEachBedInErrorOnceTheConsoleStopsAnswering(SerialDevice device, TimerManager manager)
+        {
+            BlockingCollection<TimerStatusChangeEvent> statuses = new BlockingCollection<TimerStatusChangeEvent>();
+            manager.OnTimerStatusChangeEvent += statuses.Add;
+            try
+            {
+                Assert.True(manager.Start());
+                Assert.True(manager.StartTimer("0", 2));
+                Assert.True(manager.StartTimer("1", 2));
+                device.Silence();
+                HashSet<string> inError = new HashSet<string>();
+                while (inError.Count < 2)
+                {
+                    TimerStatusChangeEvent e = Next(statuses);
+                    if (e.Status == Timer.TimerStatus.Error)
+                        inError.Add(e.TimerId);
+                }
+            }
+            finally
+            {
+                manager.Stop();
+            }
+        }
+
         private static T Next<T>(BlockingCollection<T> events)
         {
             T next;
@@ -99,6 +153,44 @@ namespace Tests
         }
 
         [Fact]
+        public void WithoutTheStoredOptionsNoTimersAreListedOrRecovered()
+        {
+            using (SerialDevice device = new SerialDevice("sigma"))
+            {
+                TimerManager manager = Create(device, "Type=SigmaTimerManager", "Timer.ConsoleId=100", "Timer.OptionsPassword=54321", "Timer.RecoverTimers=true");
+                try
+                {
+                    // Found but not logged in yet, then logged in with a wrong options password.
+                    Assert.Empty(manager.GetTimers(true));
+                    Assert.True(manager.Start());
+                    Assert.Empty(manager.GetTimers(true));
+                }
+                finally
+                {
+                    manager.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void ANewManagerReadsABedStartedBeforeItListsItsBeds()
+        {
+            using (SerialDevice device = new SerialDevice("sigma", "beds=1"))
+            {
+                ANewManagerReadsABedStartedBefore(line => Create(device, "Type=SigmaTimerManager", "Timer.ConsoleId=100", "Timer.OptionsPassword=12345", line));
+            }
+        }
+
+        [Fact]
+        public void EachBedIsInErrorOnceTheConsoleStopsAnswering()
+        {
+            using (SerialDevice device = new SerialDevice("sigma", "beds=2"))
+            {
+                ReportsEachBedInErrorOnceTheConsoleStopsAnswering(device, Create(device, "Type=SigmaTimerManager", "Timer.ConsoleId=100", "Timer.OptionsPassword=12345"));
+            }
+        }
+
+        [Fact]
         public void GetStoredOptionsReturnsTheConsolesOptions()
         {
             using (SerialDevice device = new SerialDevice("sigma", "beds=3", "station=ST001", "pretime=30", "fanrunon=20"))
@@ -113,6 +205,7 @@ namespace Tests
                     Assert.Equal(30, options.PreTime[1]);
                     Assert.Equal(20, options.FanRunOnTime[3]);
                     Assert.Equal("1234    ", options.Password);
+                    Assert.Equal(options.GetBytes(), SigmaConfig.Parse(options.GetBytes()).GetBytes());
                     Assert.Null(manager.GetStoredOptions("54321"));
                     Assert.Equal(3, manager.GetTimers(true).Length);
                 }

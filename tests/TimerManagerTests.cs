@@ -190,6 +190,51 @@ namespace Tests
         }
 
         [Fact]
+        public void AStaleBedKeepsItsTimesWhenTheConsoleStopsAnswering()
+        {
+            using (SerialDevice device = new SerialDevice("tmax", "beds=1"))
+            {
+                // The status thread would first read the console a minute after the start.
+                TimerManager manager = Start(device, "Timer.SkipSetConfig=true", "Timer.ThreadSleepTime=60000");
+                try
+                {
+                    Assert.True(manager.StartTimer("0", 2, 0));
+                    // Starting the bed listed the beds; two seconds on, their kept times are stale.
+                    Thread.Sleep(2100);
+                    device.Silence();
+                    Assert.Equal(120, manager.GetSeconds("0"));
+                }
+                finally
+                {
+                    manager.Stop();
+                }
+            }
+        }
+
+        [Fact]
+        public void StartFailsWhenTheFoundConsolesPortNoLongerOpens()
+        {
+            TimerManager manager;
+            using (SerialDevice device = new SerialDevice("tmax", "beds=1"))
+            {
+                string file = PropertiesFile(device.AppPort);
+                manager = TimerManager.CreateInstance(new PropertiesConfig(file));
+                File.Delete(file);
+            }
+            // The console is unplugged once found: its port is gone.
+            Assert.False(manager.Start());
+        }
+
+        [Fact]
+        public void ANewManagerReadsABedStartedBeforeItListsItsBeds()
+        {
+            using (SerialDevice device = new SerialDevice("tmax", "beds=1"))
+            {
+                SigmaTimerManagerTests.ANewManagerReadsABedStartedBefore(line => SigmaTimerManagerTests.Create(device, line));
+            }
+        }
+
+        [Fact]
         public void TheSerialHelperSendsARequestAndReadsTheWholeReply()
         {
             using (SerialDevice device = new SerialDevice("tmax", "beds=3"))

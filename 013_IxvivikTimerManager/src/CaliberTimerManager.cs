@@ -609,6 +609,8 @@ namespace Ixvivik.TimerManager
                 else
                 {
                     logger.Error("GetTimers: Computer mode error.");
+                    if (_timerList == null)
+                        return new Timer[0];
                 }
             }
 
@@ -687,8 +689,9 @@ namespace Ixvivik.TimerManager
             }
             else
             {
+                // Before the timer list is loaded, the seconds are read live from the console.
                 if (_timerList == null)
-                    GetSeconds(timerId, true);
+                    return GetSeconds(timerId, true);
 
                 if (TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId))
                 {
@@ -758,7 +761,7 @@ namespace Ixvivik.TimerManager
             else
             {
                 if (_timerList == null)
-                    GetStatus(timerId, true);
+                    return GetStatus(timerId, true);
 
                 if (TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId))
                 {
@@ -1202,10 +1205,9 @@ namespace Ixvivik.TimerManager
                                             _timerList[tId].CurrentTime, _timerList[tId].CurrentDelay, _timerList[tId].CurrentCoolDown));
                                     }
 
-                                    // break ends the whole pass, not just this timer. Later timers
-                                    // wait for the next loop, and the removals collected so far
-                                    // are still processed.
-                                    break;
+                                    // Only this timer is skipped; the later timers are still
+                                    // polled in this pass.
+                                    continue;
                                 }
 
                                 currentStatus = CaliberTime.ConvertToTimerStatus(currentTime, (currentTime.Minutes > 0));

@@ -118,7 +118,8 @@ namespace Ixvivik.TimerManager
 			}
 			log.Debug("SigmaTimerManager::Start() :: Checking timers for remaining time");
 
-			foreach(Timer tmr in this._timerList)
+			// Without the stored options no timers are listed, so none are recovered.
+			foreach(Timer tmr in this._timerList ?? new Timer[0])
 			{
                 // Only timers not already tracked are queried, so restarting Start does not add a
                 // timer twice; any timer with minutes left on the console is treated as running.
@@ -160,7 +161,8 @@ namespace Ixvivik.TimerManager
 		protected bool ExitComputerMode(bool force)
 		{
 			// With force set and the console not in computer mode, nothing is sent. In every other
-			// case control-Q is sent and true is returned whatever the reply.
+			// case control-Q is sent, the login flags are cleared and true is returned whatever the
+			// reply.
 			if(!this.ComputerMode && force)
 			{
 				log.Error("SigmaTimerManager::Stop() :: in ExitComputerMode :: force is true");
@@ -168,6 +170,7 @@ namespace Ixvivik.TimerManager
 			}
 			string w = SigmaCodes.CTRL_Q.ToString() + System.Environment.NewLine;
 			ReadWriteString(w, System.Text.Encoding.ASCII);
+			this._isInitialized = this._isPasswordCorrect = this._isSerialCorrect = false;
 			return true;
 		}
 
@@ -207,7 +210,8 @@ namespace Ixvivik.TimerManager
 				+ password
 				+ System.Environment.NewLine;
 
-			string r = ReadWriteString(w, System.Text.Encoding.ASCII);
+			// No reply is read as an empty one, which is an invalid response.
+			string r = ReadWriteString(w, System.Text.Encoding.ASCII) ?? "";
 
 			if(r.IndexOf(SigmaCodes.V.ToString())>-1)
 			{
@@ -539,6 +543,10 @@ namespace Ixvivik.TimerManager
 				else
 				{
 					log.Error("SigmaTimerManager::GetTimers() :: Cannot retrive configuration");
+					if(this._timerList == null)
+					{
+						return new Timer[0];
+					}
 				}
 			}
 			Timer[] tmp = new Timer[this._timerList.Length];
@@ -559,7 +567,8 @@ namespace Ixvivik.TimerManager
 				tmp = tmp2;
 			}
 			// A list of zero length gives null rather than an empty array, while a failed
-			// configuration read above gives an empty array.
+			// configuration read above, or no login before any list was built, gives an empty
+			// array.
 			if(this._timerList.Length == 0)
 			{
 				return null;
@@ -608,9 +617,8 @@ namespace Ixvivik.TimerManager
 			}
 			if(this._timerList == null)
 			{
-				// The result is discarded; the call only prompts a live read, and the cached list
-				// can still be null below.
-				GetSeconds(timerId, true);
+				// Before the timer list is loaded, the seconds are read live from the console.
+				return GetSeconds(timerId, true);
 			}
 			if(TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId)) 
 			{
@@ -667,7 +675,7 @@ namespace Ixvivik.TimerManager
 			// up top if forceRefresh = true otherwise skip and just get from memory
 			if(this._timerList == null )
 			{
-				GetStatus(timerId, true);
+				return GetStatus(timerId, true);
 			}
 			if(TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId)) 
 			{
@@ -975,13 +983,13 @@ namespace Ixvivik.TimerManager
 								SigmaTime time = GetTimeNStatus(Convert.ToInt32(this._timerList[lastTimerIndex].TimerId) + 1);
 								// A failed query or negative minutes marks the timer as Error once
 								// and fires one event; later polls see Error already set and skip
-								// it. The break ends the whole pass over the active list, so
-								// timers after this one are not polled until the next cycle.
+								// it. Only this timer is skipped: the timers after it are still
+								// polled in this pass.
 								if(time==null || time.Minutes < 0)
 								{
 									if(this._timerList[lastTimerIndex].CurrentStatus == Timer.TimerStatus.Error || this._sigmaConfig.IgnoreErrors == true)
 									{
-										break;
+										continue;
 									}
 									this._timerList[lastTimerIndex].CurrentStatus = Timer.TimerStatus.Error;
 									this._timerList[lastTimerIndex].CurrentTime = -1;
@@ -994,7 +1002,7 @@ namespace Ixvivik.TimerManager
 										this._timerList[lastTimerIndex].CurrentDelay, 
 										this._timerList[lastTimerIndex].CurrentCoolDown
 										));
-									break;
+									continue;
 								}
 								Timer.TimerStatus status = SigmaTime.ConvertToTimerStatus(time.Status, time.Minutes>0);
 								// The console reports whole minutes, so the value passed on is

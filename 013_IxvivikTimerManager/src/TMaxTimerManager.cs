@@ -220,9 +220,9 @@ namespace Ixvivik.TimerManager {
                 }
                 // Seconds are merged first and status second, and each replaces _timerList with a
                 // copy. GetSeconds and GetStatus both copy _timerList, so the status merge builds
-                // on the seconds just read.
-                _timerList = Timer.CopyTimerArray(GetSeconds());
-                _timerList = Timer.CopyTimerArray(GetStatus());
+                // on the seconds just read; a read the device does not answer keeps the list.
+                _timerList = Timer.CopyTimerArray(GetSeconds() ?? _timerList);
+                _timerList = Timer.CopyTimerArray(GetStatus() ?? _timerList);
                 return true;
             }
         }
@@ -419,10 +419,9 @@ namespace Ixvivik.TimerManager {
                 return -1;
             }
 
-            // After this forced read _timerList can still be null, since the forced path never
-            // fills it. In that case the Length access below throws.
+            // Before the timer list is loaded, the seconds are read from the device.
             if (_timerList == null) {
-                GetSeconds(timerId, true);
+                return GetSeconds(timerId, true);
             }
 
             if (TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId)) {
@@ -520,7 +519,7 @@ namespace Ixvivik.TimerManager {
             }
 
             if (_timerList == null) {
-                GetStatus(timerId, true);
+                return GetStatus(timerId, true);
             }
 
             if (TimerManagerHelper.ActiveTimerList != null && TimerManagerHelper.ActiveTimerList.ContainsKey(timerId)) {
