@@ -1142,10 +1142,11 @@ namespace AppTrackerUtilities.Controls
                 // the file has that ref ID (that row maps it once imported). Later rows and
                 // products that name it then resolve without a database lookup. An empty parent
                 // column is not mapped.
-                if (categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim() != string.Empty
-                    && !_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim())
-                    && !_categoriesTable.Rows.Cast<DataRow>().Any(row => row[CATEGORY_CATEGORYREFID].ToString().Trim() == categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
-                    _categoryRefIDstoIDs.Add(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim(), newCategory.ParentCategory);
+                var parentRefID = categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim();
+                if (parentRefID != string.Empty
+                    && !_categoryRefIDstoIDs.ContainsKey(parentRefID)
+                    && !_categoriesTable.Rows.Cast<DataRow>().Any(row => row[CATEGORY_CATEGORYREFID].ToString().Trim() == parentRefID))
+                    _categoryRefIDstoIDs.Add(parentRefID, newCategory.ParentCategory);
             }
             catch (Exception e)
             {

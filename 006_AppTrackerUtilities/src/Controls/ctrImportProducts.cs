@@ -374,14 +374,7 @@ namespace AppTrackerUtilities.Controls
             lblLoadText.Text = LoadCategories() + Environment.NewLine + LoadProducts();
             // Import is enabled only once both tables have loaded, and disabled again after a
             // failed load, so an earlier table is not imported.
-            if (CategoriesReadyToImport && ProductsReadyToImport)
-            {
-                cmdImport.Enabled = true;
-            }
-            else
-            {
-                cmdImport.Enabled = false;
-            }
+            cmdImport.Enabled = CategoriesReadyToImport && ProductsReadyToImport;
         }
 
         private void cmdImport_Click(object sender, EventArgs e)
@@ -584,11 +577,12 @@ namespace AppTrackerUtilities.Controls
                 // parent ref sets it; later rows with the same parent ref leave the entry as it
                 // is. A parent ref that is a row of the file is left for that row to map, and a
                 // blank parent column is not mapped.
-                if (categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim() != string.Empty
-                    && !_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim())
-                    && !_categoriesTable.Rows.Cast<DataRow>().Any(row => row[CATEGORY_CATEGORYREFID].ToString().Trim() == categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim()))
+                string parentRefID = categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim();
+                if (parentRefID != string.Empty
+                    && !_categoryRefIDstoIDs.ContainsKey(parentRefID)
+                    && !_categoriesTable.Rows.Cast<DataRow>().Any(row => row[CATEGORY_CATEGORYREFID].ToString().Trim() == parentRefID))
                 {
-                    _categoryRefIDstoIDs.Add(categoryRow[CATEGORY_PARENTCATEGORY].ToString().Trim(), category.ParentCategory);
+                    _categoryRefIDstoIDs.Add(parentRefID, category.ParentCategory);
                 }                              
             }
             catch (Exception ex)
