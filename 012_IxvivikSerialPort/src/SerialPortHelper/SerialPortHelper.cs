@@ -81,9 +81,6 @@ namespace Ixvivik.SerialPort.SerialPortHelper
         [DllImport("kernel32.dll", ExactSpelling = true, CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto, EntryPoint = "CloseHandle", SetLastError = true)]
         private static extern bool CloseHandle(IntPtr p0);
 
-        [DllImport("kernel32", EntryPoint = "GetLastError", SetLastError = true)]
-        private static extern int GetLastError();
-
         [DllImport("kernel32.dll", EntryPoint = "GetDefaultCommConfig", SetLastError = true)]
         private static extern int GetDefaultCommConfig(string p0, ref CommConfig p1, ref int p2);
 
