@@ -279,7 +279,6 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
 
         void CurrentEnrollment_OnEnrollmentComplete(bool Success, int SDKResult)
         {
-            Exception ex;
             try
             {
                 if (Success)
@@ -289,17 +288,9 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
 
                     if (CurrentEnrollmentFingerprint.Id != null)
                     {
-                        try
-                        {
-                            // A failed save is rethrown, so the catch below cancels and reports
-                            // it as the one completion.
-                            FingprintStore.SaveFingerprint(CurrentEnrollmentFingerprint);
-                        }
-                        catch (Exception ex2)
-                        {
-                            ex = ex2;
-                            throw;
-                        }
+                        // A failed save is rethrown, so the catch below cancels and reports
+                        // it as the one completion.
+                        FingprintStore.SaveFingerprint(CurrentEnrollmentFingerprint);
                     }
                 }
                 else
@@ -318,10 +309,8 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
                 RaiseEnrollComplete(NotifyFingerprint, null);
 
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                ex = ex1;
-
                 CancelEnrollFingerprint();
                 RaiseEnrollComplete(null, ex);
             }
@@ -357,7 +346,6 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
 
         void CurrentIndentification_OnGetBaseTemplateComplete(bool Success, int SDKResult)
         {
-            Exception ex;
             try
             {
                 if (Success)
@@ -408,9 +396,8 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
                     CheckFutronicSDKResult(SDKResult);
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                ex = ex1;
                 CancelIdentifyFingerprint();
                 RaiseIndentifyComplete(null, ex);
 
@@ -453,7 +440,6 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
             // the catch block also tolerates a null clone by reporting an empty id.
             IFingerprint VerifyFingerprint = CloneHelper.DeepCloneReflection<IFingerprint>(CurrentVerificationFingerprint);
 
-            Exception ex;
             try
             {
                 if (Success)
@@ -471,9 +457,8 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
                     CheckFutronicSDKResult(SDKResult);
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
-                ex = ex1;
                 CancelVerifyFingerprint();
                 RaiseVerfiyComplete( ( VerifyFingerprint != null ? VerifyFingerprint.Id : ""), null, ex);
             }
