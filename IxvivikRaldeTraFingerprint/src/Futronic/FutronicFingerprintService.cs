@@ -232,12 +232,11 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
         protected void DisposeInBackground(IDisposable DisposeObject)
         {
             // Run upload finger resources cleanup in background since it might take a bit
-            IDisposable newDisposebaleReference = DisposeObject;
             ThreadPool.QueueUserWorkItem(state =>
             {
                 try
                 {
-                    newDisposebaleReference.Dispose();
+                    DisposeObject.Dispose();
                 }
                 catch
                 {
