@@ -283,7 +283,7 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
                 if (Success)
                 {
                     CurrentEnrollmentFingerprint.TemplateBytes = CurrentEnrollment.Template;
-                    CurrentEnrollmentFingerprint.Qaulity = (int)CurrentEnrollment.Quality;
+                    CurrentEnrollmentFingerprint.Qaulity = CurrentEnrollment.Quality;
 
                     if (CurrentEnrollmentFingerprint.Id != null)
                     {
