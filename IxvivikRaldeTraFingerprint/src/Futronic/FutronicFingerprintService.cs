@@ -287,8 +287,8 @@ namespace Ixvivik.RaldeTra.Fingerprint.Futronic
 
                     if (CurrentEnrollmentFingerprint.Id != null)
                     {
-                        // A failed save is rethrown, so the catch below cancels and reports
-                        // it as the one completion.
+                        // A failed save goes to the catch below, which cancels and reports it
+                        // as the one completion.
                         FingprintStore.SaveFingerprint(CurrentEnrollmentFingerprint);
                     }
                 }
