@@ -18,24 +18,24 @@ namespace AppTrackerFeatures
         /// </summary>
         public static FeatureConfig GetFeatureConfig(List<long> AvailableBrandFeatures)
         {
-            var FC = new FeatureConfig { Features = new Dictionary<FeatureNumber, Feature>() };
+            var featureConfig = new FeatureConfig { Features = new Dictionary<FeatureNumber, Feature>() };
 
             foreach (var resource in typeof(FeatureConfigHelper).Assembly.GetManifestResourceNames())
             {
                 // The name match ignores case, so "Calendar.Feature.XML" is loaded too.
                 if (resource.ToLower().EndsWith("feature.xml"))
                 {
-                    var F = XmlHelper.ReadXml(typeof(FeatureConfigHelper).Assembly.GetManifestResourceStream(resource), typeof(Feature)) as Feature;
-                    if (AvailableBrandFeatures.Contains((long) F.FeatureNumber))
+                    var feature = XmlHelper.ReadXml(typeof(FeatureConfigHelper).Assembly.GetManifestResourceStream(resource), typeof(Feature)) as Feature;
+                    if (AvailableBrandFeatures.Contains((long) feature.FeatureNumber))
                     {
                         // Two definitions with the same FeatureNumber make Add throw, aborting the
                         // whole load.
-                        FC.Features.Add(F.FeatureNumber, F);
+                        featureConfig.Features.Add(feature.FeatureNumber, feature);
                     }
                 }
             }
 
-            return FC;
+            return featureConfig;
         }
     }
 }
