@@ -34,8 +34,8 @@ namespace CheckRunApp
 
 			// Splits into folder and file name, e.g. "tools\app.exe" gives filename "app.exe" and
 			// path "tools\" with the trailing backslash kept. With no backslash the path is empty.
-			string[] sp = args[0].Split('\\');
-			string filename = sp[sp.Length - 1];
+			string[] pathParts = args[0].Split('\\');
+			string filename = pathParts[pathParts.Length - 1];
 			string path = args[0].Remove(args[0].Length - filename.Length, filename.Length);
 
 			// A path starting with ".." is resolved against the launcher's own folder rather than
@@ -90,20 +90,20 @@ namespace CheckRunApp
 			CheckRunHelper.RunApp(filename, path, string.Empty);
 		}
 
-		public static void RunApp(string filename, string path, string avatar)
+		public static void RunApp(string filename, string path, string processName)
 		{
-			CheckRunHelper.RunApp(filename, path, avatar, string.Empty);
+			CheckRunHelper.RunApp(filename, path, processName, string.Empty);
 		}
 
-		public static void RunApp(string filename, string path, string avatar, string switches)
+		public static void RunApp(string filename, string path, string processName, string switches)
 		{
-			Process [] p = Process.GetProcesses();			
+			Process [] processes = Process.GetProcesses();			
 			Process AppProcess = null;
 
-			// An empty avatar falls back to the file name without its extension.
-			if (avatar == string.Empty)
+			// An empty process name falls back to the file name without its extension.
+			if (processName == string.Empty)
 			{
-				avatar = Path.GetFileNameWithoutExtension(filename);
+				processName = Path.GetFileNameWithoutExtension(filename);
 			}
 
 			// An empty path means the launcher's own folder is used as the working directory.
@@ -114,15 +114,15 @@ namespace CheckRunApp
 
 			bool bFound = false;
 			// If several processes share the name, the last one listed is used.
-			foreach (Process pi in p)
+			foreach (Process process in processes)
 			{
 				// On Mono a process that has exited since the list was taken has no name to read; it is passed over.
 				try
 				{
-					if (pi.ProcessName == avatar)
+					if (process.ProcessName == processName)
 					{
 						bFound = true;
-						AppProcess = pi;
+						AppProcess = process;
 					}
 				}
 				catch (InvalidOperationException)
