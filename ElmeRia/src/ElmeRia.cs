@@ -219,8 +219,8 @@ namespace ElmeRia
 		//field may contain XML - this generates a DS with elements - 
 		protected DataSet ExpandXmlFields(DataSet ds)
 		{
-			DataSet dsOpy = ds.Copy();
-			string FullXml = dsOpy.GetXml();
+			DataSet dsCopy = ds.Copy();
+			string FullXml = dsCopy.GetXml();
 			XmlDocument xmlDoc = new XmlDocument();
 			xmlDoc.LoadXml(FullXml);
 			ProcessNode(xmlDoc, xmlDoc);
@@ -239,7 +239,7 @@ namespace ElmeRia
 			{
 				foreach (DataColumn dc in dt.Columns)
 				{
-					DataTable oldDT = dsOpy.Tables[dt.TableName];
+					DataTable oldDT = dsCopy.Tables[dt.TableName];
 					DataColumn oldDC = oldDT.Columns[dc.ColumnName];
 
 					DataTable newDT = newDataset.Tables[dt.TableName];
