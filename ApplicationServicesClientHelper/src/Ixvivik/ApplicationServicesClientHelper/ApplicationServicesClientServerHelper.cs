@@ -111,7 +111,7 @@ namespace Ixvivik.ApplicationServicesClientHelper
             {
                 // State 10 covers any exception here, including a missing ServerURL and network
                 // faults. It hides which of these happened.
-                VerifyLicenseResponse.State = 10;
+                VerifyLicenseResponse.State = (int)ApplicationResponseStates.VerifyLicenseDied;
                 return VerifyLicenseResponse;
             }
         }
@@ -152,7 +152,7 @@ namespace Ixvivik.ApplicationServicesClientHelper
             }
             catch
             {
-                VerifyLicenseResponse.State = 10;
+                VerifyLicenseResponse.State = (int)ApplicationResponseStates.VerifyLicenseDied;
                 return VerifyLicenseResponse;
             }
         }
@@ -222,7 +222,7 @@ namespace Ixvivik.ApplicationServicesClientHelper
                 // Local failures are reported as State 9. The other operations use 8 for
                 // GetLicense, 10 for both verify methods, 11 for SendSMS, 12 for DeleteSMS, 13 for
                 // GetSMSBalanceDetails and 14 for CheckUpdates.
-                RSR.State = 9;
+                RSR.State = (int)ApplicationResponseStates.RegisterCustomerDied;
                 return RSR;
             }
         }
@@ -261,7 +261,7 @@ namespace Ixvivik.ApplicationServicesClientHelper
             }
             catch
             {
-                GetLicenseResponse.State = 8;
+                GetLicenseResponse.State = (int)ApplicationResponseStates.GetLicenseDied;
                 return GetLicenseResponse;
             }
             
@@ -306,7 +306,7 @@ namespace Ixvivik.ApplicationServicesClientHelper
             }
             catch
             {
-                SMSS.State = 11;
+                SMSS.State = (int)ApplicationResponseStates.SendSMSDied;
             }
             
             return SMSS;
@@ -349,7 +349,7 @@ namespace Ixvivik.ApplicationServicesClientHelper
             }
             catch
             {
-                DSS.State = 12;
+                DSS.State = (int)ApplicationResponseStates.DeleteSMSDied;
             }
 
             return DSS;
@@ -392,7 +392,7 @@ namespace Ixvivik.ApplicationServicesClientHelper
             }
             catch
             {
-                SMSS.State = 13;
+                SMSS.State = (int)ApplicationResponseStates.GetBalanceDetailsDied;
             }
 
             return SMSS;
@@ -435,7 +435,7 @@ namespace Ixvivik.ApplicationServicesClientHelper
             }
             catch
             {
-                CUR.State = 14;
+                CUR.State = (int)ApplicationResponseStates.CheckUpdatesDied;
             }
 
             return CUR;
