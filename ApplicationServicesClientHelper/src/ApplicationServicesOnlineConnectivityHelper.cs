@@ -37,7 +37,7 @@ public class ApplicationServicesOnlineConnectivityHelper
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);
-            return null; ;
+            return null;
         }
     }
 
