@@ -256,13 +256,13 @@ namespace Ixvivik.ApplicationServicesClientUI
                 _Mode = (int)_Modes.NewLicenseMode;
                 cmdNext.Text = "Finish";
                 SetControlState(cmdBack, false, false);
-                // Index 2 is LICENSETAB (the Unlock page) and index 3 is PHONETAB.
-                NavigateToTabPage(2);
+                // LICENSETAB is the Unlock page.
+                NavigateToTabPage(LICENSETAB);
             }
             else
             {
                 _AppResponse.State = getLicenseServerResponse.State;
-                NavigateToTabPage(3);
+                NavigateToTabPage(PHONETAB);
             }
         }
         /// <summary>
@@ -315,17 +315,14 @@ namespace Ixvivik.ApplicationServicesClientUI
                 else
                 {
                     _AppResponse.State = verifylicenseServerResponse.State;
-                    // (int)NewLicenseModeWithAgreement is 3, the PHONETAB index, so a failed
-                    // verification or no internet access opens the telephone page.
-                    NavigateToTabPage(
-                        (int)_Modes.NewLicenseModeWithAgreement);
+                    // A failed verification or no internet access opens the telephone page.
+                    NavigateToTabPage(PHONETAB);
                 }
             }
             else
             {
                 _AppResponse.State = BaseServerResponse.ServerStates.NoInternetAccess;
-                NavigateToTabPage(
-                    (int)_Modes.NewLicenseModeWithAgreement);
+                NavigateToTabPage(PHONETAB);
             }
             StopProgressThread();
         }
@@ -363,8 +360,7 @@ namespace Ixvivik.ApplicationServicesClientUI
             if (registerCustomerServerResponse.State != BaseServerResponse.ServerStates.Success)
             {
                 _AppResponse.State = registerCustomerServerResponse.State;
-                NavigateToTabPage(
-                    (int)_Modes.NewLicenseModeWithAgreement);
+                NavigateToTabPage(PHONETAB);
             }
             StopProgressThread();
         }
