@@ -215,7 +215,7 @@ namespace Ixvivik.ApplicationServicesClientUI
             this.tbActivation.Size = new System.Drawing.Size(360, 331);
             this.tbActivation.TabIndex = 0;
             this.tbActivation.Text = "Activation";
-            this.tbActivation.Enter += new System.EventHandler(this.tbStart_Enter);
+            this.tbActivation.Enter += new System.EventHandler(this.tbActivation_Enter);
             this.lblActivationError.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
             this.lblActivationError.ForeColor = System.Drawing.Color.Red;
             this.lblActivationError.Location = new System.Drawing.Point(8, 32);
@@ -507,7 +507,7 @@ namespace Ixvivik.ApplicationServicesClientUI
             this.Text = "  License Management";
             this.TopMost = true;
             this.Closing += new System.ComponentModel.CancelEventHandler(this.frmLicenseManagementClient_Closing);
-            this.Load += new System.EventHandler(this.frmClient_Load);
+            this.Load += new System.EventHandler(this.frmLicenseManagementClient_Load);
             this.tbcLicenseClient.ResumeLayout(false);
             this.tbCustomerInfo.ResumeLayout(false);
             this.tbCustomerInfo.PerformLayout();

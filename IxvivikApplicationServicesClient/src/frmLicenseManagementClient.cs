@@ -557,7 +557,7 @@ namespace Ixvivik.ApplicationServicesClientUI
         #endregion
 
         #region All Event Controls
-        private void frmClient_Load(object sender, System.EventArgs e)
+        private void frmLicenseManagementClient_Load(object sender, System.EventArgs e)
         {
             txtCompanyName.Focus();
             pbApplicationImage.Image = _AppGUI.ApplicationImage;
@@ -742,7 +742,7 @@ namespace Ixvivik.ApplicationServicesClientUI
             VerifyCorrectTabPage();
         }
 
-        private void tbStart_Enter(object sender, System.EventArgs e)
+        private void tbActivation_Enter(object sender, System.EventArgs e)
         {
             VerifyCorrectTabPage();
         }
