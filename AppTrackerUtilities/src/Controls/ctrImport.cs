@@ -711,20 +711,20 @@ namespace AppTrackerUtilities.Controls
 
                 for (int i = 0; i < _productsTable.Rows.Count; i++)
                 {
-                    string val = ImportProduct(_productsTable.Rows[i]);
+                    string error = ImportProduct(_productsTable.Rows[i]);
 
                     // The bar advances whether the row succeeded or failed, so it always reaches
                     // the maximum.
                     pbrImport.Value++;
                     lblProgress.Text = "Processed " + pbrImport.Value + " of " + pbrImport.Maximum + " Products.";
 
-                    if (val != string.Empty)
+                    if (error != string.Empty)
                     {
                         ErrorCount++;
                         lblImportErrors.Text = "Errors  " + ErrorCount;
                         // The row index logged here is zero-based and does not count the header
                         // line.
-                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, val }) }, false);
+                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, error }) }, false);
                     }
                     // DoEvents repaints the label and bar during the long loop on the UI thread.
                     Application.DoEvents();
@@ -752,16 +752,16 @@ namespace AppTrackerUtilities.Controls
 
                 for (int i = 0; i < _categoriesTable.Rows.Count; i++)
                 {
-                    string val = ImportCategory(_categoriesTable.Rows[i]);
+                    string error = ImportCategory(_categoriesTable.Rows[i]);
 
                     pbrImport.Value++;
                     lblProgress.Text = "Processed " + pbrImport.Value + " of " + pbrImport.Maximum + " Categories.";
 
-                    if (val != string.Empty)
+                    if (error != string.Empty)
                     {
                         ErrorCount++;
                         lblImportErrors.Text = "Errors  " + ErrorCount;
-                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, val }) }, false);
+                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, error }) }, false);
                     }
                     Application.DoEvents();
                 }
@@ -788,16 +788,16 @@ namespace AppTrackerUtilities.Controls
 
                 for (int i = 0; i < _customersTable.Rows.Count; i++)
                 {
-                    string val = ImportCustomer(_customersTable.Rows[i]);
+                    string error = ImportCustomer(_customersTable.Rows[i]);
 
                     pbrImport.Value++;
                     lblProgress.Text = "Processed " + pbrImport.Value + " of " + pbrImport.Maximum + " Customers.";
 
-                    if (val != string.Empty)
+                    if (error != string.Empty)
                     {
                         ErrorCount++;
                         lblImportErrors.Text = "Errors  " + ErrorCount;
-                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, val }) }, false);
+                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, error }) }, false);
                     }
                     Application.DoEvents();
                 }
@@ -824,16 +824,16 @@ namespace AppTrackerUtilities.Controls
 
                 for (int i = 0; i < _bookableItemsTable.Rows.Count; i++)
                 {
-                    string val = ImportBookableItem(_bookableItemsTable.Rows[i]);
+                    string error = ImportBookableItem(_bookableItemsTable.Rows[i]);
 
                     pbrImport.Value++;
                     lblProgress.Text = "Processed " + pbrImport.Value + " of " + pbrImport.Maximum + " BookableItems.";
 
-                    if (val != string.Empty)
+                    if (error != string.Empty)
                     {
                         ErrorCount++;
                         lblImportErrors.Text = "Errors  " + ErrorCount;
-                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, val }) }, false);
+                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, error }) }, false);
                     }
                     Application.DoEvents();
                 }
@@ -873,20 +873,20 @@ namespace AppTrackerUtilities.Controls
                     var booking = new AT_Booking();
                     try
                     {
-                        var dbID = bookingRow[BOOKING_CUSTOMERREFID].ToString().Trim();
+                        var customerRefID = bookingRow[BOOKING_CUSTOMERREFID].ToString().Trim();
                         // Any ref ID with no entry in a map throws KeyNotFoundException. That row
                         // is logged with its index and ref ID, and left out of its group. If every
                         // row of a ref ID fails, no booking is made for it at all.
-                        booking.CustomerID = _customerRefIDstoIDs[dbID];
+                        booking.CustomerID = _customerRefIDstoIDs[customerRefID];
                         booking.BookingType = bookingRow[BOOKING_BOOKINGTYPE].ToString().Trim();
 
-                        var prodID = bookingRow[BOOKING_PRODUCTREFID].ToString().Trim();
-                        booking.ProductID = _productRefIDstoIDs[prodID];
+                        var productRefID = bookingRow[BOOKING_PRODUCTREFID].ToString().Trim();
+                        booking.ProductID = _productRefIDstoIDs[productRefID];
 
                         booking.Duration = int.Parse(bookingRow[BOOKING_DURATION].ToString().Trim());
 
-                        var bkbleId = bookingRow[BOOKING_BOOKABLEREFID].ToString().Trim();
-                        booking.BookableID = _bookableItemRefIDstoIDs[bkbleId];
+                        var bookableRefID = bookingRow[BOOKING_BOOKABLEREFID].ToString().Trim();
+                        booking.BookableID = _bookableItemRefIDstoIDs[bookableRefID];
 
                         booking.BookingDate = Convert.ToDateTime(bookingRow[BOOKING_BOOKINGDATE].ToString().Trim());
                         booking.BookingSource = bookingRow[BOOKING_SOURCE].ToString().Trim();
@@ -920,18 +920,18 @@ namespace AppTrackerUtilities.Controls
                     // loop.
                     var bookingValue = groupedBookings.Values.ElementAt(k);
 
-                    var val = ImportBooking(bookingValue);
+                    var error = ImportBooking(bookingValue);
 
                     pbrImport.Value++;
                     lblProgress.Text = "Processed " + pbrImport.Value + " of " + pbrImport.Maximum + " Bookings.";
 
-                    if (val != string.Empty)
+                    if (error != string.Empty)
                     {
                         ErrorCount++;
                         lblImportErrors.Text = "Errors  " + ErrorCount;
                         // Group errors are logged without a row index, unlike the row-level errors
                         // above.
-                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { val }, false);
+                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { error }, false);
                     }
                     Application.DoEvents();
                 }
@@ -958,16 +958,16 @@ namespace AppTrackerUtilities.Controls
 
                 for (int i = 0; i < _productPurchasesTable.Rows.Count; i++)
                 {
-                    string val = ImportProductPurchase(_productPurchasesTable.Rows[i]);
+                    string error = ImportProductPurchase(_productPurchasesTable.Rows[i]);
 
                     pbrImport.Value++;
                     lblProgress.Text = "Processed " + pbrImport.Value + " of " + pbrImport.Maximum + " Product Purchases.";
 
-                    if (val != string.Empty)
+                    if (error != string.Empty)
                     {
                         ErrorCount++;
                         lblImportErrors.Text = "Errors  " + ErrorCount;
-                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, val }) }, false);
+                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, error }) }, false);
                     }
                     Application.DoEvents();
                 }
@@ -994,16 +994,16 @@ namespace AppTrackerUtilities.Controls
 
                 for (int i = 0; i < _initalMinsTable.Rows.Count; i++)
                 {
-                    string val = ImportSingularInitialMinutes(_initalMinsTable.Rows[i]);
+                    string error = ImportSingularInitialMinutes(_initalMinsTable.Rows[i]);
 
                     pbrImport.Value++;
                     lblProgress.Text = "Processed " + pbrImport.Value + " of " + pbrImport.Maximum + " Initial Minutes.";
 
-                    if (val != string.Empty)
+                    if (error != string.Empty)
                     {
                         ErrorCount++;
                         lblImportErrors.Text = "Errors  " + ErrorCount;
-                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, val }) }, false);
+                        CSVFileHelper.AppendRecord("\\Temp\\AppTrackerImportErrors.txt", new string[] { "Errors" }, new string[] { String.Join(": ", new Object[] { i, error }) }, false);
                     }
                     Application.DoEvents();
                 }
@@ -1246,12 +1246,12 @@ namespace AppTrackerUtilities.Controls
                 // Doubled quotes left by CSV escaping are collapsed back to single quotes before
                 // the XML is parsed. The export shape is read into the nested classes below and
                 // then copied into the common types.
-                var bkBleConfig = (BookableItemConfig)XmlHelper.ReadXml(bookableItemRow[BOOKABLEITEM_CONFIG].ToString().Trim().Replace("\"\"", "\""), typeof(BookableItemConfig));
+                var exportedConfig = (BookableItemConfig)XmlHelper.ReadXml(bookableItemRow[BOOKABLEITEM_CONFIG].ToString().Trim().Replace("\"\"", "\""), typeof(BookableItemConfig));
                 AppTracker.Common.DataTypes.BookableItemConfig newConfig = new AppTracker.Common.DataTypes.BookableItemConfig();
                 newConfig.HolidayConfig = new List<AppTracker.Common.DataTypes.HolidayItem>();
                 // A config with no HolidayConfig element still has an empty list from the
                 // constructor, so this loop does not fail on a missing section.
-                foreach (var item in bkBleConfig.HolidayConfig)
+                foreach (var item in exportedConfig.HolidayConfig)
                 {
                     newConfig.HolidayConfig.Add(new AppTracker.Common.DataTypes.HolidayItem
                     {
@@ -1260,7 +1260,7 @@ namespace AppTrackerUtilities.Controls
                         StartDate = item.StartDate
                     });
                 }
-                newConfig.Notes = bkBleConfig.Notes;
+                newConfig.Notes = exportedConfig.Notes;
 
                     
                 newBookableItem.Config.AddConfig(newConfig);
@@ -1270,11 +1270,11 @@ namespace AppTrackerUtilities.Controls
                 if (bookableItemRow[BOOKABLEITEM_BOOKINGTYPE].ToString().Trim() == "TN")
                 {
                     var newTanTrackConfig = new BookableItemTimerConfig();
-                    newTanTrackConfig.Counter = bkBleConfig.TanTrackingConfig.Counter;
-                    newTanTrackConfig.LastService = bkBleConfig.TanTrackingConfig.LastRetube;
-                    newTanTrackConfig.NewServiceWarningLimit = bkBleConfig.TanTrackingConfig.NewTubeWarningLimit;
-                    newTanTrackConfig.ServiceLifespan = bkBleConfig.TanTrackingConfig.TubeLifespan;
-                    newTanTrackConfig.TimerId = bkBleConfig.TimerConfig.TimerId;
+                    newTanTrackConfig.Counter = exportedConfig.TanTrackingConfig.Counter;
+                    newTanTrackConfig.LastService = exportedConfig.TanTrackingConfig.LastRetube;
+                    newTanTrackConfig.NewServiceWarningLimit = exportedConfig.TanTrackingConfig.NewTubeWarningLimit;
+                    newTanTrackConfig.ServiceLifespan = exportedConfig.TanTrackingConfig.TubeLifespan;
+                    newTanTrackConfig.TimerId = exportedConfig.TimerConfig.TimerId;
 
 
                     newBookableItem.Config.AddConfig(newTanTrackConfig);
@@ -1295,7 +1295,7 @@ namespace AppTrackerUtilities.Controls
         {
             try
             {
-                var transs = new List<AT_BookingServiceTransaction>();
+                var serviceTransactions = new List<AT_BookingServiceTransaction>();
                 foreach (var booking in bookings)
                 {
                     var trans = new AT_BookingServiceTransaction();
@@ -1309,14 +1309,14 @@ namespace AppTrackerUtilities.Controls
                     trans.BookingType = booking.BookingType;
                     trans.TransStatus = BookingServiceTransStatus.ApplyToAccount;
 
-                    transs.Add(trans);
+                    serviceTransactions.Add(trans);
                     trans.IsMultiSiteShared = false;
                 }
 
                 // The first row of the group supplies the booking itself, including its customer,
                 // date, source and message IDs. The remaining rows contribute only their service
                 // transactions, so any differing dates or customers in later rows are ignored.
-                AppTrackerBookingHelper.MakeNewBooking(bookings[0], AppTrackerDatabaseHelper.Instance.GetCustomer(bookings[0].CustomerID), transs, AppTrackerDatabaseHelper.Instance.GetAdminUser());
+                AppTrackerBookingHelper.MakeNewBooking(bookings[0], AppTrackerDatabaseHelper.Instance.GetCustomer(bookings[0].CustomerID), serviceTransactions, AppTrackerDatabaseHelper.Instance.GetAdminUser());
             }
             catch (Exception e)
             {
