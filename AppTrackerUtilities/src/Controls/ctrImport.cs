@@ -1231,9 +1231,7 @@ namespace AppTrackerUtilities.Controls
         private string ImportBookableItem(DataRow bookableItemRow)
         {
             AT_BookableItem newBookableItem = new AT_BookableItem();
-            // Column 0 holds the bookable item ref ID. It shares index 0 with the customer ref
-            // column.
-            var bookableItemRefID = bookableItemRow[CUSTOMER_REFID].ToString().Trim();
+            var bookableItemRefID = bookableItemRow[BOOKABLEITEM_BOOKABLEREFID].ToString().Trim();
 
             try
             {
