@@ -411,11 +411,11 @@ namespace AppTrackerUtilities.Controls
         {
             AT_Customer customer = new AT_Customer();
 
-            string forenameOriginal;
+            string customerNumber;
             // Surname is set to the customer number at first, so a failure message raised before
             // the real names are assigned still identifies the row. It is overwritten on the next
             // lines.
-            forenameOriginal = customer.Surname = customerRow[CUSTOMER_NUMBER].ToString().Trim();
+            customerNumber = customer.Surname = customerRow[CUSTOMER_NUMBER].ToString().Trim();
 
             try
             {
@@ -518,7 +518,7 @@ namespace AppTrackerUtilities.Controls
             {
                 // Includes the raw customer-number value so rows whose names were never assigned
                 // can still be traced.
-                return "Import Customer " + customer.Forename + " " + customer.Surname + " (" + forenameOriginal + " ) Error: " + ex.Message;
+                return "Import Customer " + customer.Forename + " " + customer.Surname + " (" + customerNumber + " ) Error: " + ex.Message;
             }
             return "";
         }

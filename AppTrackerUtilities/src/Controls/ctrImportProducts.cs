@@ -530,10 +530,10 @@ namespace AppTrackerUtilities.Controls
             // too; a ref that is a row of the file is never added as one (see below).
             if (_categoryRefIDstoIDs.ContainsKey(categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim()))
             {
-                string categroyID = "";
-                _categoryRefIDstoIDs.TryGetValue(categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim(), out categroyID);
+                string categoryID = "";
+                _categoryRefIDstoIDs.TryGetValue(categoryRow[CATEGORY_CATEGORYREFID].ToString().Trim(), out categoryID);
 
-                return "Category " + categoryRow[CATEGORY_DESCRIPTION].ToString().Trim() + " already exists in the database with guid " + categroyID + ". Skipping add.";
+                return "Category " + categoryRow[CATEGORY_DESCRIPTION].ToString().Trim() + " already exists in the database with guid " + categoryID + ". Skipping add.";
             }
             
             AT_ProductCategory category = new AT_ProductCategory();
