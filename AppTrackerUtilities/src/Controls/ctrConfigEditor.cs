@@ -35,7 +35,7 @@ namespace AppTrackerUtilities.Controls
 			InitializeComponent();
 		}
 
-		private void ctrDatabaseMaintenance_Load(object sender, EventArgs e)
+		private void ctrConfigEditor_Load(object sender, EventArgs e)
 		{
 			if (DesignMode)
 				return;
@@ -148,7 +148,7 @@ namespace AppTrackerUtilities.Controls
 			this.Controls.Add(this.lblConfig);
 			this.Name = "ctrConfigEditor";
 			this.Size = new System.Drawing.Size(760, 290);
-			this.Load += new System.EventHandler(this.ctrDatabaseMaintenance_Load);
+			this.Load += new System.EventHandler(this.ctrConfigEditor_Load);
 			this.ResumeLayout(false);
 			this.PerformLayout();
 
@@ -287,7 +287,7 @@ namespace AppTrackerUtilities.Controls
 
 				foreach (DataRow row in _configurationDT.Rows)
 				{
-					cboConfiguration.Items.Add((object)row["ConfigName"].ToString());
+					cboConfiguration.Items.Add(row["ConfigName"].ToString());
 				}
 
 				// Select the first Item in the combobox
