@@ -82,8 +82,7 @@ namespace AppTrackerUtilities.Controls
 		/// </summary>
 		protected long GetFileSize(string Filename)
 		{
-			System.IO.FileInfo SAMPLE_EVENT_INIT = new System.IO.FileInfo(Filename);
-			return SAMPLE_EVENT_INIT.Length;
+			return new System.IO.FileInfo(Filename).Length;
 		}
 	}
 }
