@@ -44,24 +44,24 @@ namespace Ixvivik.TimerManager
             this.isInit = false;
             // The choice of wrapper is fixed here. Changing the setting later has no effect on an
             // instance that already exists.
-            this._wrapper = !config.GetBoolean("TimerManager.UseNativePort") ? ((ISerialPortWrapper) new IxvivikSerialPortWrapper()) : ((ISerialPortWrapper) new NativeSerialPortWrapper());
+            this._wrapper = !config.GetBoolean("TimerManager.UseNativePort") ? new IxvivikSerialPortWrapper() : new NativeSerialPortWrapper();
         }
 
         /// <summary>
         /// Two null arrays compare as unequal. Otherwise the arrays must match in length and in
         /// every byte.
         /// </summary>
-        protected static bool CompareByteArray(byte[] byt1, byte[] byt2)
+        protected static bool CompareByteArray(byte[] first, byte[] second)
         {
-            if ((byt1 != null) && (byt2 != null))
+            if ((first != null) && (second != null))
             {
-                if (byt1.Length != byt2.Length)
+                if (first.Length != second.Length)
                 {
                     return false;
                 }
-                for (int i = 0; i < byt1.Length; i++)
+                for (int i = 0; i < first.Length; i++)
                 {
-                    if (byt1[i] != byt2[i])
+                    if (first[i] != second[i])
                     {
                         return false;
                     }
@@ -75,42 +75,42 @@ namespace Ixvivik.TimerManager
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal override bool DetectDevice()
         {
-            bool flag = false;
-            string property = base._config.GetProperty("TimerManager.PortOverride");
-            if (!string.IsNullOrEmpty(property))
+            bool detected = false;
+            string portOverride = base._config.GetProperty("TimerManager.PortOverride");
+            if (!string.IsNullOrEmpty(portOverride))
             {
-                logger.Info(string.Format("{0} port override detected. Using [{1}] for testing the sign's communication port.", this.GetTimerType(), property));
+                logger.Info(string.Format("{0} port override detected. Using [{1}] for testing the sign's communication port.", this.GetTimerType(), portOverride));
                 // Each probe gets fresh default port parameters, so a failed probe cannot leave
                 // altered settings behind for the next one.
-                if (this.DetectDevice(property, new Ixvivik.SerialPort.COMPortParams()))
+                if (this.DetectDevice(portOverride, new Ixvivik.SerialPort.COMPortParams()))
                 {
-                    flag = true;
+                    detected = true;
                 }
             }
             else
             {
-                string[] cOMPorts = this.GetCOMPorts();
-                if ((cOMPorts == null) || (cOMPorts.Length == 0))
+                string[] comPorts = this.GetCOMPorts();
+                if ((comPorts == null) || (comPorts.Length == 0))
                 {
                     logger.Error("No valid COM Ports were detected.");
                 }
                 else
                 {
-                    logger.Info(string.Format("{0} checking COM Ports [{1}]", this.GetTimerType(), string.Join(",", cOMPorts)));
+                    logger.Info(string.Format("{0} checking COM Ports [{1}]", this.GetTimerType(), string.Join(",", comPorts)));
                     // Ports are tried in the order discovery returns them, and the search stops at
                     // the first port that answers.
-                    foreach (string str2 in cOMPorts)
+                    foreach (string comPort in comPorts)
                     {
-                        logger.Info(string.Format("{0} checking COM Port [{1}]", this.GetTimerType(), str2));
-                        if (this.DetectDevice(str2, new Ixvivik.SerialPort.COMPortParams()))
+                        logger.Info(string.Format("{0} checking COM Port [{1}]", this.GetTimerType(), comPort));
+                        if (this.DetectDevice(comPort, new Ixvivik.SerialPort.COMPortParams()))
                         {
-                            flag = true;
+                            detected = true;
                             break;
                         }
                     }
                 }
             }
-            if (flag)
+            if (detected)
             {
                 logger.Info(string.Format("{0} device detected.", this.GetTimerType()));
             }
@@ -121,7 +121,7 @@ namespace Ixvivik.TimerManager
                 // wrapper.
                 this.Stop();
             }
-            return flag;
+            return detected;
         }
 
         public string[] GetCOMPorts()
@@ -132,12 +132,12 @@ namespace Ixvivik.TimerManager
             {
                 return System.IO.Ports.SerialPort.GetPortNames();
             }
-            string[] strArray = SerialPortHelper.GetCOMPortsUsingCreateFile();
-            if (strArray == null)
+            string[] ports = SerialPortHelper.GetCOMPortsUsingCreateFile();
+            if (ports == null)
             {
-                strArray = SerialPortHelper.GetCOMPortsUsingQueryDOSDevice();
+                ports = SerialPortHelper.GetCOMPortsUsingQueryDOSDevice();
             }
-            return strArray;
+            return ports;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -176,10 +176,10 @@ namespace Ixvivik.TimerManager
                     // "SENT:[2][49]".
                     StringBuilder builder = new StringBuilder(0xff);
                     builder.Append(prefix);
-                    foreach (byte num in bytes)
+                    foreach (byte value in bytes)
                     {
                         builder.Append("[");
-                        builder.Append(num);
+                        builder.Append(value);
                         builder.Append("]");
                     }
                     logger.Debug(builder);
