@@ -367,7 +367,6 @@ namespace Ixvivik.TimerManager {
                     Timer[] minDimension;
                     minDimension = new Timer[newDimension];
                      System.Array.Copy(tempNewTimeList, 0, minDimension, 0, minDimension.Length);
-                    tempNewTimeList = new Timer[minDimension.Length];
                     tempNewTimeList = minDimension;
                 }
                 // An empty list returns null rather than an empty array, so callers must handle
@@ -409,9 +408,9 @@ namespace Ixvivik.TimerManager {
                 // The seconds reply carries two bytes per timer starting at byte 6, low byte
                 // first. Timer 2 reads bytes 10 and 11, so 0x2C, 0x01 gives 44 + 1 * 256 = 300
                 // seconds.
-                int devCount = Convert.ToInt32(timerId) * 2 + 6;
-                if ((bufRecvd.Length > (devCount + 1)) && (bufRecvd[devCount] >= 0) && (bufRecvd[devCount + 1] >= 0)) {
-                    return Convert.ToInt32(bufRecvd[devCount]) + Convert.ToInt32(bufRecvd[devCount+1])*256;
+                int byteIndex = Convert.ToInt32(timerId) * 2 + 6;
+                if ((bufRecvd.Length > (byteIndex + 1)) && (bufRecvd[byteIndex] >= 0) && (bufRecvd[byteIndex + 1] >= 0)) {
+                    return Convert.ToInt32(bufRecvd[byteIndex]) + Convert.ToInt32(bufRecvd[byteIndex+1])*256;
                 }
 
                 }
@@ -452,11 +451,8 @@ namespace Ixvivik.TimerManager {
             byte[] bufRecvd = ReadWrite(_GET_SECONDS_BYTES);
             if (bufRecvd != null) {
 
-                // This allocation is replaced at once by the copy below. _timerList must be
-                // non-null here, or Length throws.
-                Timer[] tempList = new Timer[_timerList.Length];
-
-                tempList = Timer.CopyTimerArray(_timerList);
+                // _timerList must be non-null here, or the copy throws.
+                Timer[] tempList = Timer.CopyTimerArray(_timerList);
 
                 // The loop walks a copy so it does not enumerate the shared active list while
                 // other code adds or removes entries. The values are timer IDs stored as strings.
@@ -467,9 +463,9 @@ namespace Ixvivik.TimerManager {
                     int timer = Convert.ToInt32(enumTimerList.Value);
                     // Same layout as the single-timer read: low byte at timer * 2 + 6, high byte
                     // right after it.
-                    int iTimer = timer * 2 + 6;
-                    if (bufRecvd.Length > (iTimer + 1) && tempList.Length > timer && bufRecvd[iTimer] >= 0 && bufRecvd[iTimer + 1] >= 0) {
-                        tempList[timer].CurrentTime = Convert.ToInt32(bufRecvd[iTimer]) + Convert.ToInt32(bufRecvd[iTimer+1])*256;
+                    int byteIndex = timer * 2 + 6;
+                    if (bufRecvd.Length > (byteIndex + 1) && tempList.Length > timer && bufRecvd[byteIndex] >= 0 && bufRecvd[byteIndex + 1] >= 0) {
+                        tempList[timer].CurrentTime = Convert.ToInt32(bufRecvd[byteIndex]) + Convert.ToInt32(bufRecvd[byteIndex+1])*256;
                         tempList[timer].LastUpdated = DateTime.Now;
                     }
 
@@ -507,9 +503,9 @@ namespace Ixvivik.TimerManager {
 
                     // The status reply carries one byte per timer starting at byte 6, so timer n
                     // is byte n + 6. This is a different stride from the two-byte seconds reply.
-                    int devCount = Convert.ToInt32(timerId) + 6;
-                    if (bufRecvd.Length > devCount && bufRecvd[devCount] >= 0 && bufRecvd[devCount] < 255) {
-                        int status = Convert.ToInt32(bufRecvd[devCount]);
+                    int byteIndex = Convert.ToInt32(timerId) + 6;
+                    if (bufRecvd.Length > byteIndex && bufRecvd[byteIndex] >= 0 && bufRecvd[byteIndex] < 255) {
+                        int status = Convert.ToInt32(bufRecvd[byteIndex]);
                         return IntToStatus(status);
 
                     }
@@ -546,24 +542,22 @@ namespace Ixvivik.TimerManager {
             byte[] bufRecvd = ReadWrite(_GET_STATUS_BYTES);
             if (bufRecvd != null) {
 
-                Timer[] tempList = new Timer[_timerList.Length];
-
-                tempList = Timer.CopyTimerArray(_timerList);
+                Timer[] tempList = Timer.CopyTimerArray(_timerList);
 
                 IDictionaryEnumerator enumTimerList = TimerManagerHelper.GetActiveTimerListCopy().GetEnumerator();
 
                 while (enumTimerList.MoveNext()) {
                     int timer = Convert.ToInt32(enumTimerList.Value);
                     // Holds a byte index into the reply (timer + 6), not a status value.
-                    int status = timer + 6;
+                    int byteIndex = timer + 6;
 
                     // A reply too short for this timer leaves its copied entry unchanged rather
                     // than throwing.
-                    if (status >= bufRecvd.Length) {
+                    if (byteIndex >= bufRecvd.Length) {
                         continue;
                     }
-                    if (tempList.Length > timer && bufRecvd[status] >= 0) {
-                        int intStatus = Convert.ToInt32(bufRecvd[status]);
+                    if (tempList.Length > timer && bufRecvd[byteIndex] >= 0) {
+                        int intStatus = Convert.ToInt32(bufRecvd[byteIndex]);
                         tempList[timer].CurrentStatus = IntToStatus(intStatus);
                         tempList[timer].LastUpdated = DateTime.Now;
                     }
@@ -750,9 +744,9 @@ namespace Ixvivik.TimerManager {
                 bufSent[6] = 0;
                 bufSent[7] = GetChkSum(bufSent);
 
-                bool running = CompareByteArray(ReadWrite(bufSent), _ACK_BYTES);
+                bool acknowledged = CompareByteArray(ReadWrite(bufSent), _ACK_BYTES);
 
-                if (!running) {
+                if (!acknowledged) {
                     _logger.Error("[TimerManager: Timer] Unable to Start Timer");
                     return false;
                 }
@@ -949,9 +943,9 @@ namespace Ixvivik.TimerManager {
                             // mid-loop. Stopping the thread here only sets the stop request; the
                             // current pass still finishes.
                             for (int iTimerRemove = 0; iTimerRemove < tempRemoveList.Count; iTimerRemove++) {
-                                TimerManagerHelper.RemoveFromActiveTimerList((string)tempRemoveList[iTimerRemove]);
-                				TimerManagerHelper.RemoveFromActiveTimerTimes((string)tempRemoveList[iTimerRemove]);
-                                _logger.Debug("[TimerManager: Timer.TimerStatusThread] " + (string)tempRemoveList[iTimerRemove] + " was removed from Active");
+                                TimerManagerHelper.RemoveFromActiveTimerList(tempRemoveList[iTimerRemove]);
+                				TimerManagerHelper.RemoveFromActiveTimerTimes(tempRemoveList[iTimerRemove]);
+                                _logger.Debug("[TimerManager: Timer.TimerStatusThread] " + tempRemoveList[iTimerRemove] + " was removed from Active");
                                 if (TimerManagerHelper.ActiveTimerList.Count < 1) {
                                     StopTimerStatusThread();
                                 }
