@@ -81,9 +81,9 @@ namespace Ixvivik.TimerManager
             return _timerManager.StartTimer(timerId, runTime);
         }
 
-        public override bool StartTimer(string timerId, int runTime, int Delay)
+        public override bool StartTimer(string timerId, int runTime, int delay)
         {
-            return _timerManager.StartTimer(timerId, runTime, Delay);
+            return _timerManager.StartTimer(timerId, runTime, delay);
         }
 
         public override bool StartTimer(string timerId, int runTime, int delay, bool forced)

@@ -70,12 +70,12 @@ namespace Ixvivik.TimerManager
 
     public static TimerManager CreateInstance(PropertiesConfig config)
     {
-      TimerManager Instance = getInstanceByType(config);
+      TimerManager instance = getInstanceByType(config);
 
-      if (Instance != null)
+      if (instance != null)
       {
         LOG.Info("TimerManager Succesfully Initialized");
-        return Instance;
+        return instance;
       }
 
       LOG.Error("Could Not Initialize any Timer Managers");
@@ -113,7 +113,7 @@ namespace Ixvivik.TimerManager
 
     public abstract bool StartTimer(string timerId, int runTime);
 
-    public abstract bool StartTimer(string timerId, int runTime, int Delay);
+    public abstract bool StartTimer(string timerId, int runTime, int delay);
 
     public abstract bool StartTimer(string timerId, int runTime, int delay, bool forced);
 
@@ -391,11 +391,11 @@ namespace Ixvivik.TimerManager
         IDictionaryEnumerator en = TimerManagerHelper.GetActiveTimerListCopy().GetEnumerator();
         while (en.MoveNext())
         {
-          if (TimerManagerHelper.ActiveTimerTimes.ContainsKey((string)en.Key) == true)
+          if (TimerManagerHelper.ActiveTimerTimes.ContainsKey(en.Key))
           {
             // Times are stored as "run,delay,cool" seconds, e.g. "300,10,0" is 300 s of run time
             // after a 10 s delay; all three fields must be present or the parse below throws.
-            string[] splt = ((string)TimerManagerHelper.ActiveTimerTimes[(string)en.Key]).Split(','); // t[0] seconds run time, t[1] seconds delay time
+            string[] splt = ((string)TimerManagerHelper.ActiveTimerTimes[en.Key]).Split(','); // t[0] seconds run time, t[1] seconds delay time
             int runSecs = Convert.ToInt32(splt[0]);
             int delaySecs = Convert.ToInt32(splt[1]);
             int coolSecs = Convert.ToInt32(splt[2]);
@@ -457,14 +457,14 @@ namespace Ixvivik.TimerManager
               if (runSecs == 0 && delaySecs == 0 && coolSecs == 0 && (newStatus != Timer.TimerStatus.Error)) //If no seconds left and no error occured, remove it
               {
                 // If object exists in Timer Time Hash Remove it
-                TimerManagerHelper.RemoveFromActiveTimerTimes((string)en.Key);
-                LOG.Debug("_countDownTimer_Elapsed Removing Timer Time for Timer ID = " + (string)en.Key + " from ActiveTimerTimesTable because Run Time, Delay Time and Cool Down were sent as 0 and there was no error");
+                TimerManagerHelper.RemoveFromActiveTimerTimes(en.Key);
+                LOG.Debug("_countDownTimer_Elapsed Removing Timer Time for Timer ID = " + en.Key + " from ActiveTimerTimesTable because Run Time, Delay Time and Cool Down were sent as 0 and there was no error");
               }
               else
               {
                 // Else if object exists in Timer Time Hash Remove it and re-add it
-                TimerManagerHelper.RemoveFromActiveTimerTimes((string)en.Key);
-                TimerManagerHelper.AddToActiveTimerTimes((string)en.Key, "" + runSecs + "," + delaySecs + "," + coolSecs);
+                TimerManagerHelper.RemoveFromActiveTimerTimes(en.Key);
+                TimerManagerHelper.AddToActiveTimerTimes(en.Key, "" + runSecs + "," + delaySecs + "," + coolSecs);
               }
             }
           }
