@@ -15,7 +15,7 @@ namespace Ixvivik.TimerManager {
     public class TMaxTimerManager : SerialPortTimerManager {
         private static readonly ILog _logger        = LogManager.GetLogger(typeof(TMaxTimerManager));
 
-        private const string TIMER_CHAR             = "Timer";
+        private const string TIMER_NAME             = "Timer";
         private const double DEFAULT_MAX_DIRTY_TIME = 2000;
 
         private static byte _startWithDirtyBed      = 1;
@@ -51,7 +51,7 @@ namespace Ixvivik.TimerManager {
         [MethodImpl(MethodImplOptions.NoInlining)]
         public TMaxTimerManager(PropertiesConfig config)
             : base(config) {
-            _txConfig = new TMaxTimerManagerConfig(config, TIMER_CHAR);
+            _txConfig = new TMaxTimerManagerConfig(config, TIMER_NAME);
 			// The sleep interval is static, so every manager instance uses the value set by the
 			// last one constructed.
 			SerialPortTimerManager.THREAD_SLEEP_INTERVAL = _txConfig.ThreadSleepTime;
@@ -318,7 +318,7 @@ namespace Ixvivik.TimerManager {
     							tempTimerList[iArrayIndex-6] = new Timer();
     						}
     						tempTimerList[iArrayIndex-6].TimerId = System.Convert.ToString(iArrayIndex-6);
-    						tempTimerList[iArrayIndex-6].TimerName = TIMER_CHAR + (iArrayIndex-5);
+    						tempTimerList[iArrayIndex-6].TimerName = TIMER_NAME + (iArrayIndex-5);
     						tempTimerList[iArrayIndex-6].MinimumMinutes = _txConfig.MinimumMinutes;
     						tempTimerList[iArrayIndex-6].MaximumMinutes = _txConfig.MaximumMinutes;
     						tempTimerList[iArrayIndex-6].LastUpdated = DateTime.Now;
