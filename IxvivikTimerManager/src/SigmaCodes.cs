@@ -26,10 +26,6 @@ namespace Ixvivik.TimerManager
 		public const char REG_CHAR = 'V';
 		public const char UNREG_CHAR = 'I';
 		public const char WRGREG_CHAR = 'E';
-		// The registration replies by the names SendRegPassword looks for.
-		public const char V = REG_CHAR;
-		public const char I = UNREG_CHAR;
-		public const char E = WRGREG_CHAR;
 		// Space, colon and comma of the registration request "D :reg,password".
 		public const char H32_SP = ' ';
 		public const char H32_CO = ':';

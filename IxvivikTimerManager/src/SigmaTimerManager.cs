@@ -213,7 +213,7 @@ namespace Ixvivik.TimerManager
 			// No reply is read as an empty one, which is an invalid response.
 			string r = ReadWriteString(w, System.Text.Encoding.ASCII) ?? "";
 
-			if(r.IndexOf(SigmaCodes.V.ToString())>-1)
+			if(r.IndexOf(SigmaCodes.REG_CHAR.ToString())>-1)
 			{
 				log.Debug("SigmaTimerManager::SendRegPassword() :: Correct response :: " + r + ":: should have been \"V\"");
 				log.Info("SigmaTimerManager::SendRegPassword() :: Password Is Correct. Term " + r.Substring(1,3));
@@ -222,7 +222,7 @@ namespace Ixvivik.TimerManager
 			}
 			else if (r.Length == 4)
 			{
-				if(r.IndexOf(SigmaCodes.I.ToString())>-1)
+				if(r.IndexOf(SigmaCodes.UNREG_CHAR.ToString())>-1)
 				{
 					log.Error("SigmaTimerManager::SendRegPassword() :: Invalid Password Or Console Id :: Response :: " + r + ":: should have been \"V\" or \"E\"");
 					this._isPasswordCorrect = false;
@@ -231,7 +231,7 @@ namespace Ixvivik.TimerManager
 			}
 			if(r.Length == 4)
 			{
-				if(r.IndexOf(SigmaCodes.E.ToString())>-1)
+				if(r.IndexOf(SigmaCodes.WRGREG_CHAR.ToString())>-1)
 				{
 					log.Error("SigmaTimerManager::SendRegPassword() :: TermId or Password not recognised :: Response :: " + r + ":: should have been \"V\" or \"E\"");
 					this._isPasswordCorrect = false;
