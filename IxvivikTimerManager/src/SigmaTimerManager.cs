@@ -9,7 +9,7 @@ namespace Ixvivik.TimerManager
 	public class SigmaTimerManager: SerialPortTimerManager
 	{
 		private static readonly log4net.ILog log;
-		private const string CLASS_NAME = "Timer";
+		private const string TIMER_TYPE = "Timer";
 		private const double MAX_DIRTY_TIME = 2000; // miliseconds
 
 		protected SigmaTimerManagerConfig _sigmaConfig = null;
@@ -25,7 +25,7 @@ namespace Ixvivik.TimerManager
 
 		public SigmaTimerManager(PropertiesConfig config): base(config)
 		{
-			this._sigmaConfig = new SigmaTimerManagerConfig(config, CLASS_NAME);
+			this._sigmaConfig = new SigmaTimerManagerConfig(config, TIMER_TYPE);
 			THREAD_SLEEP_INTERVAL = _sigmaConfig.ThreadSleepTime;
 		}
 
@@ -549,22 +549,21 @@ namespace Ixvivik.TimerManager
 					}
 				}
 			}
-			Timer[] tmp = new Timer[this._timerList.Length];
-			int j = 0;
+			Timer[] list = new Timer[this._timerList.Length];
+			int count = 0;
 			for(int i=0; i < this._timerList.Length; i++ )
 			{
 				if(this._timerList[i] != null)
 				{
-					tmp[j] = this._timerList[i];
-					j++;
+					list[count] = this._timerList[i];
+					count++;
 				}
 			}
-			if(j < tmp.Length)
+			if(count < list.Length)
 			{
-				Timer[] tmp2 = new Timer[j];
-				System.Array.Copy(tmp,0,tmp2,0,tmp2.Length);
-				tmp = new Timer[tmp2.Length];
-				tmp = tmp2;
+				Timer[] trimmedList = new Timer[count];
+				System.Array.Copy(list,0,trimmedList,0,trimmedList.Length);
+				list = trimmedList;
 			}
 			// A list of zero length gives null rather than an empty array, while a failed
 			// configuration read above, or no login before any list was built, gives an empty
@@ -573,7 +572,7 @@ namespace Ixvivik.TimerManager
 			{
 				return null;
 			}
-			return tmp;
+			return list;
 		}
 
 		public override int GetSeconds(string timerId)
@@ -957,20 +956,20 @@ namespace Ixvivik.TimerManager
 							for (IDictionaryEnumerator e = TimerManagerHelper.GetActiveTimerListCopy().GetEnumerator(); e.MoveNext();)
 							{
 								string timerId = (string) e.Key;
-								int lastTimerIndex = Convert.ToInt32((string)e.Value);
-								if(this._timerList[lastTimerIndex].TimerStopRequested)
+								int timerIndex = Convert.ToInt32((string)e.Value);
+								if(this._timerList[timerIndex].TimerStopRequested)
 								{
 									// A stop is sent as a run time of 999 with start type 0.
 									// Because 999 is outside 1 to 99, SetTimer skips the
 									// active-list bookkeeping and only echoes the command and
 									// resets the stored times.
-									if(SetTimer(this._timerList[lastTimerIndex].TimerId, 
+									if(SetTimer(this._timerList[timerIndex].TimerId, 
 										999, 0))
 									{
 										lock(UPDATE_TIMERS_LOCK)
 										{
-											this._timerList[lastTimerIndex].CurrentStatus = Timer.TimerStatus.Stopped;
-											this._timerList[lastTimerIndex].TimerStopRequested = false;
+											this._timerList[timerIndex].CurrentStatus = Timer.TimerStatus.Stopped;
+											this._timerList[timerIndex].TimerStopRequested = false;
 										}
 									}
 									else
@@ -980,27 +979,27 @@ namespace Ixvivik.TimerManager
 								}
 								// Console remotes are numbered from 1 while timer ids and array
 								// indexes start at 0, so id "0" is queried as remote 01.
-								SigmaTime time = GetTimeNStatus(Convert.ToInt32(this._timerList[lastTimerIndex].TimerId) + 1);
+								SigmaTime time = GetTimeNStatus(Convert.ToInt32(this._timerList[timerIndex].TimerId) + 1);
 								// A failed query or negative minutes marks the timer as Error once
 								// and fires one event; later polls see Error already set and skip
 								// it. Only this timer is skipped: the timers after it are still
 								// polled in this pass.
 								if(time==null || time.Minutes < 0)
 								{
-									if(this._timerList[lastTimerIndex].CurrentStatus == Timer.TimerStatus.Error || this._sigmaConfig.IgnoreErrors == true)
+									if(this._timerList[timerIndex].CurrentStatus == Timer.TimerStatus.Error || this._sigmaConfig.IgnoreErrors == true)
 									{
 										continue;
 									}
-									this._timerList[lastTimerIndex].CurrentStatus = Timer.TimerStatus.Error;
-									this._timerList[lastTimerIndex].CurrentTime = -1;
-									this._timerList[lastTimerIndex].CurrentDelay = -1;
-									this._timerList[lastTimerIndex].CurrentCoolDown = -1;
+									this._timerList[timerIndex].CurrentStatus = Timer.TimerStatus.Error;
+									this._timerList[timerIndex].CurrentTime = -1;
+									this._timerList[timerIndex].CurrentDelay = -1;
+									this._timerList[timerIndex].CurrentCoolDown = -1;
 									FireTimerStatusChangeEvent(new TimerStatusChangeEvent(
-										this._timerList[lastTimerIndex].TimerId, 
-										this._timerList[lastTimerIndex].CurrentStatus,
-										this._timerList[lastTimerIndex].CurrentTime, 
-										this._timerList[lastTimerIndex].CurrentDelay, 
-										this._timerList[lastTimerIndex].CurrentCoolDown
+										this._timerList[timerIndex].TimerId, 
+										this._timerList[timerIndex].CurrentStatus,
+										this._timerList[timerIndex].CurrentTime, 
+										this._timerList[timerIndex].CurrentDelay, 
+										this._timerList[timerIndex].CurrentCoolDown
 										));
 									continue;
 								}
@@ -1009,7 +1008,7 @@ namespace Ixvivik.TimerManager
 								// minutes times 60; 12 minutes becomes 720 seconds and any
 								// leftover seconds are dropped.
 								int sendTime = time.Minutes * 60;
-								if(status != this._timerList[lastTimerIndex].CurrentStatus)
+								if(status != this._timerList[timerIndex].CurrentStatus)
 								{
 									if(status == Timer.TimerStatus.DirtyBed 
 										|| status == Timer.TimerStatus.Error)
@@ -1020,49 +1019,49 @@ namespace Ixvivik.TimerManager
 									{
 										if(status == Timer.TimerStatus.Delay)
 										{
-											this._timerList[lastTimerIndex].CurrentDelay = sendTime;
+											this._timerList[timerIndex].CurrentDelay = sendTime;
 										}
 										else if(status == Timer.TimerStatus.CoolDown)
 										{
-											this._timerList[lastTimerIndex].CurrentCoolDown = this._sigmaConfig.CoolDownMinutes * 60;
-											this._timerList[lastTimerIndex].CurrentDelay = 0;
-											this._timerList[lastTimerIndex].CurrentTime = 0;
+											this._timerList[timerIndex].CurrentCoolDown = this._sigmaConfig.CoolDownMinutes * 60;
+											this._timerList[timerIndex].CurrentDelay = 0;
+											this._timerList[timerIndex].CurrentTime = 0;
 										}
 										else 
 										{
-											this._timerList[lastTimerIndex].CurrentTime = sendTime;
-											this._timerList[lastTimerIndex].CurrentDelay = 0;
-											this._timerList[lastTimerIndex].CurrentCoolDown = 0;
+											this._timerList[timerIndex].CurrentTime = sendTime;
+											this._timerList[timerIndex].CurrentDelay = 0;
+											this._timerList[timerIndex].CurrentCoolDown = 0;
 										}
 										// stopped won't stop once returned to running - so don't change it to running
-										if(!(this._timerList[lastTimerIndex].CurrentStatus == Timer.TimerStatus.Stopped && status == Timer.TimerStatus.Running))
+										if(!(this._timerList[timerIndex].CurrentStatus == Timer.TimerStatus.Stopped && status == Timer.TimerStatus.Running))
 										{
 											// Ready straight after Running is recorded as Stopped
 											// and kept in the active list; only Ready reached from
 											// another status removes the timer from monitoring.
 											if (status == Timer.TimerStatus.Ready)
 											{
-												if(this._timerList[lastTimerIndex].CurrentStatus != Timer.TimerStatus.Running)
+												if(this._timerList[timerIndex].CurrentStatus != Timer.TimerStatus.Running)
 												{
 													toRemove.Add(timerId);
-													this._timerList[lastTimerIndex].CurrentStatus = status;
+													this._timerList[timerIndex].CurrentStatus = status;
 												}
 												else
 												{
-													this._timerList[lastTimerIndex].CurrentStatus = Timer.TimerStatus.Stopped;
+													this._timerList[timerIndex].CurrentStatus = Timer.TimerStatus.Stopped;
 												}
 											}
 											else 
 											{
-												this._timerList[lastTimerIndex].CurrentStatus = status;
+												this._timerList[timerIndex].CurrentStatus = status;
 											}
-											this._timerList[lastTimerIndex].LastUpdated = System.DateTime.Now;
+											this._timerList[timerIndex].LastUpdated = System.DateTime.Now;
 											FireTimerStatusChangeEvent(new TimerStatusChangeEvent(
 												timerId, 
-												this._timerList[lastTimerIndex].CurrentStatus,
-												this._timerList[lastTimerIndex].CurrentTime, 
-												this._timerList[lastTimerIndex].CurrentDelay,
-												this._timerList[lastTimerIndex].CurrentCoolDown
+												this._timerList[timerIndex].CurrentStatus,
+												this._timerList[timerIndex].CurrentTime, 
+												this._timerList[timerIndex].CurrentDelay,
+												this._timerList[timerIndex].CurrentCoolDown
 												));
 										}
 									}
@@ -1093,9 +1092,9 @@ namespace Ixvivik.TimerManager
 					}
 				}
 			}
-			catch(Exception e2)
+			catch(Exception e)
 			{
-				log.Error("SigmaTimerManager::TimerStatusThread() :: Error in status thread", e2);
+				log.Error("SigmaTimerManager::TimerStatusThread() :: Error in status thread", e);
 			}
 			finally
 			{
@@ -1149,11 +1148,11 @@ namespace Ixvivik.TimerManager
 			// status flags digit and the next two are minutes. For a reply ending "312" followed
 			// by a terminator, status is 3 and minutes is 12; replies shorter than four characters
 			// are rejected above.
-			string tmp = response.Substring((response.Length-4),3);
+			string digits = response.Substring((response.Length-4),3);
 			try
 			{
-				status = Convert.ToInt32(tmp.Substring(0,1));
-				minutes = Convert.ToInt32(tmp.Substring(1,2));
+				status = Convert.ToInt32(digits.Substring(0,1));
+				minutes = Convert.ToInt32(digits.Substring(1,2));
 			} 
 			catch (Exception e) 
 			{    
@@ -1178,17 +1177,17 @@ namespace Ixvivik.TimerManager
 			// Reads the same three-character window that GetSigmaTime parses, so an ordinary
 			// status reply such as "312" converts to 312, matches no error code and yields an
 			// empty string, which callers treat as no error.
-			string timer = response.Substring((response.Length-4),3);
+			string digits = response.Substring((response.Length-4),3);
 			int errorCode = -1;
 			try
 			{
-				errorCode = Convert.ToInt32(timer);
+				errorCode = Convert.ToInt32(digits);
 			}
 			catch 
 			{
 				// Reached when the window holds non-digits, so any reply whose last four
 				// characters are not three digits plus a terminator is reported as an error here.
-				return "Remote Id is not within acceptable range. Console can only accept remotes numbered 01 to 15: " + "Remote Id Returned: " + timer + ".";
+				return "Remote Id is not within acceptable range. Console can only accept remotes numbered 01 to 15: " + "Remote Id Returned: " + digits + ".";
 			}
 			if(errorCode == 990)
 			{
