@@ -632,8 +632,6 @@ namespace Ixvivik.TimerManager
             {
                 Timer[] tempList = new Timer[count];
                 Array.Copy(list, 0, tempList, 0, tempList.Length);
-                list = new Timer[tempList.Length];
-
                 list = tempList;
             }
 
@@ -1037,7 +1035,7 @@ namespace Ixvivik.TimerManager
                 int remote = Convert.ToInt32(timerId) + 1;
                 // The run time goes out as a single raw byte in minutes. It is not converted to
                 // BCD, and values above 255 wrap.
-                byte[] request = new byte[] { 0x4A, 0x03, (byte)remote, 0x03, (byte)0x00, (byte)runTime, (byte)0x00 };
+                byte[] request = new byte[] { 0x4A, 0x03, (byte)remote, 0x03, 0x00, (byte)runTime, 0x00 };
                 byte[] response = ReadWrite(request);
 
                 if (response.Length < 5)
@@ -1357,8 +1355,8 @@ namespace Ixvivik.TimerManager
             time = new CaliberTime();
             // Only the low nibble of byte 4 carries the mode. Byte 5 packs the status in its low
             // nibble and four flag bits above it.
-            time.Mode = (CaliberTimerMode)((byte)(response[4] & 0xF));
-            time.Status = (CaliberTimerStatus)((byte)(response[5] & 0xF));
+            time.Mode = (CaliberTimerMode)(response[4] & 0xF);
+            time.Status = (CaliberTimerStatus)(response[5] & 0xF);
 
             // Bits 4 to 7 of byte 5 are independent flags, read separately from the status nibble.
             time.IsCleaning = (response[5] & 1 << 4) != 0;

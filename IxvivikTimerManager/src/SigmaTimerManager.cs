@@ -288,8 +288,7 @@ namespace Ixvivik.TimerManager
 				log.Error("SigmaTimerManager::GetStoredOptions() :: Cannot Retrieve Options");
 				return null;
 			}
-			char ctrlG = SigmaCodes.CTRL_G;
-			string w = ctrlG.ToString() + password + System.Environment.NewLine;
+			string w = SigmaCodes.CTRL_G.ToString() + password + System.Environment.NewLine;
 			byte[] r = ReadWrite(w,System.Text.Encoding.ASCII);
 			if(r != null && r.Length > 0)
 			{
@@ -986,7 +985,7 @@ namespace Ixvivik.TimerManager
 								// polled in this pass.
 								if(time==null || time.Minutes < 0)
 								{
-									if(this._timerList[timerIndex].CurrentStatus == Timer.TimerStatus.Error || this._sigmaConfig.IgnoreErrors == true)
+									if(this._timerList[timerIndex].CurrentStatus == Timer.TimerStatus.Error || this._sigmaConfig.IgnoreErrors)
 									{
 										continue;
 									}
