@@ -18,7 +18,7 @@ namespace Ixvivik.TimerManager
         /// <summary>
         /// Milliseconds a cached timer value stays valid before the getters poll the console again.
         /// </summary>
-        private const double HoldConnection_10000AndUp = 2000;
+        private const double MaxDirtyTime = 2000;
 
         #endregion Private Fields
 
@@ -630,9 +630,9 @@ namespace Ixvivik.TimerManager
 
             if (count < list.Length)
             {
-                Timer[] tempList = new Timer[count];
-                Array.Copy(list, 0, tempList, 0, tempList.Length);
-                list = tempList;
+                Timer[] trimmedList = new Timer[count];
+                Array.Copy(list, 0, trimmedList, 0, trimmedList.Length);
+                list = trimmedList;
             }
 
             // A configured remote count of zero returns null in place of an empty array.
@@ -697,10 +697,10 @@ namespace Ixvivik.TimerManager
 
                     if (_timerList[t] != null)
                     {
-                        // Cached values are served for up to HoldConnection_10000AndUp ms after
+                        // Cached values are served for up to MaxDirtyTime ms after
                         // the last status change. Past that, UpdateTimers polls every remote
                         // before answering.
-                        if (CheckTime(_timerList[t], HoldConnection_10000AndUp))
+                        if (CheckTime(_timerList[t], MaxDirtyTime))
                         {
                             return _timerList[t].CurrentTime;
                         }
@@ -767,7 +767,7 @@ namespace Ixvivik.TimerManager
 
                     if (_timerList[t] != null)
                     {
-                        if (CheckTime(_timerList[t], HoldConnection_10000AndUp))
+                        if (CheckTime(_timerList[t], MaxDirtyTime))
                         {
                             return _timerList[t].CurrentStatus;
                         }
@@ -1378,25 +1378,25 @@ namespace Ixvivik.TimerManager
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected static byte FromCaliberNumber(byte time)
+        protected static byte FromCaliberNumber(byte value)
         {
             // Packed BCD to binary: the high nibble is tens and the low nibble is units. Example:
             // 0x59 gives 5*10 + 9 = 59. A nibble above 9 is not rejected, so 0x1F yields 25.
-            int bigger = (time / 16);
-            int smaller = time - (bigger * 16);
+            int tens = (value / 16);
+            int units = value - (tens * 16);
 
-            return (byte)((bigger * 10) + smaller);
+            return (byte)((tens * 10) + units);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected static byte ToCaliberNumber(byte time)
+        protected static byte ToCaliberNumber(byte value)
         {
             // Binary to packed BCD, the inverse of FromCaliberNumber. Example: 47 gives 4*16 + 7 =
             // 0x47. Inputs of 100 and above overflow the byte, so 100 gives 160 cast to 0xA0.
-            int bigger = (time / 10);
-            int smaller = time - (bigger * 10);
+            int tens = (value / 10);
+            int units = value - (tens * 10);
 
-            return (byte)((bigger * 16) + smaller);
+            return (byte)((tens * 16) + units);
         }
 
         #endregion Misc
