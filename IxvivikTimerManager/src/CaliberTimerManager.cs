@@ -1005,7 +1005,7 @@ namespace Ixvivik.TimerManager
 
                 CaliberCreditStatus status = ((CaliberCreditStatus)response[4]);
                 // Credit status value 0 in byte 4 means the command was accepted.
-                return (status.GetHashCode() == 0);
+                return (status == CaliberCreditStatus.Accepted);
             }
             catch (Exception e)
             {
@@ -1067,7 +1067,7 @@ namespace Ixvivik.TimerManager
                 }
 
                 CaliberCreditStatus status = ((CaliberCreditStatus)response[4]);
-                if (status.GetHashCode() == 0)
+                if (status == CaliberCreditStatus.Accepted)
                 {
                     // Active-list bookkeeping happens only for run times of 1-99 minutes. Any
                     // accepted run time still resets the cached fields below.

@@ -1188,23 +1188,23 @@ namespace Ixvivik.TimerManager
 				// characters are not three digits plus a terminator is reported as an error here.
 				return "Remote Id is not within acceptable range. Console can only accept remotes numbered 01 to 15: " + "Remote Id Returned: " + digits + ".";
 			}
-			if(errorCode == 990)
+			if(errorCode == SigmaCodes.REMOTE_BUSY)
 			{
 				return "Error: Incorrect Timer Id (" + errorCode + ")";
 			}
-			if(errorCode == 998)
+			if(errorCode == SigmaCodes.REMOTE_EMERGENCYSTOP)
 			{
 				return "Error: Console Id must always be Zero or Incorrect Password (" + errorCode + ")";
 			} 
-			if(errorCode == 994)
+			if(errorCode == SigmaCodes.REMOTE_FAILSAFEFAULT)
 			{
 				return "Error: Group Switch Must Be Zero (" + errorCode + ")";
 			}
-			if(errorCode == 991)
+			if(errorCode == SigmaCodes.REMOTE_FAULT)
 			{
 				return "Error: Missing Pressure (" + errorCode + ")";
 			}
-			if(errorCode == 995)
+			if(errorCode == SigmaCodes.REMOTE_SUNBEDFAULT)
 			{
 				return "Error: Shut Down Timer (" + errorCode + ")";
 			}
