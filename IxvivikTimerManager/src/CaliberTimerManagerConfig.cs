@@ -1,6 +1,5 @@
 using System;
 using log4net;
-using Ixvivik.TimerManager;
 
 namespace Ixvivik.TimerManager
 {

@@ -1,5 +1,4 @@
 using System.Text;
-using log4net;
 
 namespace Ixvivik.TimerManager
 {

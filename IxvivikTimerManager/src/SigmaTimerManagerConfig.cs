@@ -1,4 +1,3 @@
-using Ixvivik.TimerManager;
 using log4net;
 using System;
 
