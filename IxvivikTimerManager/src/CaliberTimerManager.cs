@@ -18,7 +18,7 @@ namespace Ixvivik.TimerManager
         /// <summary>
         /// Milliseconds a cached timer value stays valid before the getters poll the console again.
         /// </summary>
-        private const double HoldConnection_10000AndUp = 2000;
+        private const double MaxDirtyTime = 2000;
 
         #endregion Private Fields
 
@@ -630,11 +630,9 @@ namespace Ixvivik.TimerManager
 
             if (count < list.Length)
             {
-                Timer[] tempList = new Timer[count];
-                Array.Copy(list, 0, tempList, 0, tempList.Length);
-                list = new Timer[tempList.Length];
-
-                list = tempList;
+                Timer[] trimmedList = new Timer[count];
+                Array.Copy(list, 0, trimmedList, 0, trimmedList.Length);
+                list = trimmedList;
             }
 
             // A configured remote count of zero returns null in place of an empty array.
@@ -699,10 +697,10 @@ namespace Ixvivik.TimerManager
 
                     if (_timerList[t] != null)
                     {
-                        // Cached values are served for up to HoldConnection_10000AndUp ms after
+                        // Cached values are served for up to MaxDirtyTime ms after
                         // the last status change. Past that, UpdateTimers polls every remote
                         // before answering.
-                        if (CheckTime(_timerList[t], HoldConnection_10000AndUp))
+                        if (CheckTime(_timerList[t], MaxDirtyTime))
                         {
                             return _timerList[t].CurrentTime;
                         }
@@ -769,7 +767,7 @@ namespace Ixvivik.TimerManager
 
                     if (_timerList[t] != null)
                     {
-                        if (CheckTime(_timerList[t], HoldConnection_10000AndUp))
+                        if (CheckTime(_timerList[t], MaxDirtyTime))
                         {
                             return _timerList[t].CurrentStatus;
                         }
@@ -1007,7 +1005,7 @@ namespace Ixvivik.TimerManager
 
                 CaliberCreditStatus status = ((CaliberCreditStatus)response[4]);
                 // Credit status value 0 in byte 4 means the command was accepted.
-                return (status.GetHashCode() == 0);
+                return (status == CaliberCreditStatus.Accepted);
             }
             catch (Exception e)
             {
@@ -1037,7 +1035,7 @@ namespace Ixvivik.TimerManager
                 int remote = Convert.ToInt32(timerId) + 1;
                 // The run time goes out as a single raw byte in minutes. It is not converted to
                 // BCD, and values above 255 wrap.
-                byte[] request = new byte[] { 0x4A, 0x03, (byte)remote, 0x03, (byte)0x00, (byte)runTime, (byte)0x00 };
+                byte[] request = new byte[] { 0x4A, 0x03, (byte)remote, 0x03, 0x00, (byte)runTime, 0x00 };
                 byte[] response = ReadWrite(request);
 
                 if (response.Length < 5)
@@ -1069,7 +1067,7 @@ namespace Ixvivik.TimerManager
                 }
 
                 CaliberCreditStatus status = ((CaliberCreditStatus)response[4]);
-                if (status.GetHashCode() == 0)
+                if (status == CaliberCreditStatus.Accepted)
                 {
                     // Active-list bookkeeping happens only for run times of 1-99 minutes. Any
                     // accepted run time still resets the cached fields below.
@@ -1357,8 +1355,8 @@ namespace Ixvivik.TimerManager
             time = new CaliberTime();
             // Only the low nibble of byte 4 carries the mode. Byte 5 packs the status in its low
             // nibble and four flag bits above it.
-            time.Mode = (CaliberTimerMode)((byte)(response[4] & 0xF));
-            time.Status = (CaliberTimerStatus)((byte)(response[5] & 0xF));
+            time.Mode = (CaliberTimerMode)(response[4] & 0xF);
+            time.Status = (CaliberTimerStatus)(response[5] & 0xF);
 
             // Bits 4 to 7 of byte 5 are independent flags, read separately from the status nibble.
             time.IsCleaning = (response[5] & 1 << 4) != 0;
@@ -1380,25 +1378,25 @@ namespace Ixvivik.TimerManager
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected static byte FromCaliberNumber(byte time)
+        protected static byte FromCaliberNumber(byte value)
         {
             // Packed BCD to binary: the high nibble is tens and the low nibble is units. Example:
             // 0x59 gives 5*10 + 9 = 59. A nibble above 9 is not rejected, so 0x1F yields 25.
-            int bigger = (time / 16);
-            int smaller = time - (bigger * 16);
+            int tens = (value / 16);
+            int units = value - (tens * 16);
 
-            return (byte)((bigger * 10) + smaller);
+            return (byte)((tens * 10) + units);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected static byte ToCaliberNumber(byte time)
+        protected static byte ToCaliberNumber(byte value)
         {
             // Binary to packed BCD, the inverse of FromCaliberNumber. Example: 47 gives 4*16 + 7 =
             // 0x47. Inputs of 100 and above overflow the byte, so 100 gives 160 cast to 0xA0.
-            int bigger = (time / 10);
-            int smaller = time - (bigger * 10);
+            int tens = (value / 10);
+            int units = value - (tens * 10);
 
-            return (byte)((bigger * 16) + smaller);
+            return (byte)((tens * 16) + units);
         }
 
         #endregion Misc
