@@ -1188,23 +1188,23 @@ namespace Ixvivik.TimerManager
 				// characters are not three digits plus a terminator is reported as an error here.
 				return "Remote Id is not within acceptable range. Console can only accept remotes numbered 01 to 15: " + "Remote Id Returned: " + digits + ".";
 			}
-			if(errorCode == SigmaCodes.REMOTE_BUSY)
+			if(errorCode == 990)
 			{
 				return "Error: Incorrect Timer Id (" + errorCode + ")";
 			}
-			if(errorCode == SigmaCodes.REMOTE_EMERGENCYSTOP)
+			if(errorCode == 998)
 			{
 				return "Error: Console Id must always be Zero or Incorrect Password (" + errorCode + ")";
 			} 
-			if(errorCode == SigmaCodes.REMOTE_FAILSAFEFAULT)
+			if(errorCode == 994)
 			{
 				return "Error: Group Switch Must Be Zero (" + errorCode + ")";
 			}
-			if(errorCode == SigmaCodes.REMOTE_FAULT)
+			if(errorCode == 991)
 			{
 				return "Error: Missing Pressure (" + errorCode + ")";
 			}
-			if(errorCode == SigmaCodes.REMOTE_SUNBEDFAULT)
+			if(errorCode == 995)
 			{
 				return "Error: Shut Down Timer (" + errorCode + ")";
 			}
