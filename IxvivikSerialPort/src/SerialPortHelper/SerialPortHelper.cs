@@ -73,19 +73,19 @@ namespace Ixvivik.SerialPort.SerialPortHelper
         private static readonly ILog log = LogManager.GetLogger(typeof(SerialPortHelper));
 
         [DllImport("kernel32.dll", EntryPoint = "QueryDosDevice", SetLastError = true)]
-        private static extern uint QueryDosDevice(string p0, IntPtr p1, uint p2);
+        private static extern uint QueryDosDevice(string deviceName, IntPtr targetPath, uint max);
 
         [DllImport("kernel32.dll", EntryPoint = "CreateFile", SetLastError = true)]
-        private static extern IntPtr CreateFile(string p0, uint p1, int p2, IntPtr p3, uint p4, int p5, IntPtr p6);
+        private static extern IntPtr CreateFile(string fileName, uint desiredAccess, int shareMode, IntPtr securityAttributes, uint creationDisposition, int flagsAndAttributes, IntPtr templateFile);
 
         [DllImport("kernel32.dll", ExactSpelling = true, CallingConvention = CallingConvention.StdCall, CharSet = CharSet.Auto, EntryPoint = "CloseHandle", SetLastError = true)]
-        private static extern bool CloseHandle(IntPtr p0);
+        private static extern bool CloseHandle(IntPtr handle);
 
         [DllImport("kernel32.dll", EntryPoint = "GetDefaultCommConfig", SetLastError = true)]
-        private static extern int GetDefaultCommConfig(string p0, ref CommConfig p1, ref int p2);
+        private static extern int GetDefaultCommConfig(string name, ref CommConfig commConfig, ref int size);
 
         [DllImport("setupapi.dll", EntryPoint = "SetupDiClassGuidsFromName")]
-        private static extern bool SetupDiClassGuidsFromName(string p0, ref Guid p1, uint p2, ref uint p3);
+        private static extern bool SetupDiClassGuidsFromName(string className, ref Guid classGuidList, uint classGuidListSize, ref uint requiredSize);
 
         [DllImport("setupapi.dll", CharSet = CharSet.Ansi)]
         public static extern IntPtr SetupDiGetClassDevsA(ref Guid ClassGuid, uint Enumerator, IntPtr hwndParent, uint Flags);
