@@ -129,59 +129,59 @@ namespace Ixvivik.SerialPort.SerialPortHelper
         {
             try
             {
-                string[] str1 = null;
-                string[] str2 = null;
-                string[] str3 = null;
-                string[] str4 = null;
+                string[] createFilePorts = null;
+                string[] dosDevicePorts = null;
+                string[] commConfigPorts = null;
+                string[] wmiPorts = null;
 
                 if (useCreateFile)
-                    str1 = SerialPortHelper.GetCOMPortsUsingCreateFile();
+                    createFilePorts = GetCOMPortsUsingCreateFile();
                 if (useQueryDosDevice)
-                    str2 = SerialPortHelper.GetCOMPortsUsingQueryDOSDevice();
+                    dosDevicePorts = GetCOMPortsUsingQueryDOSDevice();
                 if (useCommConfig)
-                    str3 = SerialPortHelper.GetCOMPortsUsingGetDefaultCommConfig();
+                    commConfigPorts = GetCOMPortsUsingGetDefaultCommConfig();
                 if (useWMI)
-                    str4 = SerialPortHelper.GetCOMPortsUsingWMI(StringResources.ai4L7ZD4n(0), null, null, false);
+                    wmiPorts = GetCOMPortsUsingWMI(StringResources.ai4L7ZD4n(0), null, null, false);
 
                 // Merges in a fixed order, CreateFile results first, so entries from earlier
                 // methods keep their position and later duplicates are dropped. Any method that
                 // failed or was disabled contributes null and is skipped.
-                string[] strArray = SerialPortHelper.MergeArrayNoDups(str1, str2);
-                strArray = SerialPortHelper.MergeArrayNoDups(strArray, str3);
-                strArray = SerialPortHelper.MergeArrayNoDups(strArray, str4);
+                string[] ports = MergeArrayNoDups(createFilePorts, dosDevicePorts);
+                ports = MergeArrayNoDups(ports, commConfigPorts);
+                ports = MergeArrayNoDups(ports, wmiPorts);
 
-                return strArray;
+                return ports;
             }
             catch (Exception ex)
             {
-                SerialPortHelper.log.Error(StringResources.ai4L7ZD4n(22), ex);
+                log.Error(StringResources.ai4L7ZD4n(22), ex);
                 // Returns null rather than an empty array on failure, so callers must check for
                 // null.
-                return (string[])null;
+                return null;
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        protected static string[] MergeArrayNoDups(string[] str1, string[] str2)
+        protected static string[] MergeArrayNoDups(string[] first, string[] second)
         {
             // Null means that source found nothing usable; only when both are null is the result
             // null. When one side is null the other array is returned unchanged, duplicates
             // included.
-            if (str1 == null && str2 == null)
+            if (first == null && second == null)
                 return null;
-            if (str1 != null && str2 == null)
-                return str1;
-            if (str2 != null && str1 == null)
-                return str2;
+            if (first != null && second == null)
+                return first;
+            if (second != null && first == null)
+                return second;
             // Duplicates are found with an ordinal, case-sensitive string comparison, so names
             // differing only in case are both kept.
-            ArrayList arrayList = new ArrayList((ICollection)str1);
-            foreach (string str3 in str2)
+            ArrayList merged = new ArrayList(first);
+            foreach (string port in second)
             {
-                if (!arrayList.Contains((object)str3))
-                    arrayList.Add((object)str3);
+                if (!merged.Contains(port))
+                    merged.Add(port);
             }
-            return (string[])arrayList.ToArray(typeof(string));
+            return (string[])merged.ToArray(typeof(string));
         }
 
         /// <summary>
