@@ -193,45 +193,45 @@ namespace Ixvivik.SerialPort.SerialPortHelper
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string[] GetCOMPortsUsingCreateFile()
         {
-            ArrayList arrayList = new ArrayList();
+            ArrayList ports = new ArrayList();
             try
             {
                 // Probes port numbers 1 to 255 in ascending order, so the result follows port
                 // number order.
-                for (int index = 1; index < 256; ++index)
+                for (int portNumber = 1; portNumber < 256; ++portNumber)
                 {
                     // The access mask 3221225472 is GENERIC_READ | GENERIC_WRITE, share mode 0
                     // asks for exclusive access, and 3 is OPEN_EXISTING, so only ports that
                     // already exist can be opened.
-                    IntPtr num = SerialPortHelper.CreateFile(StringResources.ai4L7ZD4n(136) + (object)index, 3221225472U, 0, IntPtr.Zero, 3U, 0, IntPtr.Zero);
-                    if (num.ToInt32() == -1)
+                    IntPtr handle = CreateFile(StringResources.ai4L7ZD4n(136) + portNumber, GENERIC_READ | GENERIC_WRITE, 0, IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
+                    if (handle.ToInt32() == INVALID_HANDLE_VALUE)
                     {
                         // A failed open still counts as a port when the error shows the device
                         // exists: 5 access denied, 31 general failure or 32 sharing violation
                         // (port held by another process). Any other error means no such port.
                         switch (Marshal.GetLastWin32Error())
                         {
-                            case 5:
-                            case 31:
-                            case 32:
-                                arrayList.Add((object)(StringResources.ai4L7ZD4n(154) + (object)index));
+                            case ERROR_ACCESS_DENIED:
+                            case ERROR_GEN_FAILURE:
+                            case ERROR_SHARING_VIOLATION:
+                                ports.Add(StringResources.ai4L7ZD4n(154) + portNumber);
                                 break;
                             default:
                                 break;
                         }
                     }
                     else
-                        arrayList.Add((object)(StringResources.ai4L7ZD4n(164) + (object)index));
+                        ports.Add(StringResources.ai4L7ZD4n(164) + portNumber);
                     // CloseHandle runs on every pass, including when the open failed and the
                     // handle is INVALID_HANDLE_VALUE; that call fails and its result is ignored.
-                    SerialPortHelper.CloseHandle(num);
+                    CloseHandle(handle);
                 }
-                return (string[])arrayList.ToArray(typeof(string));
+                return (string[])ports.ToArray(typeof(string));
             }
             catch (Exception ex)
             {
-                SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(174), ex);
-                return (string[])null;
+                log.Error(StringResources.ai4L7ZD4n(174), ex);
+                return null;
             }
         }
 
@@ -242,7 +242,7 @@ namespace Ixvivik.SerialPort.SerialPortHelper
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string[] GetCOMPortsUsingQueryDOSDevice()
         {
-            ArrayList arrayList = new ArrayList();
+            ArrayList ports = new ArrayList();
             try
             {
                 // QueryDosDevice with a null device name is not used on these older platforms, so
@@ -252,36 +252,36 @@ namespace Ixvivik.SerialPort.SerialPortHelper
                     || Environment.OSVersion.Platform == PlatformID.Win32Windows)
                     return null;
 
-                int num1 = 0;
+                int length = 0;
                 int size = 100;
 
                 // Loops until QueryDosDevice returns a nonzero length. A buffer that is too small
                 // (error 2 or 122) makes the size grow tenfold, 100, 1000, 10000 bytes, and so on,
                 // and the call is retried with a fresh buffer.
-                while (num1 == 0)
+                while (length == 0)
                 {
-                    IntPtr num2 = Marshal.AllocHGlobal(size);
-                    if (num2 != IntPtr.Zero)
+                    IntPtr buffer = Marshal.AllocHGlobal(size);
+                    if (buffer != IntPtr.Zero)
                     {
                         try
                         {
-                            num1 = (int)SerialPortHelper.QueryDosDevice((string)null, num2, (uint)size);
-                            if (num1 != 0)
+                            length = (int)QueryDosDevice(null, buffer, (uint)size);
+                            if (length != 0)
                             {
                                 // The returned buffer is a list of null-separated device names, so
                                 // splitting on the '\0' character yields one name per entry;
                                 // trailing empty entries fail the IndexOf test below.
-                                string[] strArray = Marshal.PtrToStringAnsi(num2, num1).Split(new char[1]);
-                                foreach (string str in strArray)
+                                string[] names = Marshal.PtrToStringAnsi(buffer, length).Split('\0');
+                                foreach (string name in names)
                                 {
-                                    int startIndex = str.IndexOf(StringResources.ai4L7ZD4n(288));
+                                    int startIndex = name.IndexOf(StringResources.ai4L7ZD4n(288));
                                     if (startIndex > -1)
                                     {
                                         // Keeps the text after the matched marker, skipping its 3
                                         // characters, so this assumes the marker is exactly 3
                                         // characters long.
-                                        string s = str.Substring(startIndex + 3, str.Length - startIndex - 3);
-                                        arrayList.Add((object)(StringResources.ai4L7ZD4n(298) + (object)s));
+                                        string number = name.Substring(startIndex + 3, name.Length - startIndex - 3);
+                                        ports.Add(StringResources.ai4L7ZD4n(298) + number);
                                     }
                                 }
                                 continue;
@@ -298,25 +298,25 @@ namespace Ixvivik.SerialPort.SerialPortHelper
                         }
                         catch (Exception ex)
                         {
-                            SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(308), ex);
+                            log.Error(StringResources.ai4L7ZD4n(308), ex);
                             throw;
                         }
                         finally
                         {
                             // The buffer is freed on every pass, whether the call succeeded, grew
                             // or threw, so each retry allocates anew.
-                            Marshal.FreeHGlobal(num2);
+                            Marshal.FreeHGlobal(buffer);
                         }
                     }
                     else
                         throw new OutOfMemoryException();
                 }
-                return (string[])arrayList.ToArray(typeof(string));
+                return (string[])ports.ToArray(typeof(string));
             }
             catch (Exception ex)
             {
-                SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(430), ex);
-                return (string[])null;
+                log.Error(StringResources.ai4L7ZD4n(430), ex);
+                return null;
             }
         }
 
@@ -328,31 +328,29 @@ namespace Ixvivik.SerialPort.SerialPortHelper
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string[] GetCOMPortsUsingGetDefaultCommConfig()
         {
-            ArrayList arrayList = new ArrayList();
+            ArrayList ports = new ArrayList();
             try
             {
-                SerialPortHelper.CommConfig commConfig;
-                commConfig = new SerialPortHelper.CommConfig();
+                CommConfig commConfig = new CommConfig();
 
                 // 52 is the size passed in as the CommConfig buffer length; the same variable is
                 // passed by ref, so a value written back by one call becomes the size for the next
                 // port.
-                int num1 = 52;
+                int size = 52;
 
-                for (int index = 1; index < 256; ++index)
+                for (int portNumber = 1; portNumber < 256; ++portNumber)
                 {
-                    int num2 = SerialPortHelper.GetDefaultCommConfig(StringResources.ai4L7ZD4n(552) + (object)index, ref commConfig, ref num1);
                     // A positive return means the port has a default configuration, so it is
                     // counted; ports 1 to 255 are probed in order.
-                    if (num2 > 0)
-                        arrayList.Add((object)(StringResources.ai4L7ZD4n(562) + (object)index));
+                    if (GetDefaultCommConfig(StringResources.ai4L7ZD4n(552) + portNumber, ref commConfig, ref size) > 0)
+                        ports.Add(StringResources.ai4L7ZD4n(562) + portNumber);
                 }
-                return (string[])arrayList.ToArray(typeof(string));
+                return (string[])ports.ToArray(typeof(string));
             }
             catch (Exception ex)
             {
-                SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(572), ex);
-                return (string[])null;
+                log.Error(StringResources.ai4L7ZD4n(572), ex);
+                return null;
             }
         }
 
@@ -363,8 +361,8 @@ namespace Ixvivik.SerialPort.SerialPortHelper
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string[] GetCOMPortsUsingWMI(string machineName, string username, string password, bool description)
         {
-            ArrayList arrayList = new ArrayList();
-            string[] strArray;
+            ArrayList ports = new ArrayList();
+            string[] result;
 
             try
             {
@@ -384,25 +382,25 @@ namespace Ixvivik.SerialPort.SerialPortHelper
             
                 
                 
-                foreach (ManagementObject mo1 in mocol)
+                foreach (ManagementObject mo in mocol)
                 {
                     // With description set, the descriptive property is collected when present;
                     // otherwise the name property is used, and objects lacking it are skipped.
-                    if(description && ((string)mo1[StringResources.ai4L7ZD4n(804)] !=null))
-                        arrayList.Add((object)(string)mo1[StringResources.ai4L7ZD4n(816)]);
-                    else if ((string)mo1[StringResources.ai4L7ZD4n(828)] != null)
-                        arrayList.Add((object)(string)mo1[StringResources.ai4L7ZD4n(848)]);
+                    if(description && ((string)mo[StringResources.ai4L7ZD4n(804)] !=null))
+                        ports.Add((string)mo[StringResources.ai4L7ZD4n(816)]);
+                    else if ((string)mo[StringResources.ai4L7ZD4n(828)] != null)
+                        ports.Add((string)mo[StringResources.ai4L7ZD4n(848)]);
             
                 }
-                strArray = (string[])arrayList.ToArray(typeof(string));
+                result = (string[])ports.ToArray(typeof(string));
             }
             catch (Exception ex)
             {
-                SerialPortHelper.log.Error((object)StringResources.ai4L7ZD4n(868), ex);
-                strArray = (string[])null;
+                log.Error(StringResources.ai4L7ZD4n(868), ex);
+                result = null;
             }
 
-            return strArray;
+            return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
