@@ -30,7 +30,7 @@ namespace Ixvivik.SerialPort
             this.Async = false;
             // Defaults are 9600 baud, no parity, 8 data bits, 1 stop bit, synchronous.
             this.BaudRate = 9600;
-            this.Parity = 'n';
+            this.Parity = NON_PARITY;
             this.DataBits = 8;
             this.StopBits = 1;
             // Default timeouts, in milliseconds: up to 500 between received bytes, a fixed 2000
