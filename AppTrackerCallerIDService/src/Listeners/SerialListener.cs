@@ -47,7 +47,7 @@ namespace AppTrackerCallerIDService.Listeners
       {
         _data = value;
         // Raises the event on every set, even when the value has not changed. It throws when there
-        // are no subscribers, and si_DataReceived catches and logs that.
+        // are no subscribers, and HandleReceivedData catches and logs that.
         PropertyChanged(this, new SerialListenerEventArgs(_data));
       }
     }
@@ -113,8 +113,7 @@ namespace AppTrackerCallerIDService.Listeners
       // Waits half a second so a multi-line caller ID block arrives in one read rather than in
       // fragments.
       Thread.Sleep(500);
-      string val = _serialPort.ReadExisting();
-      si_DataReceived(val);
+      HandleReceivedData(_serialPort.ReadExisting());
     }
 
     private void PollPort(object port)
@@ -136,7 +135,7 @@ namespace AppTrackerCallerIDService.Listeners
       }
     }
 
-    private void si_DataReceived(string data)
+    private void HandleReceivedData(string data)
     {
       try
       {
