@@ -438,7 +438,7 @@ namespace AppTrackerCallerIDService
         isMobileNumber = "true";
       }
 
-      var dict = new Dictionary<string, string>
+      return new Dictionary<string, string>
                    {
                      {TELEPHONE_NUMBER,rawNumber.Replace("-","").Replace(" ","")},
                      {COUNTRY_CODE,Settings.Default.CountryCode},
@@ -447,8 +447,6 @@ namespace AppTrackerCallerIDService
                      {LOCAL_NUMBER,rawNumber.Remove(0,4).Replace("-","").Replace(" ","")},
                      {IS_MOBILE, isMobileNumber}
                    };
-
-      return dict;
 
     }
   }
