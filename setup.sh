@@ -13,7 +13,7 @@ if [ -n "$missing" ]; then
 fi
 
 # Native stand-ins (stubs/native): the pty modem-line shim.
-# Also libwininet.so, the wininet.dll stand-in that 001 copies beside its assembly.
+# Also libwininet.so, the wininet.dll stand-in that ApplicationServicesClientHelper copies beside its assembly.
 bash "$(dirname "$0")/stubs/native/build.sh"
 
 # MariaDB: started when it is not running; the user the tests and the shipped configs use.

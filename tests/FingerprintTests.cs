@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The fingerprint service (009) on the reader stand-in, whose finger is a static property:
+    /// The fingerprint service (IxvivikRaldeTraFingerprint) on the reader stand-in, whose finger is a static property:
     /// these tests stay in this one class so that they run one after the other.
     /// </summary>
     public class FingerprintTests

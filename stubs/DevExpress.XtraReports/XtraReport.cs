@@ -1,5 +1,5 @@
 // Stand-in for DevExpress XtraReports (DevExpress.XtraReports.UI.XtraReport), a third-party report
-// renderer that can't be had here. Only the members 011 calls: a report is loaded from its XML
+// renderer that can't be had here. Only the members ElmeRia calls: a report is loaded from its XML
 // layout (.repx), is given its data and builds its document. Nothing is drawn: the stand-in keeps
 // the layout and the data, and a layout that is not XML fails to load as it does in the renderer.
 using System.IO;

@@ -1,4 +1,4 @@
-// Stand-in for a Caliber iRATE sunbed timer console (013's CaliberTimerManager talks to it).
+// Stand-in for a Caliber iRATE sunbed timer console (IxvivikTimerManager's CaliberTimerManager talks to it).
 // Frames are binary: 0x4A, a command, a remote, the payload's length, then the payload; numbers
 // are big-endian. 0x10 connects and 0x11 leaves computer mode (both echoed); 0x0A registers a
 // PC by registration number and console password, 0x0C logs it in by registration and serial

@@ -1,4 +1,4 @@
-// Stand-in for a Sigma sunbed timer console (013's SigmaTimerManager talks to it). Requests are
+// Stand-in for a Sigma sunbed timer console (IxvivikTimerManager's SigmaTimerManager talks to it). Requests are
 // ASCII: a control character, then text up to a line end, except the wake-up ctrl-P, which
 // stands alone. Replies end with CR. The console is logged into in three steps (ctrl-P echoed;
 // ctrl-D " :" console id "," password answered V, I or E with a three-character terminal;

@@ -1,5 +1,5 @@
 // Stand-in for the Futronic fingerprint reader SDK (.NET wrapper Futronic.SDKHelper) and the
-// reader itself, with only the members that 009's FutronicFingerprintService calls. The finger on
+// reader itself, with only the members that IxvivikRaldeTraFingerprint's FutronicFingerprintService calls. The finger on
 // the reader is bytes: FutronicSdkBase.Finger when a test sets it, else the contents of the file
 // named by the environment variable FUTRONIC_FINGER_FILE; with neither there is no finger, which
 // the reader reports as "device not connected". Each operation runs on a pool thread and raises

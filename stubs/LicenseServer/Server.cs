@@ -1,4 +1,4 @@
-// Stand-in for the licence web service (SOAP 1.1, namespace http://tempuri.org/) that 001's
+// Stand-in for the licence web service (SOAP 1.1, namespace http://tempuri.org/) that ApplicationServicesClientHelper's
 // proxy ApplicationServicesServer calls, which can't be had here. A small HTTP server on
 // 127.0.0.1 that answers each of the proxy's nine actions with the matching
 // <ActionResponse><ActionResult> holding a refusing State; it never grants anything. Any other

@@ -1,5 +1,5 @@
 // Stand-in for Windows WMI (System.Management), which throws NotImplementedException under Mono.
-// Only the members that 001 (hardware ID) and 012 (port discovery) call. The Win32_* classes are
+// Only the members that ApplicationServicesClientHelper (hardware ID) and IxvivikSerialPort (port discovery) call. The Win32_* classes are
 // answered from what Linux shows in /proc, /sys and /etc/machine-id; a class or query this
 // stand-in does not know gives no instances.
 using System.Collections;

@@ -1,5 +1,5 @@
 /* Stand-in for wininet.dll on Linux, loaded by Mono as libwininet.so: only the
- * InternetGetConnectedState that 001's ApplicationServicesOnlineConnectivityHelper.IsConnected
+ * InternetGetConnectedState that ApplicationServicesClientHelper's ApplicationServicesOnlineConnectivityHelper.IsConnected
  * calls. Connected means a network interface other than loopback is up. */
 #include <ifaddrs.h>
 #include <net/if.h>
